@@ -374,4 +374,3 @@ public sealed class ForgeCampaign {
         return true;
     }
 }
-[Serializable]public sealed class ForgeUseStack{public string id;public int count;}

@@ -55,7 +55,7 @@ public static class ForgeReworkRules {
         }
         return new Color(1f,.58f,.2f);
     }
-    public static string Description(ForgeItemDefinition i,int rank)=>i.LocalizedDescription;
+    public static string Description(ForgeItemDefinition i,int rank=0)=>i.LocalizedDescription;
     public static void ElementProc(GPT6Sword s,ForgeOutcome o,ForgeCampaign run,ForgeEnhancementBalance b,List<string> names){
         var effects=s.effects;string id=ElementId(s.element);int rank=run.Rank(id);
         if(rank==0)return;

@@ -1842,11 +1842,11 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             // are only hidden.
             if (sword.value > 0)
             {
-                var rest = FreeTributeRest();
+                var restSlot = FreeTributeRest();
                 sword.GetComponent<ForgeScrapVisual>().Build(sword);
-                FitTributeRest(sword,rest);
-                sword.SetPlace(GPT6Sword.Place.Tribute, rest);
-                sword.transform.SetPositionAndRotation(rest.position,rest.rotation);
+                FitTributeRest(sword,restSlot);
+                sword.SetPlace(GPT6Sword.Place.Tribute, restSlot);
+                sword.transform.SetPositionAndRotation(restSlot.position,restSlot.rotation);
                 offered.Add(sword);
             }
             else sword.gameObject.SetActive(false);
@@ -1972,7 +1972,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             tributeShopTransition=true;
             pendingPurchase=-1;
             bool roundPrepared=false;
-            // The next round is prepared inside the shop transition while the payout runs. If
+            // The next round is prepared inside the shop transition once the payout has finished. If
             // NextRound refuses, settlement is out of order and the exception stops the
             // transition.
             yield return dragon.ShowShop(()=>{

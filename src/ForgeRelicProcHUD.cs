@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// The on-screen list of relic procs: the newest at the bottom, each fading out a few seconds after it arrived.
+public sealed class ForgeRelicProcHUD : MonoBehaviour
+{
+    const int Shown = 6;
+    const float Life = 3f;
+    GPT6ForgeRoom room;
+    readonly List<string> lines = new List<string>();
+    readonly List<float> times = new List<float>();
+    GUIStyle style;
+
+    public void Initialize(GPT6ForgeRoom owner) { room = owner; }
+
+    public void Enqueue(ForgeProc proc)
+    {
+        string name = Name(proc.item), second = Name(proc.secondaryItem);
+        if (second.Length > 0) name = name.Length > 0 ? name + " + " + second : second;
+        string line = name.Length > 0 ? name + "  " + proc.text : proc.text;
+        if (proc.after != proc.before) line += "   (" + ForgeEnhancementBalance.Money(proc.before) + " → " + ForgeEnhancementBalance.Money(proc.after) + " G)";
+        lines.Add(line); times.Add(Time.unscaledTime);
+        if (lines.Count > Shown) { lines.RemoveAt(0); times.RemoveAt(0); }
+    }
+
+    public void Clear() { lines.Clear(); times.Clear(); }
+
+    void Update()
+    {
+        while (times.Count > 0 && Time.unscaledTime - times[0] > Life) { lines.RemoveAt(0); times.RemoveAt(0); }
+    }
+
+    void OnGUI()
+    {
+        if (lines.Count == 0 || Event.current.type != EventType.Repaint || room == null) return;
+        if (style == null) style = new GUIStyle(GUI.skin.label) { font = room.interfaceFont, fontSize = 20, alignment = TextAnchor.MiddleRight, wordWrap = false };
+        for (int i = 0; i < lines.Count; i++)
+        {
+            float age = Time.unscaledTime - times[i];
+            GUI.color = new Color(1f, .85f, .45f, Mathf.Clamp01((Life - age) / .5f));
+            GUI.Label(new Rect(Screen.width - 560, Screen.height * .3f + i * 30, 520, 28), lines[i], style);
+        }
+        GUI.color = Color.white;
+    }
+
+    static string Name(string id)
+    {
+        var item = string.IsNullOrEmpty(id) ? null : ForgeEconomy.Item(id);
+        return item != null ? item.LocalizedName : "";
+    }
+}

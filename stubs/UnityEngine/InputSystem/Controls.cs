@@ -1,0 +1,32 @@
+// Stand-in for the Input System's controls: button/key state latched per frame by InputDriver, and 2D values.
+namespace UnityEngine.InputSystem.Controls
+{
+    public class ButtonControl
+    {
+        internal bool down, pressed, released;
+        public bool isPressed => down;
+        public bool wasPressedThisFrame => pressed;
+        public bool wasReleasedThisFrame => released;
+        public float ReadValue() => down ? 1 : 0;
+
+        // Latches the state for a new frame: held now, or pressed for this frame only.
+        internal void Latch(bool holding, bool tapped)
+        {
+            bool now = holding || tapped;
+            pressed = tapped || now && !down; released = down && !now; down = now;
+        }
+        internal void EndFrame() { pressed = released = false; }
+    }
+
+    public sealed class KeyControl : ButtonControl
+    {
+        public Key keyCode { get; }
+        internal KeyControl(Key key) { keyCode = key; }
+    }
+
+    public sealed class Vector2Control
+    {
+        internal Vector2 value;
+        public Vector2 ReadValue() => value;
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for Unity's Shader: Find always returns a shader (one per name); PropertyToID gives stable ids.
+// The URP Lit and Standard shaders declare their usual properties, which Material.HasProperty reports.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class Shader : Object
+    {
+        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
+        static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
+        static readonly string[] litProperties = { "_BaseColor", "_BaseMap", "_Color", "_MainTex", "_EmissionColor", "_EmissionMap", "_Metallic", "_Smoothness", "_Glossiness", "_BumpMap", "_Cutoff" };
+        internal readonly HashSet<int> declared = new HashSet<int>();
+
+        public static int PropertyToID(string name)
+        {
+            if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1;
+            return id;
+        }
+
+        public static Shader Find(string name)
+        {
+            if (found.TryGetValue(name, out var s) && s) return s;
+            s = new Shader { name = name };
+            if (name == "Universal Render Pipeline/Lit" || name == "Standard") foreach (var p in litProperties) s.declared.Add(PropertyToID(p));
+            return found[name] = s;
+        }
+    }
+}

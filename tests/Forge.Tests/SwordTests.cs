@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SwordTests
+{
+    static GPT6Sword NewSword(int serial)
+    {
+        var balance = ScriptableObject.CreateInstance<ForgeEnhancementBalance>();
+        balance.baseValue = 100;
+        balance.gradeMultiplier = 1.5;
+        var sword = UnityEngine.Object.Instantiate(ForgeScene.CreateSwordPrefab(), Vector3.zero, Quaternion.identity);
+        sword.Initialize(serial, null, balance);
+        return sword;
+    }
+
+    [Fact]
+    public void ResolveIdNamesEveryLookOnceAndEachLineage()
+    {
+        PlayerLoop.Reset();
+        var ids = new HashSet<int>();
+        for (int parent = 0; parent < 3; parent++)
+            for (int branch = 0; branch < 2; branch++)
+                for (int grade = 0; grade <= 24; grade++)
+                {
+                    int id = ForgeSwordEvolution.ResolveId(grade, parent, branch);
+                    Assert.InRange(id, 1, 45);
+                    ids.Add(id);
+                }
+        Assert.Equal(45, ids.Count);
+        Assert.All(ids, id => Assert.Contains(ForgeCodex.Entries, e => e.id == id));
+        Assert.Equal(1, ForgeSwordEvolution.ResolveId(1, 2, 1));
+        // Fortress, holy, saw, dragon, rune and split each end on their own last name.
+        Assert.Equal(new[] { 12, 17, 22, 27, 32, 37 }, Enumerable.Range(0, 6).Select(line => ForgeSwordEvolution.ResolveId(20, line / 2, line % 2)));
+        Assert.Equal(new[] { 40, 41, 42, 43, 44, 45 }, Enumerable.Range(0, 6).Select(line => ForgeSwordEvolution.ResolveId(12, line / 2, line % 2)));
+    }
+
+    [Fact]
+    public void RewindRestoresABrokenSwordAndTheCampaign()
+    {
+        PlayerLoop.Reset();
+        var sword = NewSword(3);
+        sword.grade = 6;
+        var campaign = new ForgeCampaign { grudgeTickets = 2 };
+        var memory = new ForgeStrikeMemory(sword, campaign);
+        // The blow trips the insurance, adds grudge and breaks the sword.
+        sword.broken = true;
+        sword.grade = 0;
+        campaign.insured = true;
+        campaign.grudgeTickets = 8;
+        sword.SetPlace(GPT6Sword.Place.Destroyed, null);
+        Assert.True(memory.CanRestore(campaign));
+        memory.Restore(campaign, Time.time);
+        Assert.False(sword.broken);
+        Assert.Equal(6, sword.grade);
+        Assert.False(campaign.insured);
+        Assert.Equal(2, campaign.grudgeTickets);
+    }
+
+    [Fact]
+    public void AStaleMemoryCannotRestore()
+    {
+        PlayerLoop.Reset();
+        var sword = NewSword(3);
+        var campaign = new ForgeCampaign();
+        var memory = new ForgeStrikeMemory(sword, campaign);
+        var loaded = ForgeStrikeMemory.Import(sword, new ForgeSavedMemory { before = memory.ExportBefore() });
+        campaign.round++;
+        Assert.False(memory.CanRestore(campaign));
+        Assert.True(loaded.CanRestore(campaign));
+        sword.serial = 4;
+        Assert.False(loaded.CanRestore(campaign));
+    }
+
+    [Fact]
+    public void SetPlaceParentsToTheSocketAndFreesOnlyFloorSwords()
+    {
+        PlayerLoop.Reset();
+        var sword = NewSword(1);
+        var rest = new GameObject("Rest").transform;
+        sword.SetPlace(GPT6Sword.Place.Tribute, rest);
+        Assert.Same(rest, sword.transform.parent);
+        Assert.True(sword.body.isKinematic);
+        // Without a socket the parent stays; a held sword takes no part in collisions.
+        sword.SetPlace(GPT6Sword.Place.Held, null);
+        Assert.Same(rest, sword.transform.parent);
+        Assert.All(sword.PickupColliders, c => Assert.False(c.enabled));
+        sword.SetPlace(GPT6Sword.Place.Floor, null);
+        Assert.Null(sword.transform.parent);
+        Assert.False(sword.body.isKinematic);
+        Assert.All(sword.PickupColliders, c => Assert.True(c.enabled));
+    }
+}
