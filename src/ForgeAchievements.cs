@@ -29,6 +29,9 @@ public static class ForgeAchievements
         ForgeEconomy.PermanentUnlock = Has;
     }
 
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
+    static void Reset() { earned = null; }
+
     public static bool Has(string unlockId) => Earned.Contains(unlockId);
 
     public static void Observe(GPT6Sword sword, bool notify)

@@ -48,6 +48,9 @@ public static class ForgeLocalization
         return null;
     }
 
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
+    static void Reset() { code = null; tables.Clear(); Changed = null; }
+
     static bool Known(string language)
     {
         foreach (var entry in Languages) if (entry.code == language) return true;

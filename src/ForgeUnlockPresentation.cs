@@ -32,7 +32,7 @@ public sealed class ForgeUnlockPresentation : MonoBehaviour
     public void Supply(ForgeCampaign campaign)
     {
         string text=Format("supply.today","Today's supply: {0} swords",campaign.SwordSupply);
-        if(campaign.supplyBonus>0)text+="  ·  "+Format("supply.bonus","{0} extra from deliveries",campaign.supplyBonus);
+        if(campaign.supplyBonus>0)text+="  ·  "+Format("supply.bonus","{0} of them extra",campaign.supplyBonus);
         if(campaign.supplyGrade>0)text+="  ·  "+Format("supply.grade","the first arrives at +{0}",campaign.supplyGrade);
         Add(text);
     }

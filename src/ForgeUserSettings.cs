@@ -43,4 +43,7 @@ public static class ForgeUserSettings
         Apply();
         Save();
     }
+
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
+    static void Reset() { data = null; FurnaceGain = EffectsGain = 1f; }
 }
