@@ -99,12 +99,15 @@ public static class ForgeHost
         return Aim(name);
     }
 
+    // GUI rich-text tags such as <color=#91D9CF> style the text; the screen shows only what they enclose.
+    static readonly System.Text.RegularExpressions.Regex RichText = new System.Text.RegularExpressions.Regex("</?(color|b|i|size)(=[^>]*)?>");
+
     static string Screen()
     {
         var output = new StringBuilder();
         foreach (var drawn in GUIDriver.Texts)
             if (!string.IsNullOrWhiteSpace(drawn.Text))
-                output.AppendFormat(CultureInfo.InvariantCulture, "[{0:0},{1:0} {2:0}x{3:0}] {4}\n", drawn.Rect.x, drawn.Rect.y, drawn.Rect.width, drawn.Rect.height, drawn.Text.Replace("\n", " / "));
+                output.AppendFormat(CultureInfo.InvariantCulture, "[{0:0},{1:0} {2:0}x{3:0}] {4}\n", drawn.Rect.x, drawn.Rect.y, drawn.Rect.width, drawn.Rect.height, RichText.Replace(drawn.Text, "").Replace("\n", " / "));
         return output.ToString();
     }
 
@@ -114,6 +117,9 @@ public static class ForgeHost
         foreach (var text in UnityEngine.Object.FindObjectsByType<TextMesh>(FindObjectsSortMode.None))
             if (text.gameObject.activeInHierarchy && !string.IsNullOrWhiteSpace(text.text))
                 output.Append(text.gameObject.name).Append(": ").Append(text.text.Replace("\n", " / ")).Append('\n');
+        // The warning marks are drawn by their material, not as text.
+        foreach (var marks in UnityEngine.Object.FindObjectsByType<ForgeDragonWarningMarks>(FindObjectsSortMode.None))
+            output.Append("Warning marks: ").Append(marks.WarningCount).Append(" of 3 crossed\n");
         return output.ToString();
     }
 }

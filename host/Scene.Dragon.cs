@@ -78,11 +78,12 @@ public static partial class ForgeScene
         var merchant = stall.gameObject.AddComponent<ForgeGhostMerchant>();
         merchant.room = c.Room;
         merchant.figure = StationModel("Merchant ghost", stall, new Vector3(0, 1.1f, .95f), new Vector3(.7f, 1.8f, .5f)).transform;
+        // Two rows of four; the back row stands higher so the aiming ray reaches it over the front row.
         merchant.items = new ForgeMerchantItem[8];
         for (int i = 0; i < 8; i++)
         {
             string name = "Merchant item " + (i + 1);
-            var item = StationTarget(name, stall, new Vector3(-.81f + .54f * (i % 4), 1.05f, i < 4 ? .14f : .44f), new Vector3(.34f, .3f, .28f), true).AddComponent<ForgeMerchantItem>();
+            var item = StationTarget(name, stall, new Vector3(-.81f + .54f * (i % 4), i < 4 ? 1.05f : 1.4f, i < 4 ? .14f : .44f), new Vector3(.34f, .3f, .28f), true).AddComponent<ForgeMerchantItem>();
             item.index = i;
             item.model = StationModel(name + " goods", item.transform, Vector3.zero, Vector3.one * .18f).transform;
             item.label = SceneContext.Text(name + " label", item.transform, new Vector3(0, .2f, -.15f), "", .008f);
@@ -119,7 +120,7 @@ public static partial class ForgeScene
         paper.weight = SceneContext.Text("Ticket weight", paperObject, new Vector3(.05f, -.27f, 0), "", .01f);
     }
 
-    // The calendar: a month page of 31 date cells with crosses, merchant marks and today's ring.
+    // The calendar: a month page of 31 date cells with crossed-off days, merchant marks and today's ring.
     static void BuildCalendar(SceneContext c)
     {
         var calendarObject = SceneContext.Empty("Calendar", c.Boards, new Vector3(1.05f, 1.35f, 0));
@@ -132,9 +133,9 @@ public static partial class ForgeScene
             var at = new Vector3(-.3f + .1f * (i % 7), .22f - .1f * (i / 7), 0);
             calendar.cells[i] = Piece("Calendar cell " + (i + 1), calendar.page, at + new Vector3(0, 0, .003f), new Vector3(.09f, .09f, .004f), cube);
             calendar.dates[i] = SceneContext.Text("Calendar date " + (i + 1), calendar.page, at + new Vector3(0, 0, -.004f), "", .01f);
-            calendar.crosses[i] = Piece("Calendar cross " + (i + 1), calendar.page, at + new Vector3(0, 0, -.006f), new Vector3(.1f, .012f, .002f), cube);
-            calendar.crosses[i].transform.localRotation = Quaternion.Euler(0, 0, 45);
-            calendar.merchantMarks[i] = Piece("Calendar merchant mark " + (i + 1), calendar.page, at + new Vector3(.03f, .03f, -.006f), new Vector3(.02f, .02f, .002f), cube);
+            // The pen marks are glyphs, so `world` lists a crossed day and a merchant day.
+            calendar.crosses[i] = SceneContext.Text("Calendar cross " + (i + 1), calendar.page, at + new Vector3(0, 0, -.006f), "×", .03f).gameObject;
+            calendar.merchantMarks[i] = SceneContext.Text("Calendar merchant mark " + (i + 1), calendar.page, at + new Vector3(.03f, .03f, -.006f), "◆", .006f).gameObject;
         }
         calendar.todayRing = Piece("Calendar today ring", calendar.page, Vector3.zero, new Vector3(.1f, .1f, .001f), cube).transform;
     }

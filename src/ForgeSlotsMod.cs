@@ -70,7 +70,7 @@ public static class ForgeSlotsMod
         return slot;
     }
 
-    // The mod's three settings, in a row under the settings page's own controls (1280×800 canvas).
+    // The mod's three settings, in one row between the settings page's own controls and Back (1280×800 canvas).
     public static void DrawSettings(ForgeLanguageMenu menu)
     {
         if (menu.CurrentPage != ForgeLanguageMenu.Page.Settings) return;
@@ -90,14 +90,14 @@ public static class ForgeSlotsMod
         if (room) Prepare(room);
     }
 
-    // A caption over "‹ value ›"; the arrows step the value within min..max.
+    // A caption, then "‹ value ›"; the arrows step the value within min..max.
     static bool Stepper(float x, string key, string fallback, string text, GUIStyle style, ref int value, int min, int max)
     {
-        GUI.Label(new Rect(x, 600, 320, 30), ForgeLocalization.T(key, fallback), style);
-        GUI.Label(new Rect(x + 90, 634, 140, 44), text, style);
+        GUI.Label(new Rect(x, 656, 160, 44), ForgeLocalization.T(key, fallback), new GUIStyle(style) { alignment = TextAnchor.MiddleRight });
+        GUI.Label(new Rect(x + 205, 656, 75, 44), text, style);
         int next = value;
-        if (Arrow(new Rect(x + 40, 634, 44, 44), "‹", style)) next--;
-        if (Arrow(new Rect(x + 236, 634, 44, 44), "›", style)) next++;
+        if (Arrow(new Rect(x + 165, 656, 40, 44), "‹", style)) next--;
+        if (Arrow(new Rect(x + 280, 656, 40, 44), "›", style)) next++;
         next = Mathf.Clamp(next, min, max);
         if (next == value) return false;
         value = next; return true;

@@ -33,7 +33,9 @@ public sealed class ForgeUnlockPresentation : MonoBehaviour
     {
         string text=Format("supply.today","Today's supply: {0} swords",campaign.SwordSupply);
         if(campaign.supplyBonus>0)text+="  ·  "+Format("supply.bonus","{0} of them extra",campaign.supplyBonus);
-        if(campaign.supplyGrade>0)text+="  ·  "+Format("supply.grade","the first arrives at +{0}",campaign.supplyGrade);
+        // supplyAllGrade raises every sword; supplyGrade only the first, when it is higher.
+        if(campaign.supplyAllGrade>0)text+="  ·  "+Format("supply.all_grade","all arrive at +{0}",campaign.supplyAllGrade);
+        if(campaign.supplyGrade>campaign.supplyAllGrade)text+="  ·  "+Format("supply.grade","the first arrives at +{0}",campaign.supplyGrade);
         Add(text);
     }
 

@@ -1,6 +1,6 @@
 // Stand-in-only driver of the immediate-mode GUI (no Unity counterpart): each frame, after LateUpdate, it steps
-// rigidbodies (Physics.Step), runs the Repaint pass of OnGUI while recording drawn texts, then one MouseDown
-// and one MouseUp pass per click queued through InputDriver.Click.
+// rigidbodies (Physics.Step), runs one MouseDown and one MouseUp pass of OnGUI per click queued through
+// InputDriver.Click, then the Repaint pass (as Unity: input events before the frame's repaint), recording drawn texts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,13 +30,13 @@ namespace UnityEngine
             Physics.Step(Time.deltaTime);
             texts.Clear(); drawn.Clear();
             var mouse = Mouse.current.position.ReadValue();
-            Pass(invokeOnGUI, EventType.Repaint, new Vector2(mouse.x, Screen.height - mouse.y), 0, false);
-            foreach (var d in drawn.OrderByDescending(d => d.depth)) texts.Add(d.text);
             foreach (var click in InputDriver.FrameClicks)
             {
                 Pass(invokeOnGUI, EventType.MouseDown, click.point, click.button, true);
                 Pass(invokeOnGUI, EventType.MouseUp, click.point, click.button, false);
             }
+            Pass(invokeOnGUI, EventType.Repaint, new Vector2(mouse.x, Screen.height - mouse.y), 0, false);
+            foreach (var d in drawn.OrderByDescending(d => d.depth)) texts.Add(d.text);
             Event.current = null;
         }
 

@@ -60,6 +60,8 @@ namespace UnityEngine
         // For tests: every object is gone at once (no messages) and the statics start over.
         public static void Reset()
         {
+            // The running scene ends as when the application closes: OnDisable and OnDestroy are sent.
+            DestroyScene();
             foreach (var go in sceneObjects)
             {
                 foreach (var c in go.components) c.destroyed = true;
