@@ -12,7 +12,7 @@ public static class ForgeHost
 {
     public static GPT6ForgeRoom Room => UnityEngine.Object.FindFirstObjectByType<GPT6ForgeRoom>();
 
-    public static void Start(int? seed = null)
+    public static void Start(int? seed)
     {
         PlayerLoop.Reset();
         if (seed.HasValue) UnityEngine.Random.InitState(seed.Value);

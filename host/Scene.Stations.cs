@@ -16,7 +16,6 @@ public static partial class ForgeScene
         controller.height = 1.8f; controller.radius = .3f; controller.center = new Vector3(0, .9f, 0);
         var eye = SceneContext.Empty("Player view", player.transform, Vector3.zero);
         room.view = eye.gameObject.AddComponent<Camera>();
-        room.view.fieldOfView = 60;
         room.player = player.AddComponent<GPT6FirstPerson>();
         eye.localPosition = new Vector3(0, room.player.eyeHeight, 0);
         room.carrySocket = SceneContext.Empty("Carry socket", eye, new Vector3(.28f, -.3f, .55f), Quaternion.Euler(55, 0, -8));

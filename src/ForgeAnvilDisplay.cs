@@ -141,7 +141,7 @@ public sealed class ForgeAnvilDisplay : MonoBehaviour
     static string Percent(int perMille) =>
         (perMille / 10.0).ToString(perMille % 10 == 0 ? "0" : "0.0", CultureInfo.InvariantCulture) + "%";
 
-    static string ProcLine(ForgeProc proc)
+    internal static string ProcLine(ForgeProc proc)
     {
         string name = Name(proc.item), second = Name(proc.secondaryItem);
         if (second.Length > 0) name = name.Length > 0 ? name + " + " + second : second;

@@ -80,7 +80,7 @@ public sealed class ForgeDragonTribute : MonoBehaviour
     {
         while(payout.MoveNext())yield return payout.Current;
         prepareRound();
-        if(room&&viewing&&room.vending&&room.Campaign.shopping)
+        if(viewing&&room.vending&&room.Campaign.shopping)
         {
             // A glance at the vending machine, where the new relic offers appear.
             Vector3 target=room.vending.transform.position+Vector3.up*1.2f;

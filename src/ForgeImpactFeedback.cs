@@ -33,7 +33,7 @@ public sealed class ForgeImpactFeedback : MonoBehaviour
     public void Clear()
     {
         flare = 0;
-        if (room && room.strikeSparks) room.strikeSparks.Clear();
+        if (room.strikeSparks) room.strikeSparks.Clear();
         Restore();
     }
 

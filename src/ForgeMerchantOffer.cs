@@ -23,8 +23,7 @@ public sealed class ForgeMerchantOffer
             int stage = Math.Clamp(grade / 2, 0, 10);
             int look = id == "worldtree" ? 100 + stage : id == "seafood" ? 200 + stage : id == "funerary" ? 3000 + stage
                 : ForgeSwordEvolution.ResolveId(grade, 0, 0);
-            string fallback = look >= 100 ? Array.Find(ForgeCodex.Entries, e => e.id == look)?.name : ForgeSwordNames.ForId(look);
-            return ForgeLocalization.T("sword." + look + ".name", fallback) + (grade > 0 ? "  +" + grade : "");
+            return GPT6Sword.NameOf(look) + (grade > 0 ? "  +" + grade : "");
         }
     }
 

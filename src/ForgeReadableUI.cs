@@ -32,7 +32,6 @@ public static class ForgeReadableUI
     public static void Caption(float centerX,float centerY,float maxWidth,string text)
     {
         if(string.IsNullOrEmpty(text))return;
-        Prepare(styledFont);
         float pad=Padding*styledScale;
         var content=new GUIContent(text);
         float width=Mathf.Min(caption.CalcSize(content).x,maxWidth-2*pad);
@@ -44,7 +43,6 @@ public static class ForgeReadableUI
 
     public static float PanelHeight(float width,string title,string detail,string prompt)
     {
-        Prepare(styledFont);
         float pad=Padding*styledScale,inner=width-2*pad,height=2*pad;
         int blocks=0;
         foreach(var (text,style) in Blocks(title,detail,prompt))
@@ -57,11 +55,9 @@ public static class ForgeReadableUI
 
     public static void Panel(Rect rect,string title,string detail,string prompt,Color? titleColor=null)
     {
-        Prepare(styledFont);
         float pad=Padding*styledScale,inner=rect.width-2*pad,y=rect.y+pad;
         Fill(rect,Card);
         Fill(new Rect(rect.x,rect.y,rect.width,Mathf.Max(1,2*styledScale)),new Color(.82f,.66f,.34f,.9f));
-        Color saved=ForgeReadableUI.title.normal.textColor;
         ForgeReadableUI.title.normal.textColor=titleColor??Ink;
         foreach(var (text,style) in Blocks(title,detail,prompt))
         {
@@ -70,7 +66,6 @@ public static class ForgeReadableUI
             GUI.Label(new Rect(rect.x+pad,y,inner,height),text,style);
             y+=height+Gap*styledScale;
         }
-        ForgeReadableUI.title.normal.textColor=saved;
     }
 
     private static (string,GUIStyle)[] Blocks(string titleText,string detailText,string promptText)

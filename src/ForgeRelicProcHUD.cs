@@ -15,9 +15,7 @@ public sealed class ForgeRelicProcHUD : MonoBehaviour
 
     public void Enqueue(ForgeProc proc)
     {
-        string name = Name(proc.item), second = Name(proc.secondaryItem);
-        if (second.Length > 0) name = name.Length > 0 ? name + " + " + second : second;
-        string line = name.Length > 0 ? name + "  " + proc.text : proc.text;
+        string line = ForgeAnvilDisplay.ProcLine(proc);
         if (proc.after != proc.before) line += "   (" + ForgeEnhancementBalance.Money(proc.before) + " → " + ForgeEnhancementBalance.Money(proc.after) + " G)";
         lines.Add(line); times.Add(Time.unscaledTime);
         if (lines.Count > Shown) { lines.RemoveAt(0); times.RemoveAt(0); }
@@ -41,11 +39,5 @@ public sealed class ForgeRelicProcHUD : MonoBehaviour
             GUI.Label(new Rect(Screen.width - 560, Screen.height * .3f + i * 30, 520, 28), lines[i], style);
         }
         GUI.color = Color.white;
-    }
-
-    static string Name(string id)
-    {
-        var item = string.IsNullOrEmpty(id) ? null : ForgeEconomy.Item(id);
-        return item != null ? item.LocalizedName : "";
     }
 }

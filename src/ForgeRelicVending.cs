@@ -6,8 +6,7 @@ public sealed class ForgeRelicVending : MonoBehaviour
 {
     public Transform intake;
     public Transform redButton;
-    public float pressDepth=.025f;
-    private const float PressSeconds=.28f;
+    private const float PressDepth=.025f,PressSeconds=.28f;
     private Vector3 buttonRest;
     private float press=-1;
 
@@ -24,7 +23,7 @@ public sealed class ForgeRelicVending : MonoBehaviour
         if(press<0)return;
         press+=Time.deltaTime/PressSeconds;
         float depth=press>=1?0:Mathf.Sin(press*Mathf.PI);
-        redButton.localPosition=buttonRest+redButton.localRotation*Vector3.forward*(depth*pressDepth);
+        redButton.localPosition=buttonRest+redButton.localRotation*Vector3.forward*(depth*PressDepth);
         if(press>=1)press=-1;
     }
 }

@@ -7,7 +7,7 @@ using UnityEngine;
 public static class ForgeSlotsMod
 {
     const string SlotsKey = "ForgeTax.RelicSlots", SupplyKey = "ForgeTax.DailySupply", SpeedKey = "ForgeTax.HammerSpeed";
-    public const int MinSlots = 8, MaxSlots = 12;
+    const int MinSlots = 8, MaxSlots = 12;
     static readonly int[] Speeds = { 75, 100, 125, 150, 200 };
     static readonly Color Ink = new Color(.86f, .81f, .68f), Muted = new Color(.51f, .49f, .43f);
 
@@ -75,7 +75,7 @@ public static class ForgeSlotsMod
     {
         if (menu.CurrentPage != ForgeLanguageMenu.Page.Settings) return;
         var room = menu.GetComponent<GPT6ForgeRoom>();
-        var style = new GUIStyle(GUI.skin.label) { font = room ? room.interfaceFont : null, fontSize = 20, alignment = TextAnchor.MiddleCenter };
+        var style = new GUIStyle(GUI.skin.label) { font = room.interfaceFont, fontSize = 20, alignment = TextAnchor.MiddleCenter };
         style.normal.textColor = GUI.enabled ? Ink : Muted;
         int slots = RelicSlots, supply = DailySupply(), speed = Array.IndexOf(Speeds, SpeedPercent);
         bool changed = false;
@@ -87,7 +87,7 @@ public static class ForgeSlotsMod
         if (!changed) return;
         PlayerPrefs.SetInt(SlotsKey, slots); PlayerPrefs.SetInt(SupplyKey, supply); PlayerPrefs.SetInt(SpeedKey, Speeds[speed]);
         PlayerPrefs.Save();
-        if (room) Prepare(room);
+        Prepare(room);
     }
 
     // A caption, then "‹ value ›"; the arrows step the value within min..max.

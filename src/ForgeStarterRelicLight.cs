@@ -4,7 +4,7 @@ using UnityEngine;
 // shop slots fades up on Begin and out on Clear.
 public sealed class ForgeStarterRelicLight : MonoBehaviour
 {
-    public float intensity=3f;
+    private const float Intensity=3f;
     private Light lamp;
     private float target;
 
@@ -15,13 +15,13 @@ public sealed class ForgeStarterRelicLight : MonoBehaviour
             lamp=new GameObject("Starter relic light").AddComponent<Light>();
             lamp.color=new Color(1,.8f,.52f);lamp.range=3.5f;
         }
-        Vector3 centre=Vector3.zero;int count=0;
-        foreach(var slot in room.shopSlots)if(slot){centre+=slot.transform.position;count++;}
-        if(count>0)centre/=count;
+        Vector3 centre=Vector3.zero;
+        foreach(var slot in room.shopSlots)centre+=slot.transform.position;
+        centre/=room.shopSlots.Length;
         // The lamp hangs half a metre above and in front of the slots, on the room's side.
         Vector3 front=room.vending?-room.vending.transform.forward:Vector3.zero;
         lamp.transform.position=centre+front*.6f+Vector3.up*.5f;
-        lamp.intensity=0;lamp.enabled=true;target=intensity;
+        lamp.intensity=0;lamp.enabled=true;target=Intensity;
     }
 
     public void Clear(){target=0;}
@@ -29,7 +29,7 @@ public sealed class ForgeStarterRelicLight : MonoBehaviour
     private void Update()
     {
         if(!lamp||!lamp.enabled)return;
-        lamp.intensity=Mathf.MoveTowards(lamp.intensity,target,Time.deltaTime*intensity*2.5f);
+        lamp.intensity=Mathf.MoveTowards(lamp.intensity,target,Time.deltaTime*Intensity*2.5f);
         if(target<=0&&lamp.intensity<=0)lamp.enabled=false;
     }
 

@@ -61,7 +61,7 @@ public sealed class ForgeSwordEvolution : MonoBehaviour
 	private void Update()
 	{
 		// Strikes change the grade without a call, so the look follows it here.
-		if (!sword.broken && Id() != shownId) SyncAppearance();
+		if (!sword.broken) SyncAppearance();
 	}
 
 	public void SyncAppearance()
@@ -108,7 +108,6 @@ public sealed class ForgeSwordEvolution : MonoBehaviour
 		// Destroy waits for the frame's end, so the old model is hidden first.
 		if (Current) { Current.SetActive(false); Destroy(Current); }
 		Current = prefab ? Instantiate(prefab, transform) : null;
-		if (Current) Current.name = prefab.name;
 		sword.steel.gameObject.SetActive(!Current);
 		parts = Current ? Current.GetComponentsInChildren<Renderer>(true) : new Renderer[0];
 		originals = new Material[parts.Length][];

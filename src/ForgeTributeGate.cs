@@ -35,25 +35,26 @@ public sealed class ForgeTributeGate : MonoBehaviour
     }
 
     // The sword's bounds in `space`, as if its root stood at space's origin with this world rotation.
+    // Only active, enabled renderers count: every caller passes activeOnly true.
     public static Bounds BoundsAt(GPT6Sword sword,Transform space,Quaternion worldRotation,bool activeOnly)
     {
         Transform root=sword.transform;
         Matrix4x4 pose=Matrix4x4.TRS(space.position,worldRotation,root.lossyScale);
-        return Measure(sword,activeOnly,p=>space.InverseTransformPoint(pose.MultiplyPoint3x4(root.InverseTransformPoint(p))));
+        return Measure(sword,p=>space.InverseTransformPoint(pose.MultiplyPoint3x4(root.InverseTransformPoint(p))));
     }
 
     // The sword's present bounds in `space`.
     public static Bounds InWindow(GPT6Sword sword,Transform space,bool activeOnly)
     {
-        return Measure(sword,activeOnly,space.InverseTransformPoint);
+        return Measure(sword,space.InverseTransformPoint);
     }
 
-    static Bounds Measure(GPT6Sword sword,bool activeOnly,System.Func<Vector3,Vector3> toSpace)
+    static Bounds Measure(GPT6Sword sword,System.Func<Vector3,Vector3> toSpace)
     {
         bool any=false;var result=new Bounds();
-        foreach(Renderer r in sword.GetComponentsInChildren<Renderer>(!activeOnly))
+        foreach(Renderer r in sword.GetComponentsInChildren<Renderer>())
         {
-            if(activeOnly&&!r.enabled)continue;
+            if(!r.enabled)continue;
             Bounds local=r.localBounds;
             for(int corner=0;corner<8;corner++)
             {

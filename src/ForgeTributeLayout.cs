@@ -6,7 +6,7 @@ using UnityEngine;
 public static class ForgeTributeLayout
 {
     // The tray in front of the dragon (the tribute window's counter top), in dragon-local metres.
-    public const float MinX=-1.1f,MaxX=1.1f,MinZ=-1.12f,MaxZ=.12f,Floor=.96f;
+    const float MinX=-1.1f,MaxX=1.1f,MinZ=-1.12f,MaxZ=.12f,Floor=.96f;
     const float Gap=.02f;
 
     public static Vector3 Place(Vector3 size,List<Bounds> occupied)

@@ -12,10 +12,8 @@ public sealed class GPT6FirstPerson : MonoBehaviour
     public Vector3 workEyeOffset=new Vector3(0,-.1f,.15f);
     public float workLookPitch=42f;
     public float workFieldOfView=55f;
-    public float moveSpeed=3.4f;
-    // Degrees per pixel of mouse movement at sensitivity 1.
-    public float lookSpeed=.1f;
-    public float pitchLimit=85f;
+    // Walking speed in m/s; look speed in degrees per pixel of mouse movement at sensitivity 1.
+    private const float MoveSpeed=3.4f,LookSpeed=.1f,PitchLimit=85f;
     [HideInInspector] public bool actionLocked;
     public bool working{get;private set;}
     public bool Captured=>Cursor.lockState==CursorLockMode.Locked;
@@ -25,7 +23,7 @@ public sealed class GPT6FirstPerson : MonoBehaviour
     private Camera view;
     private Transform stand;
     private bool settling,kicked;
-    private float baseFov=60f,punch,reward,fall;
+    private float baseFov,punch,reward,fall;
     private int capturedFrame=-1;
     private Vector3 kickPosition;
     private Quaternion kickRotation=Quaternion.identity;
@@ -37,7 +35,7 @@ public sealed class GPT6FirstPerson : MonoBehaviour
     {
         body=GetComponent<CharacterController>();
         view=GetComponentInChildren<Camera>();
-        if(view)baseFov=view.fieldOfView;
+        baseFov=view.fieldOfView;
     }
 
     private void OnDisable(){ClearKick();punch=reward=0;}
@@ -47,11 +45,7 @@ public sealed class GPT6FirstPerson : MonoBehaviour
         Cursor.lockState=CursorLockMode.Locked;Cursor.visible=false;capturedFrame=Time.frameCount;
     }
 
-    public void ReleaseCursor()
-    {
-        if(Cursor.lockState==CursorLockMode.None&&Cursor.visible)return;
-        Cursor.lockState=CursorLockMode.None;Cursor.visible=true;
-    }
+    public void ReleaseCursor(){Cursor.lockState=CursorLockMode.None;Cursor.visible=true;}
 
     // The camera ends at this world pose: the yaw turns the body, the pitch turns the camera, roll
     // is dropped.
@@ -61,7 +55,7 @@ public sealed class GPT6FirstPerson : MonoBehaviour
         Vector3 euler=rotation.eulerAngles;
         if(!working){view.transform.localPosition=BaseEye;settling=false;}
         Teleport(eyePosition-Quaternion.Euler(0,euler.y,0)*view.transform.localPosition,euler.y);
-        view.transform.localRotation=Quaternion.Euler(Mathf.Clamp(Mathf.DeltaAngle(0,euler.x),-pitchLimit,pitchLimit),0,0);
+        view.transform.localRotation=Quaternion.Euler(Mathf.Clamp(Mathf.DeltaAngle(0,euler.x),-PitchLimit,PitchLimit),0,0);
     }
 
     public void Place(Vector3 position,float yaw){ClearKick();Teleport(position,yaw);}
@@ -71,7 +65,7 @@ public sealed class GPT6FirstPerson : MonoBehaviour
     public void BeginWork(Transform workStand)
     {
         ClearKick();stand=workStand;working=true;settling=true;
-        if(stand&&(transform.position-stand.position).sqrMagnitude<.0004f)SettleWork(1);
+        if((transform.position-stand.position).sqrMagnitude<.0004f)SettleWork(1);
     }
 
     public void EndWork()
@@ -92,7 +86,7 @@ public sealed class GPT6FirstPerson : MonoBehaviour
         // back.
         if(Captured){if(keyboard!=null&&keyboard.escapeKey.wasPressedThisFrame&&!ForgeLanguageMenu.ConsumedEscape)ReleaseCursor();}
         else if(mouse!=null&&mouse.leftButton.wasPressedThisFrame)Capture();
-        if(working){if(settling&&stand)SettleWork(1-Mathf.Exp(-14*Time.deltaTime));return;}
+        if(working){if(settling)SettleWork(1-Mathf.Exp(-14*Time.deltaTime));return;}
         if(settling)SettleFree(1-Mathf.Exp(-10*Time.deltaTime));
         if(!Captured||actionLocked)return;
         if(mouse!=null)Look(mouse.delta.ReadValue());
@@ -126,10 +120,10 @@ public sealed class GPT6FirstPerson : MonoBehaviour
     {
         if(delta.sqrMagnitude<=0)return;
         var settings=ForgeUserSettings.Data;
-        float speed=lookSpeed*settings.sensitivity;
+        float speed=LookSpeed*settings.sensitivity;
         transform.rotation=Quaternion.Euler(0,transform.eulerAngles.y+delta.x*speed,0);
         float pitch=Mathf.DeltaAngle(0,view.transform.localEulerAngles.x)+(settings.invertY?delta.y:-delta.y)*speed;
-        view.transform.localRotation=Quaternion.Euler(Mathf.Clamp(pitch,-pitchLimit,pitchLimit),0,0);
+        view.transform.localRotation=Quaternion.Euler(Mathf.Clamp(pitch,-PitchLimit,PitchLimit),0,0);
     }
 
     private void Walk(Keyboard keyboard)
@@ -141,7 +135,7 @@ public sealed class GPT6FirstPerson : MonoBehaviour
         if(move.sqrMagnitude>1)move.Normalize();
         // Gravity builds while airborne; on the ground a small downward speed keeps the body there.
         fall=body.isGrounded?-1f:fall-9.81f*Time.deltaTime;
-        body.Move((move*moveSpeed+Vector3.up*fall)*Time.deltaTime);
+        body.Move((move*MoveSpeed+Vector3.up*fall)*Time.deltaTime);
     }
 
     // Eases body, camera and field of view toward the work pose by k (1 snaps).

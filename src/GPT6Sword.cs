@@ -30,16 +30,11 @@ public sealed class GPT6Sword : MonoBehaviour
 	/// <summary>A heated blade glows fully; a cold one keeps the glow of its furnace soak.</summary>
 	public float ForgeHeat => heated ? 1f : glow;
 
-	public string DisplayName
-	{
-		get
-		{
-			int id = ForgeCodex.Id(this);
-			string fallback = worldTree || seafood || funerary
-				? System.Array.Find(ForgeCodex.Entries, e => e.id == id)?.name : ForgeSwordNames.ForId(id);
-			return ForgeLocalization.T("sword." + id + ".name", fallback);
-		}
-	}
+	public string DisplayName => NameOf(ForgeCodex.Id(this));
+
+	/// <summary>The name of a look's codex id; the special families (100 and up) fall back to their codex entry.</summary>
+	public static string NameOf(int id) => ForgeLocalization.T("sword." + id + ".name",
+		id >= 100 ? System.Array.Find(ForgeCodex.Entries, e => e.id == id)?.name : ForgeSwordNames.ForId(id));
 
 	public string DisplayLabel => DisplayName + "  +" + grade + "  ·  " + ForgeEnhancementBalance.Money(value) + " G";
 
@@ -48,7 +43,6 @@ public sealed class GPT6Sword : MonoBehaviour
 		// Prepare adds the hidden scrap trigger, then refreshes the pickup colliders itself.
 		ForgeScrapVisual scrap = GetComponent<ForgeScrapVisual>();
 		if (scrap) scrap.Prepare();
-		else RefreshPickupColliders();
 	}
 
 	public void Initialize(int serial, GPT6ForgeAudio audio, ForgeEnhancementBalance balance, int visualParent = 0,
@@ -115,7 +109,7 @@ public sealed class GPT6Sword : MonoBehaviour
 	public void SetGlow(float amount)
 	{
 		amount = Mathf.Clamp01(amount);
-		GameObject model = Evolution ? Evolution.Current : null;
+		GameObject model = Evolution.Current;
 		if (amount == glow && model == glowModel) return;
 		glow = amount;
 		glowModel = model;

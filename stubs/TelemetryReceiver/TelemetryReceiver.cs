@@ -36,7 +36,7 @@ public sealed class TelemetryReceiver : IDisposable
     }
 
     /// <summary>Starts listening on 127.0.0.1:port (0 picks a free port).</summary>
-    public static TelemetryReceiver Start(int port = 5077, int status = 204, int? retryAfter = null, string logPath = null) =>
+    public static TelemetryReceiver Start(int port, int status, int? retryAfter, string logPath = null) =>
         new TelemetryReceiver(port, status, retryAfter, logPath);
 
     async Task Serve()

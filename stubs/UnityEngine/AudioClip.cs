@@ -1,14 +1,8 @@
-// Stand-in for Unity's AudioClip: a silent clip; length = samples / frequency.
+// Stand-in for Unity's AudioClip: a silent clip (the game's clips are null placeholders; none is ever created).
 namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        public int samples { get; private set; }
-        public int channels { get; private set; } = 1;
-        public int frequency { get; private set; } = 44100;
-        public float length => frequency > 0 ? (float)samples / frequency : 0;
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+        public float length { get; }
     }
 }

@@ -5,7 +5,7 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60;
-        public float nearClipPlane { get; set; } = .3f;
+        const float NearClipPlane = .3f;
         float Aspect => Screen.height > 0 ? (float)Screen.width / Screen.height : 1;
 
         // Viewport x, y in 0..1 from the bottom left; the ray starts on the near plane.
@@ -14,7 +14,7 @@ namespace UnityEngine
             float tan = Mathf.Tan(fieldOfView * .5f * Mathf.Deg2Rad);
             var local = new Vector3((position.x * 2 - 1) * tan * Aspect, (position.y * 2 - 1) * tan, 1);
             var t = transform;
-            return new Ray(t.position + t.rotation * (local * nearClipPlane), t.rotation * local);
+            return new Ray(t.position + t.rotation * (local * NearClipPlane), t.rotation * local);
         }
     }
 }

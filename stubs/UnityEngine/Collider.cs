@@ -34,7 +34,7 @@ namespace UnityEngine
             return transform.TransformPoint(local + c);
         }
 
-        // Shape: either a capsule (world segment and radius; a sphere has a == b) or a box in local space.
+        // Shape: either a capsule (world segment and radius: CharacterController) or a box in local space (BoxCollider).
         internal virtual bool Capsule(out Vector3 a, out Vector3 b, out float radius) { a = b = Vector3.zero; radius = 0; return false; }
         internal virtual void LocalBox(out Vector3 center, out Vector3 size) { center = Vector3.zero; size = Vector3.zero; }
 

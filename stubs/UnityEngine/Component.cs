@@ -6,7 +6,6 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject go;
-        internal long serial;
         internal int guiDepth;
         internal bool awoken, enableCalled, startCalled;
 
@@ -16,15 +15,14 @@ namespace UnityEngine
         internal virtual bool Enabled => true;
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
+        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
+        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 
         // OnDisable (if enabled and active), then OnDestroy (if awoken); coroutines stop.
         internal void DestroyNow()
         {
             if (destroyed) return;
-            if (this is Transform) { Debug.LogError("Destroying the transform component is not allowed."); return; }
             PlayerLoop.Disable(this);
             if (this is MonoBehaviour mb) mb.StopAllCoroutines();
             if (awoken) PlayerLoop.Send(this, PlayerLoop.Messages.Of(GetType()).onDestroy);

@@ -24,17 +24,15 @@ namespace UnityEngine
 
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
+        readonly float waitTime;
         double until = -1;
-        public float waitTime { get; set; }
         public WaitForSecondsRealtime(float time) { waitTime = time; }
         public override bool keepWaiting
         {
             get
             {
                 if (until < 0) until = Time.unscaled + waitTime;
-                if (Time.unscaled + 1e-6 < until) return true;
-                until = -1;
-                return false;
+                return Time.unscaled + 1e-6 < until;
             }
         }
     }
@@ -43,7 +41,6 @@ namespace UnityEngine
     {
         volatile bool done;
         public bool isDone { get => done; internal set => done = value; }
-        public float progress => done ? 1 : 0;
     }
 
     public sealed class Coroutine : YieldInstruction

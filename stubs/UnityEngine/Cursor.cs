@@ -1,7 +1,7 @@
 // Stand-in for Unity's Cursor: lock state and visibility flags.
 namespace UnityEngine
 {
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0, Locked = 1 }
 
     public static class Cursor
     {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
+    public enum ScaleMode { ScaleToFit = 2 }
 
     public static class GUI
     {
@@ -18,7 +18,7 @@ namespace UnityEngine
         public static bool enabled { get; set; } = true;
         public static int depth { get; set; }
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-        public static GUISkin skin { get => defaultSkin ??= new GUISkin(); set => defaultSkin = value; }
+        public static GUISkin skin => defaultSkin ??= new GUISkin();
 
         // Resets the per-pass state (GUIDriver, before each pass).
         internal static void BeginPass(bool newClick)
@@ -81,20 +81,20 @@ namespace UnityEngine
             return leftValue + (rightValue - leftValue) * t;
         }
 
-        public static void BeginGroup(Rect position)
-        {
-            var top = Top;
-            var abs = new Rect(position.x + top.offset.x, position.y + top.offset.y, position.width, position.height);
-            scopes.Add(new Scope { offset = abs.position, clip = Intersect(top.clip, abs) });
-        }
+        public static void BeginGroup(Rect position) => Push(position, Vector2.zero);
         public static void EndGroup() { if (scopes.Count > 0) scopes.RemoveAt(scopes.Count - 1); }
         // The view is clipped to `position`; scrolling happens only through the returned position (no wheel input).
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect)
         {
+            Push(position, scrollPosition + viewRect.position);
+            return scrollPosition;
+        }
+        // A scope clipped to `position` whose contents are drawn shifted back by `scroll`.
+        static void Push(Rect position, Vector2 scroll)
+        {
             var top = Top;
             var abs = new Rect(position.x + top.offset.x, position.y + top.offset.y, position.width, position.height);
-            scopes.Add(new Scope { offset = abs.position - scrollPosition - viewRect.position, clip = Intersect(top.clip, abs) });
-            return scrollPosition;
+            scopes.Add(new Scope { offset = abs.position - scroll, clip = Intersect(top.clip, abs) });
         }
         public static void EndScrollView() => EndGroup();
 

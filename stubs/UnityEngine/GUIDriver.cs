@@ -15,7 +15,6 @@ namespace UnityEngine
             public readonly string Text;
             public readonly Rect Rect;
             internal Drawn(string text, Rect rect) { Text = text; Rect = rect; }
-            public override string ToString() => $"{Rect}: {Text}";
         }
 
         static readonly List<(Drawn text, int depth)> drawn = new List<(Drawn, int)>();

@@ -4,16 +4,14 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+    public enum PrimitiveType { Sphere = 0, Cube = 3 }
 
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfRaw = true;
-        internal long serial;
         readonly Transform t;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -23,7 +21,6 @@ namespace UnityEngine
 
         public Transform transform => t;
         public int layer { get; set; }
-        public string tag { get; set; } = "Untagged";
         public bool activeSelf => activeSelfRaw;
         public bool activeInHierarchy => activeSelfRaw && !destroyed && (t.parentRaw == null || t.parentRaw.go.activeInHierarchy);
 
@@ -44,14 +41,8 @@ namespace UnityEngine
         // inactive, or while a scene is being loaded).
         public T AddComponent<T>() where T : Component
         {
-            if (Attribute.IsDefined(typeof(T), typeof(DisallowMultipleComponent), true) && GetComponent<T>() != null)
-            {
-                Debug.LogWarning("Can't add component '" + typeof(T).Name + "' to " + name + " because it doesn't allow multiple instances.");
-                return null;
-            }
             foreach (RequireComponent r in Attribute.GetCustomAttributes(typeof(T), typeof(RequireComponent), true))
-                foreach (var required in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (required != null && FindComponent(required) == null) PlayerLoop.Wake(Attach(required));
+                if (FindComponent(r.m_Type0) == null) PlayerLoop.Wake(Attach(r.m_Type0));
             var c = (T)Attach(typeof(T));
             PlayerLoop.Wake(c);
             return c;
@@ -80,9 +71,9 @@ namespace UnityEngine
             return null;
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false)
+        public T GetComponentInChildren<T>()
         {
-            var all = GetComponentsInChildren<T>(includeInactive);
+            var all = GetComponentsInChildren<T>();
             return all.Length > 0 ? all[0] : default;
         }
 
@@ -101,11 +92,11 @@ namespace UnityEngine
                 if (includeInactive || child.go.activeSelfRaw) Collect(child, includeInactive, found);
         }
 
-        public T GetComponentInParent<T>(bool includeInactive = false)
+        public T GetComponentInParent<T>()
         {
             for (var node = t; node != null; node = node.parentRaw)
             {
-                if (!includeInactive && !node.go.activeInHierarchy) continue;
+                if (!node.go.activeInHierarchy) continue;
                 foreach (var c in node.go.components) if (c is T found) return found;
             }
             return default;

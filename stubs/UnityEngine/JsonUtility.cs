@@ -28,19 +28,15 @@ namespace UnityEngine
             return Encoding.UTF8.GetString(stream.ToArray());
         }
 
-        public static T FromJson<T>(string json) => FromJson(json, typeof(T)) is T value ? value : default;
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrWhiteSpace(json)) return null;
-            if (typeof(Object).IsAssignableFrom(type))
-                throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            object obj = Create(type);
+            if (string.IsNullOrWhiteSpace(json)) return default;
+            object obj = Create(typeof(T));
             Read(json, obj);
-            return obj;
+            return (T)obj;
         }
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
             if (string.IsNullOrWhiteSpace(json)) return;
             Read(json, objectToOverwrite);
         }
@@ -70,16 +66,17 @@ namespace UnityEngine
             t.IsArray && t.GetArrayRank() == 1 ? t.GetElementType()
             : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
 
-        static bool Serializable(Type t, bool collectionAllowed)
+        // Unity's serializer rule for a field type; Instantiate uses it too.
+        internal static bool Serializable(Type t, bool collectionAllowed)
         {
-            if (t.IsPrimitive || t == typeof(string) || t.IsEnum || typeof(Object).IsAssignableFrom(t)) return t != typeof(IntPtr) && t != typeof(UIntPtr);
+            if (t.IsPrimitive || t == typeof(string) || t.IsEnum || typeof(Object).IsAssignableFrom(t)) return true;
             Type e = ElementType(t);
             if (e != null) return collectionAllowed && Serializable(e, false);
-            if (t.Assembly == typeof(object).Assembly || t.IsAbstract || t.IsInterface || t.IsPointer || typeof(Delegate).IsAssignableFrom(t)) return false;
+            if (t.Assembly == typeof(object).Assembly || t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t)) return false;
             return t.IsDefined(typeof(SerializableAttribute), false);
         }
 
-        static object Create(Type type)
+        internal static object Create(Type type)
         {
             if (type.IsValueType) return Activator.CreateInstance(type);
             return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
@@ -106,9 +103,7 @@ namespace UnityEngine
             else if (t == typeof(bool)) w.WriteBooleanValue((bool)v);
             else if (t == typeof(float)) WriteReal(w, (float)v, ((float)v).ToString("R", CultureInfo.InvariantCulture));
             else if (t == typeof(double)) WriteReal(w, (double)v, ((double)v).ToString("R", CultureInfo.InvariantCulture));
-            else if (t == typeof(ulong)) w.WriteNumberValue((ulong)v);
-            else if (t.IsEnum) w.WriteNumberValue(Convert.ToInt64(v, CultureInfo.InvariantCulture));
-            else if (t.IsPrimitive) w.WriteNumberValue(Convert.ToInt64(v, CultureInfo.InvariantCulture));
+            else if (t.IsEnum || t.IsPrimitive) w.WriteNumberValue(Convert.ToInt64(v, CultureInfo.InvariantCulture));
             else if (typeof(Object).IsAssignableFrom(t))
             {
                 // Object references are not restored by this stand-in; Unity writes the instance id.
@@ -133,14 +128,9 @@ namespace UnityEngine
         // ---- reading ----
         static void Read(string json, object target)
         {
-            JsonDocument doc;
-            try { doc = JsonDocument.Parse(json); }
-            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
-            using (doc)
-            {
-                if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
-                Populate(doc.RootElement, target, target.GetType());
-            }
+            using var doc = JsonDocument.Parse(json);
+            if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
+            Populate(doc.RootElement, target, target.GetType());
         }
 
         static void Populate(JsonElement e, object target, Type type)
@@ -172,7 +162,6 @@ namespace UnityEngine
                     try
                     {
                         number = e.TryGetInt64(out long l) ? Convert.ChangeType(l, n, CultureInfo.InvariantCulture)
-                            : n == typeof(ulong) && e.TryGetUInt64(out ulong u) ? u
                             : Convert.ChangeType(Math.Truncate(e.GetDouble()), n, CultureInfo.InvariantCulture);
                     }
                     catch (OverflowException) { return false; }

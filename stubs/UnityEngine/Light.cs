@@ -1,7 +1,7 @@
 // Stand-in for Unity's Light: lighting values only.
 namespace UnityEngine
 {
-    public enum LightType { Spot = 0, Directional = 1, Point = 2 }
+    public enum LightType { Point = 2 }
 
     public sealed class Light : Behaviour
     {

@@ -4,9 +4,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-    public enum FindObjectsInactive { Exclude = 0, Include = 1 }
-    public enum FindObjectsSortMode { None = 0, InstanceID = 1 }
+    public enum HideFlags { DontSave = 52 }
+    public enum FindObjectsInactive { Include = 1 }
+    public enum FindObjectsSortMode { None = 0 }
 
     public partial class Object
     {
@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public virtual string name { get => objectName; set => objectName = value; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => id;
 
         static bool Alive(Object o) => (object)o != null && !o.destroyed;
         public static implicit operator bool(Object o) => Alive(o);
@@ -52,7 +51,6 @@ namespace UnityEngine
         // like a prefab or an asset file: it gets no messages and Find* never returns it.
         public static void MarkAsAsset(Object o)
         {
-            if (o is Component c) o = c.gameObject;
             o.isAsset = true;
             if (!(o is GameObject go)) return;
             foreach (var t in go.transform.GetComponentsInChildren<Transform>(true))

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-#pragma warning disable SYSLIB0050 // NotSerialized and Serializable are what Unity's serializer reads too
+#pragma warning disable SYSLIB0050 // NotSerialized is what Unity's serializer reads too
 namespace UnityEngine
 {
     public partial class Object
@@ -31,7 +31,7 @@ namespace UnityEngine
         static Transform CloneNode(Transform src, Dictionary<object, object> map, List<(Component, Component)> pairs)
         {
             var from = src.gameObject;
-            var go = new GameObject(from.name) { layer = from.layer, tag = from.tag };
+            var go = new GameObject(from.name) { layer = from.layer };
             go.activeSelfRaw = from.activeSelf;
             var t = go.transform;
             t.localPosition = src.localPosition; t.localRotation = src.localRotation; t.localScale = src.localScale;
@@ -43,7 +43,7 @@ namespace UnityEngine
                 if (c is Behaviour b) ((Behaviour)d).enabledRaw = b.enabledRaw;
                 map[c] = d; pairs.Add((c, d));
             }
-            for (int i = 0; i < src.childCount; i++) CloneNode(src.GetChild(i), map, pairs).SetParentRaw(t, false);
+            foreach (var child in src.children) CloneNode(child, map, pairs).SetParentRaw(t, false);
             return t;
         }
 
@@ -56,19 +56,10 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(InstanceFields))
                 {
                     if ((f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
-                    if (!engineType && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || !Serialized(f.FieldType))) continue;
+                    if (!engineType && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || !JsonUtility.Serializable(f.FieldType, true))) continue;
                     f.SetValue(dst, Copy(f.GetValue(src), map, engineType));
                 }
             }
-        }
-
-        static bool Serialized(Type t)
-        {
-            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
-            if (t.IsArray) return t.GetArrayRank() == 1 && Serialized(t.GetElementType());
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serialized(t.GetGenericArguments()[0]);
-            if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || t.IsGenericType || t.Assembly == typeof(object).Assembly) return false;
-            return t.IsValueType || (t.Attributes & TypeAttributes.Serializable) != 0;
         }
 
         static object Copy(object value, Dictionary<object, object> map, bool engineType)
@@ -97,8 +88,7 @@ namespace UnityEngine
                 copy = Activator.CreateInstance(type, value);
             else
             {
-                copy = !engineType && type.GetConstructor(InstanceFields & ~BindingFlags.DeclaredOnly, Type.EmptyTypes) != null
-                    ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
+                copy = engineType ? RuntimeHelpers.GetUninitializedObject(type) : JsonUtility.Create(type);
                 map[value] = copy;
                 CopyFields(value, copy, type, map);
             }

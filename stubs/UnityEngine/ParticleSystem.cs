@@ -1,4 +1,4 @@
-// Stand-in for Unity's ParticleSystem: play state and a count of emitted particles; nothing is simulated.
+// Stand-in for Unity's ParticleSystem: play state only; nothing is emitted or simulated.
 namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
@@ -9,21 +9,14 @@ namespace UnityEngine
     {
         bool playing = true;
         public bool isPlaying => playing;
-        public int particleCount { get; private set; }
 
-        public void Play(bool withChildren = true) { foreach (var p in Affected(withChildren)) p.playing = true; }
-        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
-        {
-            foreach (var p in Affected(withChildren))
-            {
-                p.playing = false;
-                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) p.particleCount = 0;
-            }
-        }
-        public void Clear(bool withChildren = true) { foreach (var p in Affected(withChildren)) p.particleCount = 0; }
-        public void Emit(int count) => particleCount += count;
+        // Both act on the children too (every caller passes withChildren = true).
+        public void Play() => SetPlaying(true);
+        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) => SetPlaying(false);
+        public void Emit(int count) { }
+        public void Clear() { }
 
-        ParticleSystem[] Affected(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
+        void SetPlaying(bool on) { foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) p.playing = on; }
     }
 
     public sealed class ParticleSystemRenderer : Renderer

@@ -4,94 +4,75 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    public enum QueryTriggerInteraction { Ignore = 1, Collide = 2 }
 
     public struct RaycastHit
     {
-        internal Collider m_Collider;
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
-        public Collider collider => m_Collider;
-        public Transform transform => m_Collider ? m_Collider.transform : null;
-        public Rigidbody rigidbody => m_Collider ? m_Collider.attachedRigidbody : null;
+        public Collider collider { get; internal set; }
+        public Vector3 normal { get; internal set; }
+        public float distance { get; internal set; }
     }
 
-    // Layer masks are accepted but every object counts as the Default layer; Physics.Step runs each frame from GUIDriver.RunFrame.
+    // Layer masks are accepted but ignored (every object counts as the Default layer); Physics.Step runs each frame from GUIDriver.RunFrame.
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 1 << 2, DefaultRaycastLayers = ~IgnoreRaycastLayer, AllLayers = ~0;
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
+        public static Vector3 gravity { get; } = new Vector3(0, -9.81f, 0);
         static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
 
-        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
-        {
-            if (ignore) { ignored.Add((collider1, collider2)); ignored.Add((collider2, collider1)); }
-            else { ignored.Remove((collider1, collider2)); ignored.Remove((collider2, collider1)); }
-        }
+        public static void IgnoreCollision(Collider collider1, Collider collider2) { ignored.Add((collider1, collider2)); ignored.Add((collider2, collider1)); }
         public static void SyncTransforms() { }
 
-        internal static List<Collider> Colliders(int layerMask, QueryTriggerInteraction q)
+        static List<Collider> Colliders(bool triggers)
         {
             var list = new List<Collider>();
-            if ((layerMask & 1) == 0) return list;
-            bool triggers = q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal;
             foreach (var c in Object.FindObjectsByType<Collider>(FindObjectsSortMode.None))
                 if (c && c.enabled && (triggers || !c.isTrigger)) list.Add(c);
             return list;
         }
 
-        static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask, QueryTriggerInteraction q)
+        static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, QueryTriggerInteraction q)
         {
             var hits = new List<RaycastHit>();
             direction = direction.normalized;
             if (direction.sqrMagnitude < .5f) return hits;
-            foreach (var c in Colliders(layerMask, q))
+            foreach (var c in Colliders(q == QueryTriggerInteraction.Collide))
                 if (c.Cast(origin, direction, radius, out float t, out var n) && t <= maxDistance)
-                    hits.Add(new RaycastHit { m_Collider = c, distance = t, normal = n, point = origin + direction * t - n * radius });
+                    hits.Add(new RaycastHit { collider = c, distance = t, normal = n });
             return hits;
         }
-        static bool Nearest(List<RaycastHit> hits, out RaycastHit hit)
+
+        // Hits come unsorted, as in Unity.
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+            => Cast(origin, direction, 0, maxDistance, queryTriggerInteraction).ToArray();
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+            => RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            hit = default;
-            foreach (var h in hits) if (!hit.collider || h.distance < hit.distance) hit = h;
-            return hits.Count > 0;
-        }
-        static int Fill(List<RaycastHit> hits, RaycastHit[] results)
-        {
+            var hits = Cast(origin, direction, 0, maxDistance, queryTriggerInteraction);
             int n = System.Math.Min(hits.Count, results.Length);
             for (int i = 0; i < n; i++) results[i] = hits[i];
             return n;
         }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Nearest(Cast(origin, direction, 0, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-
-        // Hits come unsorted, as in Unity.
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Cast(origin, direction, 0, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Fill(Cast(origin, direction, 0, maxDistance, layerMask, queryTriggerInteraction), results);
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
             => RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
 
-        // Colliders the sphere overlaps at its start are not reported, as in Unity.
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Nearest(Cast(origin, direction, radius, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
+        // The nearest hit; colliders the sphere overlaps at its start are not reported, as in Unity.
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+        {
+            var hits = Cast(origin, direction, radius, maxDistance, queryTriggerInteraction);
+            hitInfo = default;
+            foreach (var h in hits) if (!hitInfo.collider || h.distance < hitInfo.distance) hitInfo = h;
+            return hits.Count > 0;
+        }
 
         // The query box is tested against each collider's world bounds (orientation is applied to the query box's bounds).
-        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            var q = orientation.x == 0 && orientation.y == 0 && orientation.z == 0 && orientation.w == 0 ? Quaternion.identity : orientation;
             var box = new Bounds(center, Vector3.zero);
             for (int i = 0; i < 8; i++)
-                box.Encapsulate(center + q * new Vector3((i & 1) == 0 ? -halfExtents.x : halfExtents.x, (i & 2) == 0 ? -halfExtents.y : halfExtents.y, (i & 4) == 0 ? -halfExtents.z : halfExtents.z));
+                box.Encapsulate(center + orientation * new Vector3((i & 1) == 0 ? -halfExtents.x : halfExtents.x, (i & 2) == 0 ? -halfExtents.y : halfExtents.y, (i & 4) == 0 ? -halfExtents.z : halfExtents.z));
             int n = 0;
-            foreach (var c in Colliders(layerMask, queryTriggerInteraction))
+            foreach (var c in Colliders(queryTriggerInteraction == QueryTriggerInteraction.Collide))
                 if (n < results.Length && PhysicsMath.Overlap(box, c.bounds, 0)) results[n++] = c;
             return n;
         }
@@ -115,25 +96,12 @@ namespace UnityEngine
             return true;
         }
 
-        public static Vector3 ClosestPoint(Vector3 point, Collider collider, Vector3 position, Quaternion rotation)
-        {
-            var t = collider.transform;
-            var local = Quaternion.Inverse(rotation) * (point - position);
-            var p = collider.ClosestPoint(t.position + t.rotation * local);
-            return position + rotation * (Quaternion.Inverse(t.rotation) * (p - t.position));
-        }
-
         // Solid colliders that block `self` (a collider set in one hierarchy): enabled, not triggers, outside `root`, not ignored.
         internal static List<Bounds> Blockers(Transform root, Collider[] self)
         {
             var list = new List<Bounds>();
-            foreach (var c in Colliders(AllLayers, QueryTriggerInteraction.Ignore))
-            {
-                if (c.transform.IsChildOf(root)) continue;
-                bool skip = false;
-                foreach (var s in self) if (ignored.Contains((s, c))) { skip = true; break; }
-                if (!skip) list.Add(c.bounds);
-            }
+            foreach (var c in Colliders(false))
+                if (!c.transform.IsChildOf(root) && !System.Array.Exists(self, s => ignored.Contains((s, c)))) list.Add(c.bounds);
             return list;
         }
 
@@ -146,8 +114,7 @@ namespace UnityEngine
             {
                 if (!body || body.isKinematic || body.Asleep()) continue;
                 var self = System.Array.FindAll(body.GetComponentsInChildren<Collider>(), c => c.enabled && !c.isTrigger);
-                var v = body.linearVelocity;
-                if (body.useGravity) v += gravity * dt;
+                var v = body.linearVelocity + gravity * dt;
                 var move = v * dt;
                 if (self.Length > 0)
                 {
@@ -194,18 +161,6 @@ namespace UnityEngine
             var ab = b - a; float len = ab.sqrMagnitude;
             if (len < 1e-12f) return a;
             return a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / len);
-        }
-
-        internal static bool LocalCapsule(Transform t, Vector3 center, float radius, float height, int direction, out Vector3 a, out Vector3 b, out float r)
-        {
-            var s = t.lossyScale; int d = Mathf.Clamp(direction, 0, 2);
-            float s0 = System.Math.Abs(s[(d + 1) % 3]), s1 = System.Math.Abs(s[(d + 2) % 3]);
-            r = radius * System.Math.Max(s0, s1);
-            float half = System.Math.Max(0, height * .5f * System.Math.Abs(s[d]) - r);
-            var c = t.TransformPoint(center);
-            var axis = (t.rotation * Axis(d)) * half;
-            a = c + axis; b = c - axis;
-            return true;
         }
 
         // Slab test in box space (half extents h around the origin); d need not be unit length.
@@ -261,11 +216,8 @@ namespace UnityEngine
             if (t >= 0 && t < best) best = t;
         }
 
-        internal static bool Overlap(Bounds a, Bounds b, float eps)
-        {
-            for (int i = 0; i < 3; i++) if (!(a.min[i] < b.max[i] - eps && b.min[i] < a.max[i] - eps)) return false;
-            return true;
-        }
+        static bool Overlap(Bounds a, Bounds b, int axis, float eps) => a.min[axis] < b.max[axis] - eps && b.min[axis] < a.max[axis] - eps;
+        internal static bool Overlap(Bounds a, Bounds b, float eps) => Overlap(a, b, 0, eps) && Overlap(a, b, 1, eps) && Overlap(a, b, 2, eps);
 
         // How far `box` can move by `delta` along `axis` before touching a blocker it does not already overlap.
         internal static float Sweep(Bounds box, int axis, float delta, List<Bounds> blockers)
@@ -274,9 +226,7 @@ namespace UnityEngine
             int o1 = (axis + 1) % 3, o2 = (axis + 2) % 3;
             foreach (var b in blockers)
             {
-                if (Overlap(box, b, Eps)) continue;
-                if (!(box.min[o1] < b.max[o1] - Eps && b.min[o1] < box.max[o1] - Eps)) continue;
-                if (!(box.min[o2] < b.max[o2] - Eps && b.min[o2] < box.max[o2] - Eps)) continue;
+                if (Overlap(box, b, Eps) || !Overlap(box, b, o1, Eps) || !Overlap(box, b, o2, Eps)) continue;
                 if (delta > 0) { float gap = b.min[axis] - box.max[axis]; if (gap > -Eps && gap < delta) delta = System.Math.Max(0, gap); }
                 else { float gap = b.max[axis] - box.min[axis]; if (gap < Eps && gap > delta) delta = System.Math.Min(0, gap); }
             }

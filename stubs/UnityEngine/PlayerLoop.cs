@@ -21,7 +21,6 @@ namespace UnityEngine
         static readonly List<Component> loop = new List<Component>();
         static readonly List<Component> pendingLoad = new List<Component>();
         static readonly Dictionary<(Type, bool), Array> found = new Dictionary<(Type, bool), Array>();
-        static long serial;
         static bool initialized, dirty;
 
         // One frame: input → scene reload → Start → Update → coroutines → LateUpdate → OnGUI → destroys.
@@ -57,10 +56,10 @@ namespace UnityEngine
             for (int i = 0; i < frames && Running; i++) Step();
         }
 
-        // For tests: every object is gone at once (no messages) and the statics start over.
+        // For tests: the running scene ends as when the application closes (OnDisable and OnDestroy are sent),
+        // assets are dropped and the statics start over.
         public static void Reset()
         {
-            // The running scene ends as when the application closes: OnDisable and OnDestroy are sent.
             DestroyScene();
             foreach (var go in sceneObjects)
             {
@@ -97,7 +96,6 @@ namespace UnityEngine
 
         internal static void AddGameObject(GameObject go)
         {
-            go.serial = ++serial;
             sceneObjects.Add(go);
             Changed();
         }
@@ -105,7 +103,6 @@ namespace UnityEngine
         // Behaviours with loop messages are kept sorted by [DefaultExecutionOrder], then creation order.
         internal static void AddComponent(Component c)
         {
-            c.serial = ++serial;
             var m = Messages.Of(c.GetType());
             if (m.loop)
             {
@@ -250,22 +247,17 @@ namespace UnityEngine
                     try { var r = Assembly.Load(name); if (UsesEngine(r)) assemblies.Add(r); } catch (Exception) { }
                 }
             }
-            var methods = new List<(int, MethodInfo)>();
+            var methods = new List<MethodInfo>();
             foreach (var asm in assemblies)
             {
                 Type[] types;
                 try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (var t in types)
                     foreach (var m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is RuntimeInitializeOnLoadMethodAttribute a)
-                            methods.Add((Array.IndexOf(InitOrder, a.loadType), m));
+                        if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))) methods.Add(m);
             }
-            foreach (var (_, m) in methods.OrderBy(x => x.Item1)) m.Invoke(null, null);
+            foreach (var m in methods) m.Invoke(null, null);
         }
-
-        static readonly RuntimeInitializeLoadType[] InitOrder = { RuntimeInitializeLoadType.SubsystemRegistration,
-            RuntimeInitializeLoadType.AfterAssembliesLoaded, RuntimeInitializeLoadType.BeforeSplashScreen,
-            RuntimeInitializeLoadType.BeforeSceneLoad, RuntimeInitializeLoadType.AfterSceneLoad };
 
         static bool UsesEngine(Assembly a) => !a.IsDynamic && a.GetReferencedAssemblies().Any(n => n.Name == "UnityEngine");
 

@@ -27,12 +27,11 @@ namespace UnityEngine
             }
         }
 
-        public static int GetInt(string key, int defaultValue = 0) => Data.ints.TryGetValue(key, out int v) ? v : defaultValue;
+        public static int GetInt(string key, int defaultValue) => Data.ints.TryGetValue(key, out int v) ? v : defaultValue;
         public static void SetInt(string key, int value) { Data.strings.Remove(key); Data.ints[key] = value; }
         public static string GetString(string key, string defaultValue = "") => Data.strings.TryGetValue(key, out var v) ? v : defaultValue;
         public static void SetString(string key, string value) { Data.ints.Remove(key); Data.strings[key] = value; }
         public static bool HasKey(string key) => Data.ints.ContainsKey(key) || Data.strings.ContainsKey(key);
-        public static void DeleteKey(string key) { Data.ints.Remove(key); Data.strings.Remove(key); }
         public static void Save() => System.IO.File.WriteAllText(File, JsonSerializer.Serialize(Data));
 
         // Forgets the in-memory copy; the next read loads the file of the current persistentDataPath.

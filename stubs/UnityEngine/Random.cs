@@ -49,24 +49,5 @@ namespace UnityEngine
                 return (int)(minInclusive + (long)(Next() % (ulong)((long)maxExclusive - minInclusive)));
             return (int)(minInclusive - (long)(Next() % (ulong)((long)minInclusive - maxExclusive)));
         }
-        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
-
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Cbrt(value);
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f), phi = Range(0f, 2f * Mathf.PI), r = (float)Math.Sqrt(1 - z * z);
-                return new Vector3(r * Mathf.Cos(phi), r * Mathf.Sin(phi), z);
-            }
-        }
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float phi = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value);
-                return new Vector2(r * Mathf.Cos(phi), r * Mathf.Sin(phi));
-            }
-        }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Unity's Renderer: enabled flag, materials, a per-renderer property block and bounds. Nothing is drawn.
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+    public enum ShadowCastingMode { Off = 0, On = 1 }
 }
 
 namespace UnityEngine
@@ -32,7 +32,6 @@ namespace UnityEngine
                 }
                 return (Material[])mats.Clone();
             }
-            set => sharedMaterials = value;
         }
 
         // Bounds in the renderer's own space: the mesh's, or a TextMesh's text box.

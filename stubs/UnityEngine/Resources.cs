@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         public TextAsset(string text) { this.text = text; }
         public string text { get; }
-        public override string ToString() => text;
     }
 
     public static class Resources
@@ -34,7 +33,7 @@ namespace UnityEngine
             if (found == null) return null;
             Object result = null;
             if (typeof(T).IsAssignableFrom(typeof(TextAsset))) result = new TextAsset(System.IO.File.ReadAllText(found));
-            else if (typeof(ScriptableObject).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract)
+            else if (typeof(ScriptableObject).IsAssignableFrom(typeof(T)))
             {
                 var so = ScriptableObject.CreateInstance(typeof(T));
                 JsonUtility.FromJsonOverwrite(System.IO.File.ReadAllText(found), so);

@@ -2,7 +2,7 @@
 // Physics.Step lets a non-kinematic body fall and come to rest on the first collider below it.
 namespace UnityEngine
 {
-    public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
+    public enum CollisionDetectionMode { ContinuousDynamic = 2 }
 
     public class Rigidbody : Component
     {
@@ -11,7 +11,6 @@ namespace UnityEngine
         public Vector3 position { get => transform.position; set { transform.position = value; sleeping = false; } }
         public Quaternion rotation { get => transform.rotation; set { transform.rotation = value; sleeping = false; } }
         public bool isKinematic { get => kinematic; set { kinematic = value; sleeping = false; } }
-        public bool useGravity { get; set; } = true;
         public Vector3 linearVelocity { get => velocity; set { velocity = value; if (value != Vector3.zero) sleeping = false; } }
         public Vector3 angularVelocity { get; set; }
         public float maxAngularVelocity { get; set; } = 7;

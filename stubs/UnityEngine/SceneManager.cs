@@ -8,7 +8,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public int buildIndex => 0;
-        public string name => "Forge";
         public string path => "Assets/Scenes/Forge.unity";
     }
 

@@ -1,13 +1,12 @@
 // Stand-in for Unity's Screen, Resolution and FullScreenMode: a 1920x1080 display unless SetResolution changes it.
 namespace UnityEngine
 {
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1 }
 
     public struct Resolution
     {
         public int width { get; set; }
         public int height { get; set; }
-        public override string ToString() => width + " x " + height;
     }
 
     public static class Screen

@@ -10,7 +10,6 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            so.name = "";
             MarkAsAsset(so);
             return so;
         }

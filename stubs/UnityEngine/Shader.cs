@@ -1,5 +1,5 @@
 // Stand-in for Unity's Shader: Find always returns a shader (one per name); PropertyToID gives stable ids.
-// The URP Lit and Standard shaders declare their usual properties, which Material.HasProperty reports.
+// The URP Lit shader declares the properties the game asks Material.HasProperty about.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,7 +8,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
-        static readonly string[] litProperties = { "_BaseColor", "_BaseMap", "_Color", "_MainTex", "_EmissionColor", "_EmissionMap", "_Metallic", "_Smoothness", "_Glossiness", "_BumpMap", "_Cutoff" };
+        static readonly string[] litProperties = { "_BaseColor", "_BaseMap", "_EmissionColor", "_Metallic", "_Smoothness" };
         internal readonly HashSet<int> declared = new HashSet<int>();
 
         public static int PropertyToID(string name)
@@ -21,7 +21,7 @@ namespace UnityEngine
         {
             if (found.TryGetValue(name, out var s) && s) return s;
             s = new Shader { name = name };
-            if (name == "Universal Render Pipeline/Lit" || name == "Standard") foreach (var p in litProperties) s.declared.Add(PropertyToID(p));
+            if (name == "Universal Render Pipeline/Lit") foreach (var p in litProperties) s.declared.Add(PropertyToID(p));
             return found[name] = s;
         }
     }

@@ -10,7 +10,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => (float)unscaled;
         public static float timeSinceLevelLoad => (float)(scaled - levelStart);
 
         internal static void Advance(double dt)

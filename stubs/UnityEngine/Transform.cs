@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World = 0, Self = 1 }
+    public enum Space { World = 0 }
 
     public class Transform : Component
     {
@@ -26,8 +26,8 @@ namespace UnityEngine
         }
 
         public Vector3 lossyScale => parentRaw == null ? localScale : Vector3.Scale(parentRaw.lossyScale, localScale);
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
+        public Vector3 localEulerAngles => localRotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
@@ -44,15 +44,6 @@ namespace UnityEngine
             return Divide(Quaternion.Inverse(localRotation) * (local - localPosition), localScale);
         }
 
-        public Vector3 TransformVector(Vector3 v)
-        {
-            var w = localRotation * Vector3.Scale(localScale, v);
-            return parentRaw == null ? w : parentRaw.TransformVector(w);
-        }
-
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
         public Matrix4x4 localToWorldMatrix
         {
             get
@@ -67,11 +58,9 @@ namespace UnityEngine
         static Vector3 Divide(Vector3 v, Vector3 s) =>
             new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
 
-        public Transform parent { get => parentRaw; set => SetParent(value, true); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
+        public Transform parent => parentRaw;
 
-        public void SetParent(Transform p, bool worldPositionStays = true)
+        public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == parentRaw) return;
             bool was = go.activeInHierarchy;
@@ -120,14 +109,10 @@ namespace UnityEngine
             return false;
         }
 
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = localRotation * q;
-            else rotation = q * rotation;
-        }
+        // Only world-space rotation is used.
+        public void Rotate(Vector3 eulers, Space relativeTo) => rotation = Quaternion.Euler(eulers) * rotation;
 
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self) =>
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) =>
             Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
     }
 }

@@ -3,19 +3,17 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class ButtonControl
     {
-        internal bool down, pressed, released;
+        internal bool down, pressed;
         public bool isPressed => down;
         public bool wasPressedThisFrame => pressed;
-        public bool wasReleasedThisFrame => released;
-        public float ReadValue() => down ? 1 : 0;
 
         // Latches the state for a new frame: held now, or pressed for this frame only.
         internal void Latch(bool holding, bool tapped)
         {
             bool now = holding || tapped;
-            pressed = tapped || now && !down; released = down && !now; down = now;
+            pressed = tapped || now && !down; down = now;
         }
-        internal void EndFrame() { pressed = released = false; }
+        internal void EndFrame() => pressed = false;
     }
 
     public sealed class KeyControl : ButtonControl

@@ -33,7 +33,7 @@ namespace UnityEngine.InputSystem
         {
             var keyboard = Keyboard.current; var mouse = Mouse.current;
             foreach (var control in keyboard.keys) control.Latch(held.Contains(control.keyCode), tapped.Contains(control.keyCode));
-            for (int b = 0; b < 3; b++) mouse.Button(b).Latch(false, buttonTaps.Contains(b));
+            for (int b = 0; b < 2; b++) mouse.Button(b).Latch(false, buttonTaps.Contains(b));
             mouse.delta.value = look;
             frame.Clear(); frame.AddRange(queued);
             if (frame.Count > 0) { var p = frame[frame.Count - 1].point; mouse.position.value = new Vector2(p.x, Screen.height - p.y); }
@@ -44,7 +44,7 @@ namespace UnityEngine.InputSystem
         {
             foreach (var control in Keyboard.current.keys) control.EndFrame();
             var mouse = Mouse.current;
-            for (int b = 0; b < 3; b++) mouse.Button(b).EndFrame();
+            for (int b = 0; b < 2; b++) mouse.Button(b).EndFrame();
             mouse.delta.value = Vector2.zero;
             frame.Clear();
         }

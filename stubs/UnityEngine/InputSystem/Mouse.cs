@@ -9,10 +9,8 @@ namespace UnityEngine.InputSystem
         public static Mouse current => instance ??= new Mouse();
         public ButtonControl leftButton { get; } = new ButtonControl();
         public ButtonControl rightButton { get; } = new ButtonControl();
-        public ButtonControl middleButton { get; } = new ButtonControl();
         public Vector2Control delta { get; } = new Vector2Control();
-        public Vector2Control scroll { get; } = new Vector2Control();
         public Vector2Control position { get; } = new Vector2Control { value = new Vector2(Screen.width / 2f, Screen.height / 2f) };
-        internal ButtonControl Button(int index) => index == 0 ? leftButton : index == 1 ? rightButton : middleButton;
+        internal ButtonControl Button(int index) => index == 0 ? leftButton : rightButton;
     }
 }

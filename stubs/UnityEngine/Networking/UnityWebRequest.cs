@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityWebRequest and its handlers: real HTTP through HttpClient on a worker task.
-// The game sees the result only through isDone, polled by its coroutine on the main thread. FORGE_HOST_MAP
+// The game sees the result only through the operation's isDone, polled by its coroutine on the main thread. FORGE_HOST_MAP
 // ("host=127.0.0.1:port", comma separated) sends a request for that host to a local receiver over plain http.
 using System;
 using System.Collections.Generic;
@@ -12,8 +12,6 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
-
         static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseProxy = false, AllowAutoRedirect = true })
             { Timeout = Timeout.InfiniteTimeSpan };
 
@@ -22,11 +20,8 @@ namespace UnityEngine.Networking
         CancellationTokenSource cancel;
         UnityWebRequestAsyncOperation operation;
         HttpResponseHeaders responseHeaders;
-        HttpContentHeaders contentHeaders;
-        bool aborted, done;
+        bool done;
         long code;
-        string errorText;
-        Result outcome = Result.InProgress;
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
@@ -37,34 +32,19 @@ namespace UnityEngine.Networking
         public int timeout { get; set; } // seconds; 0 = none
         public void SetRequestHeader(string name, string value) => headers[name] = value;
 
-        public bool isDone { get { lock (gate) return done; } }
         public long responseCode { get { lock (gate) return code; } }
-        public string error { get { lock (gate) return errorText; } }
-        public Result result { get { lock (gate) return outcome; } }
 
         public string GetResponseHeader(string name)
         {
-            lock (gate)
-            {
-                if (responseHeaders != null && responseHeaders.TryGetValues(name, out var v)) return string.Join(", ", v);
-                if (contentHeaders != null && contentHeaders.TryGetValues(name, out v)) return string.Join(", ", v);
-                return null;
-            }
+            lock (gate) return responseHeaders != null && responseHeaders.TryGetValues(name, out var v) ? string.Join(", ", v) : null;
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent.");
-            operation = new UnityWebRequestAsyncOperation(this);
+            operation = new UnityWebRequestAsyncOperation();
             cancel = new CancellationTokenSource();
             if (timeout > 0) cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
-            HttpRequestMessage message;
-            try { message = BuildMessage(); }
-            catch (Exception e) when (e is UriFormatException || e is ArgumentException || e is FormatException)
-            {
-                Finish(0, Result.ConnectionError, "Malformed URL", null, null, null);
-                return operation;
-            }
+            var message = BuildMessage();
             var token = cancel.Token;
             Task.Run(() => Run(message, token));
             return operation;
@@ -72,13 +52,13 @@ namespace UnityEngine.Networking
 
         HttpRequestMessage BuildMessage()
         {
-            var message = new HttpRequestMessage(new HttpMethod(method ?? "GET"), MapHost(new Uri(url)));
+            var message = new HttpRequestMessage(new HttpMethod(method), MapHost(new Uri(url)));
             byte[] body = uploadHandler?.data;
             if (body != null)
             {
                 message.Content = new ByteArrayContent(body);
                 message.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(
-                    headers.TryGetValue("Content-Type", out string type) ? type : uploadHandler.contentType ?? "application/octet-stream");
+                    headers.TryGetValue("Content-Type", out string type) ? type : "application/octet-stream");
             }
             foreach (var h in headers)
                 if (!h.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
@@ -87,7 +67,7 @@ namespace UnityEngine.Networking
         }
 
         // FORGE_HOST_MAP=telemetry.example=127.0.0.1:5077[,other.host=127.0.0.1:6000]: the mapped host is reached over http.
-        internal static Uri MapHost(Uri uri)
+        static Uri MapHost(Uri uri)
         {
             string map = Environment.GetEnvironmentVariable("FORGE_HOST_MAP");
             if (string.IsNullOrEmpty(map)) return uri;
@@ -101,74 +81,45 @@ namespace UnityEngine.Networking
             return uri;
         }
 
+        // A network error, a timeout or an abort ends with response code 0.
         async Task Run(HttpRequestMessage message, CancellationToken token)
         {
             try
             {
                 using var response = await client.SendAsync(message, token).ConfigureAwait(false);
-                byte[] bytes = await response.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false);
-                long status = (long)response.StatusCode;
-                Finish(status, status >= 400 ? Result.ProtocolError : Result.Success,
-                    status >= 400 ? $"HTTP/1.1 {status} {response.ReasonPhrase}" : null, response.Headers, response.Content.Headers, bytes);
+                Finish((long)response.StatusCode, response.Headers);
             }
-            catch (OperationCanceledException)
-            {
-                Finish(0, Result.ConnectionError, aborted ? "Request aborted" : "Request timeout", null, null, null);
-            }
-            catch (HttpRequestException e)
-            {
-                Finish(0, Result.ConnectionError, e.InnerException is System.Net.Sockets.SocketException s &&
-                    s.SocketErrorCode == System.Net.Sockets.SocketError.HostNotFound ? "Cannot resolve destination host" : "Cannot connect to destination host",
-                    null, null, null);
-            }
-            catch (Exception e)
-            {
-                Finish(0, Result.ConnectionError, e.Message, null, null, null);
-            }
+            catch (Exception) { Finish(0, null); }
             finally { message.Dispose(); }
         }
 
-        void Finish(long status, Result r, string err, HttpResponseHeaders h, HttpContentHeaders ch, byte[] body)
+        void Finish(long status, HttpResponseHeaders h)
         {
             lock (gate)
             {
                 if (done) return;
-                code = status; outcome = r; errorText = err; responseHeaders = h; contentHeaders = ch;
-                downloadHandler?.Receive(body ?? Array.Empty<byte>());
+                code = status; responseHeaders = h;
                 done = true;
             }
-            operation.MarkDone();
+            // Only a flag is set here (possibly on the worker thread); the coroutine that yielded the operation sees it on its next poll.
+            operation.isDone = true;
         }
 
         public void Abort()
         {
-            if (operation == null || isDone) return;
-            aborted = true;
-            try { cancel.Cancel(); } catch (ObjectDisposedException) { }
-            Finish(0, Result.ConnectionError, "Request aborted", null, null, null);
+            if (operation == null) return;
+            cancel.Cancel();
+            Finish(0, null);
         }
 
-        public void Dispose()
-        {
-            Abort();
-            uploadHandler?.Dispose();
-            downloadHandler?.Dispose();
-        }
+        public void Dispose() => Abort();
     }
 
-    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
-        public UnityWebRequest webRequest { get; }
-        // Only a flag is set here (possibly on the worker thread); the coroutine that yielded this sees it on its next poll.
-        internal void MarkDone() => isDone = true;
-    }
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UploadHandler : IDisposable
+    public class UploadHandler
     {
         public byte[] data { get; protected set; }
-        public string contentType { get; set; }
-        public void Dispose() { }
     }
 
     public sealed class UploadHandlerRaw : UploadHandler
@@ -176,15 +127,7 @@ namespace UnityEngine.Networking
         public UploadHandlerRaw(byte[] data) { this.data = data; }
     }
 
-    public class DownloadHandler : IDisposable
-    {
-        byte[] bytes;
-        public byte[] data => bytes;
-        public string text => bytes == null ? null : System.Text.Encoding.UTF8.GetString(bytes);
-        public bool isDone => bytes != null;
-        internal void Receive(byte[] body) => bytes = body;
-        public void Dispose() { }
-    }
+    public class DownloadHandler { }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
 }
