@@ -16,7 +16,7 @@ public static class ForgeAchievements
         new ForgeAchievementDefinition { id = "grade10", descriptionEn = "Forge a sword to +10.", descriptionKo = "검을 +10까지 강화하세요." },
         new ForgeAchievementDefinition { id = "worldtree", descriptionEn = "Own a world tree sword.", descriptionKo = "세계수 검을 손에 넣으세요." },
         new ForgeAchievementDefinition { id = "day7", descriptionEn = "Reach day 7 of a contract.", descriptionKo = "계약 7일차에 도달하세요." },
-        new ForgeAchievementDefinition { id = "fever5", descriptionEn = "Enter Frenzy 5 times in one run.", descriptionKo = "한 번의 계약에서 광란을 5번 일으키세요." },
+        new ForgeAchievementDefinition { id = "fever5", descriptionEn = "Enter Frenzy 5 times in one run.", descriptionKo = "한 번의 계약에서 신들림을 5번 일으키세요." },
         new ForgeAchievementDefinition { id = "clear", descriptionEn = "Clear a contract.", descriptionKo = "계약을 완수하세요." },
     };
     static HashSet<string> earned;

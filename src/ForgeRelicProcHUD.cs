@@ -31,12 +31,12 @@ public sealed class ForgeRelicProcHUD : MonoBehaviour
     void OnGUI()
     {
         if (lines.Count == 0 || Event.current.type != EventType.Repaint || room == null) return;
-        if (style == null) style = new GUIStyle(GUI.skin.label) { font = room.interfaceFont, fontSize = 20, alignment = TextAnchor.MiddleRight, wordWrap = false };
+        if (style == null || style.font != room.interfaceFont) style = new GUIStyle(GUI.skin.label) { font = room.interfaceFont, fontSize = 20, alignment = TextAnchor.MiddleRight, wordWrap = false };
         for (int i = 0; i < lines.Count; i++)
         {
             float age = Time.unscaledTime - times[i];
             GUI.color = new Color(1f, .85f, .45f, Mathf.Clamp01((Life - age) / .5f));
-            GUI.Label(new Rect(Screen.width - 560, Screen.height * .3f + i * 30, 520, 28), lines[i], style);
+            GUI.Label(new Rect(Screen.width - 560, Screen.height * .35f + i * 30, 520, 28), lines[i], style);
         }
         GUI.color = Color.white;
     }
