@@ -22,19 +22,19 @@ public class Job19PrivacyTelemetryTests
         JobKit.Do("key p", "wait 2", "aim Shop slot 1", "key e");
         var room = JobKit.Room; var telemetry = room.GetComponent<ForgeBalanceTelemetry>();
 
-        // The round's "start" is refused; frames take real time here (2 ms each) while the first connection opens.
+        // Frames take real time while waiting on the receiver, so its replies arrive within the simulated seconds.
         Assert.True(JobKit.WaitFor(() => { Thread.Sleep(2); return telemetry.LastResponse == 429; }, 60));
         float refused = Time.unscaledTime;
         Assert.Contains("\"kind\":\"start\"", File.ReadAllText(queue));
         receiver.Status = 204;
-        Assert.True(JobKit.WaitFor(() => receiver.Bodies.Count == 1, 120));
+        Assert.True(JobKit.WaitFor(() => { Thread.Sleep(1); return receiver.Bodies.Count == 1; }, 120));
         Assert.True(Time.unscaledTime - refused >= 60);                             // RetryDelay(1 failure) ≥ 60 s
         Assert.True(JobKit.WaitFor(() => File.ReadAllText(queue) == "{\"entries\":[]}", 10));
 
         JobKit.Do("walk Bell", "key e");
-        Assert.True(JobKit.WaitFor(() => receiver.Bodies.Any(b => b.Contains("\"kind\":\"settle\"")), 60));
+        Assert.True(JobKit.WaitFor(() => { Thread.Sleep(1); return receiver.Bodies.Any(b => b.Contains("\"kind\":\"settle\"")); }, 60));
         receiver.Status = 500;                                                      // day 2's "start" stays queued
-        Assert.True(JobKit.WaitFor(() => receiver.Refused == 2 && telemetry.PendingCount == 1 && !room.Busy && !room.IssuingSwords, 60));
+        Assert.True(JobKit.WaitFor(() => { Thread.Sleep(1); return receiver.Refused == 2 && telemetry.PendingCount == 1 && !room.Busy && !room.IssuingSwords; }, 60));
         JobKit.Do("key escape");
         MenuKit.Click("Settings"); MenuKit.Click("Anonymous statistics"); MenuKit.Click("No");
         Assert.Equal(2, ForgeUserSettings.Data.anonymousLogs);
