@@ -11,14 +11,13 @@ public sealed class ForgeEnhancementBalance : ScriptableObject
 
     static readonly ForgeCampaign Plain = new ForgeCampaign();
     static readonly string[] LabelKeys = { "outcome.break", "outcome.damage", "outcome.hold", "outcome.success", "outcome.great" };
-    static readonly string[] LabelsKo = { "파괴", "손상", "유지", "성공", "대성공" };
 
     // The fixed table: the economy's base deck at this grade's break rate, with no relics, fever or consumables.
     public ForgeChances GetChances(int grade, ForgeProbabilityModifiers modifiers) =>
         ForgeEconomy.Chances(Math.Clamp(grade, 0, maxGrade), Plain);
 
     public static string Label(ForgeOutcome outcome) =>
-        ForgeLocalization.T(LabelKeys[(int)outcome], LabelsKo[(int)outcome]);
+        ForgeLocalization.T(LabelKeys[(int)outcome]);
 
     // Whole gold with grouped thousands, e.g. 1,234,567; callers append " G".
     public static string Money(double amount) => amount.ToString("#,0", CultureInfo.InvariantCulture);

@@ -274,7 +274,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
         else if (settingsTab == 2)
         {
             // Mode and resolution choices stay local until Apply starts a timed preview.
-            Text(new Rect(338,258,310,44), T("screenMode")); if (Button(new Rect(742,258,412,44), T(displayMode == 0 ? "borderless" : "windowed"))) displayMode = 1 - displayMode;
+            Text(new Rect(338,258,310,44), T("screenMode")); if (Button(new Rect(742,258,412,44), T(displayMode == 0 ? "borderless" : "fullscreen"))) displayMode = 1 - displayMode;
             // Count is added before the modulo so that stepping back from 0 wraps around. For
             // example, with 6 sizes, (0 + 5) % 6 = 5.
             Text(new Rect(338,349,310,44), T("resolution")); if (Button(new Rect(742,349,54,44),"‹")) resolutionIndex = (resolutionIndex + resolutions.Count - 1) % resolutions.Count;

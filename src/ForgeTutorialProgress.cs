@@ -13,7 +13,10 @@ public static class ForgeTutorialProgress
         PlayerPrefs.Save();
     }
 
-    // A restarted run replays the opening from its start because its save is gone; a viewing already
-    // recorded belongs to the player, not to the run, so the skip stays available.
-    public static void Restart() { }
+    // A restarted run watches the opening through again before it may be skipped.
+    public static void Restart()
+    {
+        PlayerPrefs.SetInt(Key, 0);
+        PlayerPrefs.Save();
+    }
 }

@@ -57,8 +57,8 @@ public sealed class ForgeWalletHUD : MonoBehaviour
             gainStyle=new GUIStyle(creditStyle);
             gainStyle.normal.textColor=new Color(.62f,.92f,.55f);
         }
-        // During the opening the wallet sits below its Skip badge.
-        var box=new Rect(Screen.width-384*s,(room.TutorialActive?140:22)*s,360*s,92*s);
+        // While the opening shows its Skip badge, the wallet sits below it.
+        var box=new Rect(Screen.width-384*s,(room.TutorialActive&&room.OpeningTutorial.CanSkip?140:22)*s,360*s,92*s);
         Color color=GUI.color;GUI.color=new Color(.04f,.03f,.02f,.78f);GUI.DrawTexture(box,Texture2D.whiteTexture);GUI.color=color;
         GUI.Label(new Rect(box.x,box.y+6*s,box.width-18*s,40*s),ForgeEnhancementBalance.Money(shown)+" G",walletStyle);
         GUI.Label(new Rect(box.x,box.y+48*s,box.width-18*s,36*s),string.Format(CultureInfo.InvariantCulture,ForgeLocalization.T("wallet.credits","Sword credits: {0}"),room.Campaign.swordCredits),creditStyle);

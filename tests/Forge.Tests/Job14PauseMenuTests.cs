@@ -47,5 +47,6 @@ public class Job14PauseMenuTests
         Press("Restart", "Confirm");
         Assert.True(JobKit.WaitFor(() => JobKit.Room && JobKit.Room.StartScreenActive, 1));
         Assert.False(ForgeSaveStore.Read<ForgeSavedRun>("run").active);
+        Assert.False(ForgeTutorialProgress.CanSkip);                       // the opening is watched through again
     }
 }

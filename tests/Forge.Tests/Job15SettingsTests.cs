@@ -33,6 +33,7 @@ public class Job15SettingsTests
         Assert.Contains("] 50%", JobKit.Do("screen"));
         MenuKit.Click("Back"); MenuKit.Click("Input"); MenuKit.Click("Off");
         MenuKit.Click("Back"); MenuKit.Click("Display");
+        MenuKit.Click("Borderless"); MenuKit.Click("Fullscreen");    // mode 1, exclusive fullscreen, and back
         MenuKit.Click("›", 3); MenuKit.Click("›", 4);                 // after the mod's three: resolution 1920 → 1280, frame rate 60 → 90
         MenuKit.Click("Apply");
         Assert.Equal(1280, Screen.width);
