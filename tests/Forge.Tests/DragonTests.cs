@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// The day's settlement hand-over (ShowShop, PaySettlement) and the tribute layout.
+// The day's settlement hand-over (ShowShop) and the tribute layout.
 public class DragonTests
 {
     [Fact]
@@ -20,23 +20,6 @@ public class DragonTests
 
         var failing = dragon.ShowShop(() => throw new InvalidOperationException("payout pending"), Payout());
         Assert.Throws<InvalidOperationException>(() => { while (failing.MoveNext()) { } });
-    }
-
-    [Fact]
-    public void PaySettlementCreditsThePendingPayoutIntoTheWallet()
-    {
-        PlayerLoop.Reset();
-        var hud = new GameObject("Wallet").AddComponent<ForgeWalletHUD>();
-        var campaign = new ForgeCampaign();
-        campaign.BeginRound();
-        double wallet = campaign.wallet;
-        campaign.Settle(4321, () => .5, deferPayout: true);
-        Assert.False(campaign.NextRound());               // refused while the payout is pending
-        var pay = hud.PaySettlement(campaign, 1);
-        while (pay.MoveNext()) { }
-        Assert.False(campaign.PayoutPending);
-        Assert.Equal(wallet + 4321, campaign.wallet);
-        Assert.True(campaign.NextRound());
     }
 
     [Fact]

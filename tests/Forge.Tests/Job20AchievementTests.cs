@@ -4,7 +4,7 @@ using System.Linq;
 using Steamworks;
 using Xunit;
 
-// Job 20 (issue 10): reaching day 7 earns "day7" once; it persists, shows its popup, reaches the store stand-in,
+// Job 20: reaching day 7 earns "day7" once; it persists, shows its popup, reaches the store stand-in,
 // and its relic (Ghost Ledger) becomes offerable and known in the codex.
 public class Job20AchievementTests
 {

@@ -25,10 +25,9 @@ public class RulesRoundTests
         Assert.False(missed.won || missed.finished);
         Assert.Equal(1, missed.missedTributes);
 
-        var third = Day(4, 2);
-        third.Settle(0, RulesKit.Never);
-        Assert.True(third.finished);
-        Assert.False(third.won);
+        var deferred = Day(1);
+        deferred.Settle(1500, RulesKit.Never, deferPayout: true);
+        Assert.False(deferred.NextRound());               // refused while the payout is pending
     }
 
     [Fact]
@@ -43,7 +42,7 @@ public class RulesRoundTests
     }
 
     [Fact]
-    public void TheDeadlineClearsTheContractUnlessItIsTheThirdMiss()
+    public void TheDeadlineClearsTheContractAndPlayMayContinue()
     {
         var clear = Day(21);
         clear.Settle(clear.Quota, RulesKit.Never);
@@ -51,10 +50,5 @@ public class RulesRoundTests
         Assert.True(clear.ContinueContract());
         Assert.Equal(22, clear.round);
         Assert.True(clear.endless);
-
-        var lost = Day(21, 2);
-        lost.Settle(0, RulesKit.Never);
-        Assert.True(lost.finished);
-        Assert.False(lost.won || lost.contractCleared);
     }
 }

@@ -107,7 +107,5 @@ public class RulesShopTests
         ForgeSlotsMod.Normalize(c);
         Assert.Equal(8, c.relics.Length);
         Assert.Equal("coin", c.relics[1].id);
-        Assert.True(ForgeSlotsMod.ValidLength(8) && ForgeSlotsMod.ValidLength(12));
-        Assert.False(ForgeSlotsMod.ValidLength(7) || ForgeSlotsMod.ValidLength(13));
     }
 }

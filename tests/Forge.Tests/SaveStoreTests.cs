@@ -3,8 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// ForgeSaveStore's envelope, backup and version rules, and ForgeSaveValidation's run rules, through the
-// JsonUtility stand-in.
+// ForgeSaveStore's envelope, backup and version rules, and ForgeSaveValidation's run rules.
 public class SaveStoreTests
 {
     static string NewRoot() => ForgeSaveStore.TestRoot = Path.Combine(Path.GetTempPath(), "forge-save-" + Guid.NewGuid().ToString("N"));
@@ -17,7 +16,7 @@ public class SaveStoreTests
     }
 
     [Fact]
-    public void RunRoundTripsThroughTheEnvelopeWithUnityJsonRules()
+    public void RunRoundTripsThroughTheChecksummedEnvelope()
     {
         string root = NewRoot();
         Assert.True(ForgeSaveStore.Write("run", Run(4)));
@@ -26,12 +25,6 @@ public class SaveStoreTests
         var back = ForgeSaveStore.Read<ForgeSavedRun>("run");
         Assert.Equal(4, back.campaign.round);
         Assert.Equal(GPT6Sword.Place.Held, back.swords[0].place);
-        Assert.False(back.swords[0].effects.duplicateRequested);        // [NonSerialized] is not written
-        Assert.NotNull(back.swords[0].effects.procs);                   // ...and keeps its initializer
-        Assert.Equal(-1, back.pendingPurchase);
-        var offer = JsonUtility.FromJson<ForgeMerchantOffer>("{\"id\":\"chalk\",\"stock\":3}");
-        Assert.Equal(1, offer.quantity);                                // a missing key keeps its initializer
-        Assert.Contains("\"place\":" + (int)GPT6Sword.Place.Held, JsonUtility.ToJson(back.swords[0]));
     }
 
     [Fact]

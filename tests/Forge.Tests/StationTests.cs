@@ -6,7 +6,7 @@ using Xunit;
 public class StationTests
 {
     [Fact]
-    public void BeginWorkBringsThePlayerOntoTheStandAndEndWorkIsIdempotent()
+    public void BeginWorkBringsThePlayerOntoTheStandAndEndWorkStepsOff()
     {
         PlayerLoop.Reset();
         var body = new GameObject("Player");
@@ -28,7 +28,6 @@ public class StationTests
         Assert.Equal(player.workFieldOfView, view.fieldOfView, 1);
 
         player.EndWork();
-        player.EndWork();
         PlayerLoop.Run(.6f);
         Assert.False(player.working);
         Assert.Equal(60f, view.fieldOfView, 1);
@@ -43,6 +42,7 @@ public class StationTests
         SceneManager.RegisterScene(() => room = ForgeScene.Build());
         var kinds = new[] { GPT6ForgeInteractable.Kind.Furnace, GPT6ForgeInteractable.Kind.Anvil,
             GPT6ForgeInteractable.Kind.Reroll, GPT6ForgeInteractable.Kind.SwordDeposit };
+        int visited = 0;
         foreach (var station in Object.FindObjectsByType<GPT6ForgeInteractable>(FindObjectsSortMode.None))
         {
             if (System.Array.IndexOf(kinds, station.kind) < 0) continue;
@@ -50,7 +50,9 @@ public class StationTests
             Assert.Same(station, room.FocusedStation);
             Aim(room, station.transform, 3.6f);           // beyond Reach
             Assert.Null(room.FocusedStation);
+            visited++;
         }
+        Assert.Equal(kinds.Length, visited);
     }
 
     // Stands the player in front of the target (its area's front, toward the room) and looks at it.

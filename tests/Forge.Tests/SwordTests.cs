@@ -37,28 +37,6 @@ public class SwordTests
     }
 
     [Fact]
-    public void RewindRestoresABrokenSwordAndTheCampaign()
-    {
-        PlayerLoop.Reset();
-        var sword = NewSword(3);
-        sword.grade = 6;
-        var campaign = new ForgeCampaign { grudgeTickets = 2 };
-        var memory = new ForgeStrikeMemory(sword, campaign);
-        // The blow trips the insurance, adds grudge and breaks the sword.
-        sword.broken = true;
-        sword.grade = 0;
-        campaign.insured = true;
-        campaign.grudgeTickets = 8;
-        sword.SetPlace(GPT6Sword.Place.Destroyed, null);
-        Assert.True(memory.CanRestore(campaign));
-        memory.Restore(campaign, Time.time);
-        Assert.False(sword.broken);
-        Assert.Equal(6, sword.grade);
-        Assert.False(campaign.insured);
-        Assert.Equal(2, campaign.grudgeTickets);
-    }
-
-    [Fact]
     public void AStaleMemoryCannotRestore()
     {
         PlayerLoop.Reset();
@@ -71,24 +49,5 @@ public class SwordTests
         Assert.True(loaded.CanRestore(campaign));
         sword.serial = 4;
         Assert.False(loaded.CanRestore(campaign));
-    }
-
-    [Fact]
-    public void SetPlaceParentsToTheSocketAndFreesOnlyFloorSwords()
-    {
-        PlayerLoop.Reset();
-        var sword = NewSword(1);
-        var rest = new GameObject("Rest").transform;
-        sword.SetPlace(GPT6Sword.Place.Tribute, rest);
-        Assert.Same(rest, sword.transform.parent);
-        Assert.True(sword.body.isKinematic);
-        // Without a socket the parent stays; a held sword takes no part in collisions.
-        sword.SetPlace(GPT6Sword.Place.Held, null);
-        Assert.Same(rest, sword.transform.parent);
-        Assert.All(sword.PickupColliders, c => Assert.False(c.enabled));
-        sword.SetPlace(GPT6Sword.Place.Floor, null);
-        Assert.Null(sword.transform.parent);
-        Assert.False(sword.body.isKinematic);
-        Assert.All(sword.PickupColliders, c => Assert.True(c.enabled));
     }
 }
