@@ -244,7 +244,7 @@ public sealed class ForgeCampaign {
         if(StarterRelicPending){starterRelicState=2;shopping=false;foreach(var o2 in offers)if(o2!=null)o2.sold=true;}
         if(selectedElement==ForgeElement.None)selectedElement=ForgeReworkRules.Element(offer.id);
         // If the selected element's relic is gone, switches to the first owned element, or None.
-        if(selectedElement!=ForgeElement.None&&Rank(ForgeReworkRules.ElementId(selectedElement))==0)selectedElement=relics.Where(r=>r!=null).Select(r=>ForgeReworkRules.Element(r.id)).FirstOrDefault(e=>e!=ForgeElement.None);
+        if(selectedElement!=ForgeElement.None&&!relics.Any(r=>r!=null&&r.id==ForgeReworkRules.ElementId(selectedElement)))selectedElement=relics.Where(r=>r!=null).Select(r=>ForgeReworkRules.Element(r.id)).FirstOrDefault(e=>e!=ForgeElement.None);
         RefreshStockPrices();
         RefreshInterest();return null;
     }

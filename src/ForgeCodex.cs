@@ -175,9 +175,10 @@ public static class ForgeCodex
 
     public static void Reload()
     {
-        // Deferred writes are flushed before the cache is dropped. The next access then reloads
-        // from disk.
+        // Deferred writes are flushed and unsaved changes written before the cache is dropped. The
+        // next access then reloads from disk.
         ForgeSaveStore.FlushDeferred();
+        Flush();
         discoveries = null;
         dirty = false;
         revision++;

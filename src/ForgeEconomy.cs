@@ -170,7 +170,7 @@ public static class ForgeEconomy
     /// </summary>
     public static void FillTicketDeck(GPT6Sword s, ForgeCampaign r, bool fever, double[] tickets)
     {
-        if (s == null) { FillDeck(r, tickets); return; }
+        if (s == null) { FillSwordDeck(0, r, null, fever, tickets); ApplyDeckOverride(null, fever, tickets); return; }
         fever = fever || s.effects.charge >= 10;
         FillSwordDeck(s.grade, r, s.effects, fever, tickets);
         ApplyDeckOverride(s.effects, fever, tickets);

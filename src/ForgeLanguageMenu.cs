@@ -119,8 +119,8 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
         // Ordered by width, then height, e.g. 1600×900 comes before 1920×1080 and 1920×1200.
         resolutions.Sort((a, b) => a.x != b.x ? a.x.CompareTo(b.x) : a.y.CompareTo(b.y));
         resolutionIndex = resolutions.IndexOf(current);
-        // Mode 1 means exclusive fullscreen. Any other screen mode counts as 0.
-        displayMode = Screen.fullScreenMode == FullScreenMode.ExclusiveFullScreen ? 1 : 0;
+        // Mode 1 means exclusive fullscreen and 2 a window. Any other screen mode counts as 0.
+        displayMode = Screen.fullScreenMode == FullScreenMode.ExclusiveFullScreen ? 1 : Screen.fullScreenMode == FullScreenMode.Windowed ? 2 : 0;
     }
     public void PreviewDisplay(int width, int height, int mode)
     {
@@ -129,7 +129,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
         if (previousDisplay == null) previousDisplay = JsonUtility.FromJson<ForgeSettingsData>(JsonUtility.ToJson(ForgeUserSettings.Data));
         // The revert target is refreshed from the live screen on every call, so it records the
         // size in effect just before this preview.
-        previousDisplay.width = Screen.width; previousDisplay.height = Screen.height; previousDisplay.mode = Screen.fullScreenMode == FullScreenMode.ExclusiveFullScreen ? 1 : 0;
+        previousDisplay.width = Screen.width; previousDisplay.height = Screen.height; previousDisplay.mode = Screen.fullScreenMode == FullScreenMode.ExclusiveFullScreen ? 1 : Screen.fullScreenMode == FullScreenMode.Windowed ? 2 : 0;
         var data = ForgeUserSettings.Data; data.width = width; data.height = height; data.mode = mode; data.displayChosen = true;
         // The player has 12 unscaled seconds to confirm. After that, Update reverts the change,
         // which still works with the time scale at 0.
@@ -274,7 +274,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
         else if (settingsTab == 2)
         {
             // Mode and resolution choices stay local until Apply starts a timed preview.
-            Text(new Rect(338,258,310,44), T("screenMode")); if (Button(new Rect(742,258,412,44), T(displayMode == 0 ? "borderless" : "fullscreen"))) displayMode = 1 - displayMode;
+            Text(new Rect(338,258,310,44), T("screenMode")); if (Button(new Rect(742,258,412,44), T(displayMode == 0 ? "borderless" : displayMode == 1 ? "fullscreen" : "windowed"))) displayMode = displayMode == 0 ? 1 : 0;
             // Count is added before the modulo so that stepping back from 0 wraps around. For
             // example, with 6 sizes, (0 + 5) % 6 = 5.
             Text(new Rect(338,349,310,44), T("resolution")); if (Button(new Rect(742,349,54,44),"‹")) resolutionIndex = (resolutionIndex + resolutions.Count - 1) % resolutions.Count;

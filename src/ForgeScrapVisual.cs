@@ -116,8 +116,8 @@ public sealed class ForgeScrapVisual : MonoBehaviour
                 // face.
                 Vector3 back = Vector3.forward * depth;
                 Tri(middle + back, faceFrom + back, faceTo + back, surface);
-                Tri(faceFrom + back, rimFrom, rimTo, surface);
-                Tri(faceFrom + back, rimTo, faceTo + back, surface);
+                Tri(faceFrom + back, rimFrom, rimTo, side);
+                Tri(faceFrom + back, rimTo, faceTo + back, side);
             }
         }
 

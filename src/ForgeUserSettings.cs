@@ -27,11 +27,11 @@ public static class ForgeUserSettings
         Application.targetFrameRate = ForgeFramePacing.Normalize(d.frameRate);
     }
 
-    // Mode 1 is exclusive fullscreen, as the menu stores it; 0 is a borderless fullscreen window.
+    // Mode 1 is exclusive fullscreen, as the menu stores it; 2 is a window; 0 is a borderless fullscreen window.
     public static void ApplyDisplay()
     {
         var d = Data;
-        Screen.SetResolution(d.width, d.height, d.mode == 1 ? FullScreenMode.ExclusiveFullScreen : FullScreenMode.FullScreenWindow);
+        Screen.SetResolution(d.width, d.height, d.mode == 1 ? FullScreenMode.ExclusiveFullScreen : d.mode == 2 ? FullScreenMode.Windowed : FullScreenMode.FullScreenWindow);
     }
 
     // Resets the audio and input settings; the display and privacy choices stay.

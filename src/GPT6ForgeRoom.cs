@@ -1093,8 +1093,9 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             if(saved.place==GPT6Sword.Place.Anvil){OnAnvil=sword;socket=anvilSocket;}
             if(saved.rack>=0&&saved.rack<rackSlots.Length){rackSlots[saved.rack].sword=sword;socket=rackSlots[saved.rack].socket;}
             if(saved.tribute>=0){
-                // Tribute rests are requested in saved order and moved to the saved pose rather
-                // than re-fitted.
+                // Tribute rests are requested in index order up to the saved one, so extra rests are
+                // created in order, and moved to the saved pose rather than re-fitted.
+                for(int rest=0;rest<saved.tribute;rest++)TributeRest(rest);
                 socket=TributeRest(saved.tribute);
                 socket.SetPositionAndRotation(saved.position,saved.rotation);offered.Add(sword);
             }

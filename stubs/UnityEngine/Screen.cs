@@ -1,7 +1,7 @@
 // Stand-in for Unity's Screen, Resolution and FullScreenMode: a 1920x1080 display unless SetResolution changes it.
 namespace UnityEngine
 {
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1 }
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, Windowed = 3 }
 
     public struct Resolution
     {

@@ -54,4 +54,18 @@ public class Job15SettingsTests
         Assert.Equal(1f, AudioListener.volume);
         Assert.Equal(1280, Screen.width);                            // the display choice stays
     }
+
+    [Fact]
+    public void AGameInAWindowStaysInItThroughAPreviewAndItsRevert()
+    {
+        JobKit.Start();
+        Screen.fullScreenMode = FullScreenMode.Windowed;             // the player runs the game in a window
+        JobKit.Do("wait 3", "key escape");
+        MenuKit.Click("Settings"); MenuKit.Click("Display");
+        Assert.Contains("] Windowed", JobKit.Do("screen"));
+        MenuKit.Click("›", 3); MenuKit.Click("Apply");
+        Assert.Equal((1280, FullScreenMode.Windowed), (Screen.width, Screen.fullScreenMode));
+        JobKit.Do("wait 12.5");
+        Assert.Equal((1920, FullScreenMode.Windowed), (Screen.width, Screen.fullScreenMode));
+    }
 }

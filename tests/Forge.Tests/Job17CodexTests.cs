@@ -40,5 +40,10 @@ public class Job17CodexTests
         for (int i = 0; i < 3; i++) MenuKit.Click("‹");
         JobKit.Do("click 645 773");                                  // Royal Nail, unlocked by a cleared contract
         Assert.Contains("Unlock condition / Clear a contract.", JobKit.Do("screen"));
+
+        JobKit.Room.Campaign.relics[1] = new ForgeRelic { id = "ember", rank = 1 };
+        ForgeCodex.ObserveRelics(JobKit.Room.Campaign);              // recorded, not yet written
+        ForgeCodex.Reload();
+        Assert.True(ForgeCodex.FoundRelic("ember"));
     }
 }

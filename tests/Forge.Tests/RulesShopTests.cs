@@ -35,6 +35,16 @@ public class RulesShopTests
     }
 
     [Fact]
+    public void BuyingARelicKeepsTheSelectedElementWhoseRelicIsOwned()
+    {
+        var c = Shop("ember", "tide");
+        c.selectedElement = ForgeElement.Water; c.swordCredits = 1;
+        c.offers = new[] { new ForgeOffer { id = "nail" }, null, null };
+        Assert.Null(c.Purchase(0));
+        Assert.Equal(ForgeElement.Water, c.selectedElement);
+    }
+
+    [Fact]
     public void RerollIsFreeOnceWithVoucherThenCostsEscalatingGold()
     {
         var c = Shop("voucher");
