@@ -119,9 +119,10 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
         // Ordered by width, then height, e.g. 1600×900 comes before 1920×1080 and 1920×1200.
         resolutions.Sort((a, b) => a.x != b.x ? a.x.CompareTo(b.x) : a.y.CompareTo(b.y));
         resolutionIndex = resolutions.IndexOf(current);
-        // Mode 1 means exclusive fullscreen and 2 a window. Any other screen mode counts as 0.
-        displayMode = Screen.fullScreenMode == FullScreenMode.ExclusiveFullScreen ? 1 : Screen.fullScreenMode == FullScreenMode.Windowed ? 2 : 0;
+        displayMode = ScreenMode;
     }
+    // Mode 1 means exclusive fullscreen and 2 a window. Any other screen mode counts as 0.
+    static int ScreenMode => Screen.fullScreenMode == FullScreenMode.ExclusiveFullScreen ? 1 : Screen.fullScreenMode == FullScreenMode.Windowed ? 2 : 0;
     public void PreviewDisplay(int width, int height, int mode)
     {
         // The snapshot is a deep copy made through a JSON round trip, and it is created only once
@@ -129,7 +130,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
         if (previousDisplay == null) previousDisplay = JsonUtility.FromJson<ForgeSettingsData>(JsonUtility.ToJson(ForgeUserSettings.Data));
         // The revert target is refreshed from the live screen on every call, so it records the
         // size in effect just before this preview.
-        previousDisplay.width = Screen.width; previousDisplay.height = Screen.height; previousDisplay.mode = Screen.fullScreenMode == FullScreenMode.ExclusiveFullScreen ? 1 : Screen.fullScreenMode == FullScreenMode.Windowed ? 2 : 0;
+        previousDisplay.width = Screen.width; previousDisplay.height = Screen.height; previousDisplay.mode = ScreenMode;
         var data = ForgeUserSettings.Data; data.width = width; data.height = height; data.mode = mode; data.displayChosen = true;
         // The player has 12 unscaled seconds to confirm. After that, Update reverts the change,
         // which still works with the time scale at 0.
