@@ -40,10 +40,7 @@ public class Job02OpeningTutorialTests
     [Fact]
     public void TheStarterChoiceGoesOnWhenAShopSlotIsEmpty()
     {
-        JobKit.Start(1);
-        ForgeTutorialProgress.Complete();                     // a returning player skips to the choice
-        JobKit.Do("wait 3", "click 700 750");
-        for (int i = 0; i < 30 && !JobKit.Room.TutorialActive; i++) JobKit.Do("click", "wait 0.5");
+        Job17CodexTests.ReturningPlayerAtTheOpening();        // skips to the choice below
         JobKit.Room.shopSlots[2] = null;
         JobKit.Do("wait 1", "key p");
         Assert.True(JobKit.WaitFor(() => JobKit.Room.StarterChoiceActive));

@@ -6,13 +6,20 @@ using Xunit;
 // Job 17: a returning player skips the opening, takes the free relic, then reads the codex.
 public class Job17CodexTests
 {
-    [Fact]
-    public void TheCodexShowsTheDiscoveredSwordAndTheOwnedRelicWithTheirDetails()
+    // A returning player struck in from the start screen: the opening runs and may be skipped.
+    internal static string ReturningPlayerAtTheOpening()
     {
         string data = JobKit.Start(1);
         ForgeTutorialProgress.Complete();                            // the opening was watched once before
         JobKit.Do("wait 3", "click 700 750");                        // privacy page: No
         for (int i = 0; i < 30 && !JobKit.Room.TutorialActive; i++) JobKit.Do("click", "wait 0.5");
+        return data;
+    }
+
+    [Fact]
+    public void TheCodexShowsTheDiscoveredSwordAndTheOwnedRelicWithTheirDetails()
+    {
+        string data = ReturningPlayerAtTheOpening();
         JobKit.Do("wait 1", "key p");
         Assert.True(JobKit.WaitFor(() => JobKit.Room.StarterChoiceActive));
         JobKit.Do("aim Shop slot 1", "key e");
