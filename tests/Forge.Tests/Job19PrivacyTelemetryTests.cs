@@ -38,6 +38,6 @@ public class Job19PrivacyTelemetryTests
         JobKit.Do("key escape");
         MenuKit.Click("Settings"); MenuKit.Click("Anonymous statistics"); MenuKit.Click("No");
         Assert.Equal(2, ForgeUserSettings.Data.anonymousLogs);
-        Assert.True(JobKit.WaitFor(() => telemetry.PendingCount == 0 && File.ReadAllText(queue) == "{\"entries\":[]}", 1));
+        Assert.True(JobKit.WaitFor(() => { Thread.Sleep(1); return telemetry.PendingCount == 0 && File.ReadAllText(queue) == "{\"entries\":[]}"; }, 1));
     }
 }
