@@ -10,7 +10,7 @@ using UnityEngine.SceneManagement;
 // commands into input and prints what the screen shows. The tests drive the game through the same commands.
 public static class ForgeHost
 {
-    public static GPT6ForgeRoom Room => UnityEngine.Object.FindFirstObjectByType<GPT6ForgeRoom>();
+    public static ForgeRoom Room => UnityEngine.Object.FindFirstObjectByType<ForgeRoom>();
 
     public static void Start(int? seed)
     {

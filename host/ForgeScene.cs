@@ -4,7 +4,7 @@ using UnityEngine;
 // placeholder art. Each area of the scene is built by its own partial method (host/Scene.<Area>.cs).
 public static partial class ForgeScene
 {
-    public static GPT6ForgeRoom Build()
+    public static ForgeRoom Build()
     {
         var c = new SceneContext();
         BuildShell(c);
@@ -28,7 +28,7 @@ public static partial class ForgeScene
     static void BuildShell(SceneContext c)
     {
         c.RoomObject = new GameObject("Forge room");
-        c.Room = c.RoomObject.AddComponent<GPT6ForgeRoom>();
+        c.Room = c.RoomObject.AddComponent<ForgeRoom>();
         SceneContext.Box("Foundation", null, new Vector3(0, -.1f, 0), new Vector3(14, .2f, 14));
         SceneContext.Box("North wall", null, new Vector3(0, 2, 7.1f), new Vector3(14, 4, .2f));
         SceneContext.Box("South wall", null, new Vector3(0, 2, -7.1f), new Vector3(14, 4, .2f));
@@ -54,7 +54,7 @@ public static partial class ForgeScene
 public sealed class SceneContext
 {
     public GameObject RoomObject;
-    public GPT6ForgeRoom Room;
+    public ForgeRoom Room;
     public Transform Spawn, Anvil, Furnace, Window, Dragon, Bell, Hatch, Vending, Shelf, Rack, Merchant, Boards;
 
     public static Transform Empty(string name, Transform parent, Vector3 localPosition, Quaternion? localRotation = null)

@@ -26,7 +26,7 @@ public static partial class ForgeScene
         room.anvilDisplay = display;
 
         var sound = SceneContext.Empty("Forge audio", c.Anvil, new Vector3(0, 1, 0));
-        room.sound = sound.gameObject.AddComponent<GPT6ForgeAudio>();
+        room.sound = sound.gameObject.AddComponent<ForgeAudio>();
 
         room.furnaceLight = SceneContext.Empty("Furnace light", c.Furnace, new Vector3(0, 1.1f, -.7f)).gameObject.AddComponent<Light>();
         room.furnaceLight.color = new Color(1f, .55f, .2f);

@@ -11,7 +11,7 @@ public static partial class ForgeScene
 
         // Tribute window: the counter the player offers at; rests lie on its top, the gate's bars stand behind.
         StationTarget("Tribute window", c.Window, new Vector3(0, .475f, 0), new Vector3(2.4f, .95f, 1.3f))
-            .AddComponent<GPT6ForgeInteractable>().kind = GPT6ForgeInteractable.Kind.Window;
+            .AddComponent<ForgeInteractable>().kind = ForgeInteractable.Kind.Window;
         room.tributeRestSlots = new Transform[6];
         for (int i = 0; i < 6; i++)
             room.tributeRestSlots[i] = SceneContext.Empty("Tribute rest " + (i + 1), c.Window, new Vector3(-.9f + .36f * i, .98f, -.1f));
@@ -29,7 +29,7 @@ public static partial class ForgeScene
         // Bell: the button itself dips when rung.
         StationModel("Bell post", c.Bell, new Vector3(0, .5f, 0), new Vector3(.12f, 1, .12f));
         var bell = StationTarget("Bell", c.Bell, new Vector3(0, 1.15f, 0), new Vector3(.32f, .32f, .32f));
-        bell.AddComponent<GPT6ForgeInteractable>().kind = GPT6ForgeInteractable.Kind.Bell;
+        bell.AddComponent<ForgeInteractable>().kind = ForgeInteractable.Kind.Bell;
         room.bellButton = bell.transform;
 
         // The dragon: its root is the tribute layout's frame (facing +z, away from the room); the body moves.

@@ -16,7 +16,7 @@ public static partial class ForgeScene
 
     // The sword lies along local x, pommel at -0.5 and tip at +0.7: a body with one box collider, the
     // plain blade `steel` and the sword's components.
-    public static GPT6Sword CreateSwordPrefab()
+    public static ForgeSword CreateSwordPrefab()
     {
         var root = new GameObject("Sword");
         // Built inactive so that no Awake runs on the prefab itself.
@@ -24,7 +24,7 @@ public static partial class ForgeScene
         var box = root.AddComponent<BoxCollider>();
         box.center = new Vector3(.1f, 0, 0);
         box.size = new Vector3(1.2f, .08f, .03f);
-        var sword = root.AddComponent<GPT6Sword>();
+        var sword = root.AddComponent<ForgeSword>();
         sword.body = root.AddComponent<Rigidbody>();
         sword.steel = Part("Blade", root.transform, new Vector3(.1f, 0, 0), new Vector3(1.2f, .07f, .012f), Paint(new Color(.62f, .64f, .66f)));
         root.AddComponent<ForgeSwordEvolution>();

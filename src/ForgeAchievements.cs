@@ -34,7 +34,7 @@ public static class ForgeAchievements
 
     public static bool Has(string unlockId) => Earned.Contains(unlockId);
 
-    public static void Observe(GPT6Sword sword, bool notify)
+    public static void Observe(ForgeSword sword, bool notify)
     {
         if (sword.grade >= 10) Earn("grade10", notify);
         if (sword.worldTree) Earn("worldtree", notify);

@@ -14,7 +14,7 @@ public sealed class ForgeAnvilDisplay : MonoBehaviour
     static readonly Color Lit = new Color(1f, .78f, .3f);
     readonly int[] perMille = new int[5];
     Color[] labelColors;
-    GPT6Sword shown;
+    ForgeSword shown;
     bool startScreen;
     float demoStart = -1;
     int streakState = -1, streakVersion = -1;
@@ -27,7 +27,7 @@ public sealed class ForgeAnvilDisplay : MonoBehaviour
         if (demoStart >= 0) WriteCharge(Mathf.Min(10, (int)((Time.unscaledTime - demoStart) / .3f)), false, 0);
     }
 
-    public void Present(GPT6Sword sword, ForgeChances chances, bool canStrike)
+    public void Present(ForgeSword sword, ForgeChances chances, bool canStrike)
     {
         shown = sword;
         if (sword == null)
@@ -38,11 +38,11 @@ public sealed class ForgeAnvilDisplay : MonoBehaviour
             return;
         }
         // The start screen rolls its own 50/50 deck, whatever the room's deck would be.
-        ShowChances(startScreen ? GPT6ForgeRoom.StartScreenChances : chances, canStrike);
+        ShowChances(startScreen ? ForgeRoom.StartScreenChances : chances, canStrike);
         valueText.text = startScreen ? "" : "+" + sword.grade + "   " + ForgeEnhancementBalance.Money(sword.value) + " G";
     }
 
-    public void ShowRuntimeState(GPT6Sword sword, bool inFever)
+    public void ShowRuntimeState(ForgeSword sword, bool inFever)
     {
         float left = inFever ? Mathf.Max(0, sword.effects.feverUntil - Time.time) : 0;
         WriteCharge(sword.effects.charge, inFever, left);
@@ -59,7 +59,7 @@ public sealed class ForgeAnvilDisplay : MonoBehaviour
         resultText.text = ForgeEnhancementBalance.Label(result.outcome) + (streak > 1 ? "  ×" + streak : "");
     }
 
-    public void EmitFragments(GPT6Sword sword, Vector3 point)
+    public void EmitFragments(ForgeSword sword, Vector3 point)
     {
         // One pool, made at the first break, serves every later one.
         if (!fragments)
@@ -85,7 +85,7 @@ public sealed class ForgeAnvilDisplay : MonoBehaviour
         startScreen = active;
         ResetForRound();
         valueText.text = "";
-        if (active) ShowChances(GPT6ForgeRoom.StartScreenChances, true);
+        if (active) ShowChances(ForgeRoom.StartScreenChances, true);
     }
 
     public void BeginTutorialChargeDemo() { demoStart = Time.unscaledTime; streakState = -1; }

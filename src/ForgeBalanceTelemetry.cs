@@ -29,7 +29,7 @@ public sealed class ForgeBalanceTelemetry : MonoBehaviour
     }
     [Serializable] sealed class Pending { public List<Entry> entries = new(); }
 
-    GPT6ForgeRoom room;
+    ForgeRoom room;
     ForgeCampaign campaign;
     Entry current;
     Pending pending = new();
@@ -50,7 +50,7 @@ public sealed class ForgeBalanceTelemetry : MonoBehaviour
     /// Restores the disk queue and drops entries that fail the schema, round range or GUID checks.
     /// It then trims the queue to the newest 64 entries.
     /// </summary>
-    public void Initialize(GPT6ForgeRoom owner)
+    public void Initialize(ForgeRoom owner)
     {
         room = owner;
         path = Path.Combine(ForgeSaveStore.Root, "anonymous_queue.json");

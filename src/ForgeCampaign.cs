@@ -69,7 +69,7 @@ public sealed class ForgeCampaign {
     /// Ward and rewind live in counters, not in the list. Stack counts never go below zero.
     /// </summary>
     public void AddUses(string id,int count){if(id=="ward"){wardCharges+=count;return;}if(id=="rewind"){rewindCharges+=count;return;}var u=consumables.Find(x=>x.id==id);if(u==null){u=new ForgeUseStack{id=id};consumables.Add(u);}u.count=Math.Max(0,u.count+count);}
-    public string UseConsumable(string id,GPT6Sword s,ForgeEnhancementBalance b,bool fever){
+    public string UseConsumable(string id,ForgeSword s,ForgeEnhancementBalance b,bool fever){
         // At the grade cap, every item except rewind is refused.
         if(!IsForgeUse(id)||finished||settled||Uses(id)<=0)return ForgeLocalization.T("use.unavailable");if(s==null||s.broken)return ForgeLocalization.T("use.need_sword");if(s.grade>=ForgeEconomy.GradeCap(b)&&id!="rewind")return ForgeLocalization.T("ui.0427b1616c");var e=s.effects;
         // Rewind is reported as controlled elsewhere and is not consumed here.
@@ -93,7 +93,7 @@ public sealed class ForgeCampaign {
     /// Hook doubles the credit once per round, for an untouched grade-0 sword, and only after a
     /// reroll.
     /// </summary>
-    public int DepositCredit(GPT6Sword sword){int n=1;if(Rank("hook")>0&&rerolls>0&&!hookUsed&&sword.grade==0&&sword.strikes==0){n=2;hookUsed=true;}swordCredits+=n;Record.swordCreditsEarned+=n;return n;}
+    public int DepositCredit(ForgeSword sword){int n=1;if(Rank("hook")>0&&rerolls>0&&!hookUsed&&sword.grade==0&&sword.strikes==0){n=2;hookUsed=true;}swordCredits+=n;Record.swordCreditsEarned+=n;return n;}
     public int ContractDeadline=>contractDeadlineRound>0?contractDeadlineRound:ForgeEconomy.Data.config.contractRound;
     public void MigrateContract(){
         if(balanceRevision>=2)return;

@@ -119,7 +119,7 @@ public static class ForgeCodex
         return e.picture;
     }
 
-    public static int Id(GPT6Sword s)
+    public static int Id(ForgeSword s)
     {
         // Every two grades share one entry. For example, funerary grade 7 gives 3000 + 3 = 3003.
         // The offset is clamped to 0..10.
@@ -129,7 +129,7 @@ public static class ForgeCodex
         return ForgeSwordEvolution.ResolveId(Mathf.Max(s.highestVisualGrade, s.grade), s.visualParent, s.visualBranch);
     }
 
-    public static void Discover(GPT6Sword sword, bool notify = true)
+    public static void Discover(ForgeSword sword, bool notify = true)
     {
         // Broken and debug-spawned swords never enter the codex.
         if (!sword || sword.broken || sword.debugSpawned) return;

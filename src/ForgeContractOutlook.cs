@@ -5,11 +5,11 @@ using UnityEngine;
 // how many days the contract has left and when the merchant comes next.
 public sealed class ForgeContractOutlook : MonoBehaviour
 {
-    GPT6ForgeRoom room;
+    ForgeRoom room;
     TextMesh line;
     int shownRound=-1,shownDeadline=-1,shownLanguage=-1;bool shownEndless;
 
-    public void Initialize(GPT6ForgeRoom owner)
+    public void Initialize(ForgeRoom owner)
     {
         room=owner;
         var tickets=FindFirstObjectByType<ForgeTicketPaper>();

@@ -8,7 +8,7 @@ public sealed class ForgeDragonTailDeath : MonoBehaviour
     public bool FreeMovement{get;private set;}
     Transform tail;
 
-    public IEnumerator Sweep(GPT6ForgeRoom room)
+    public IEnumerator Sweep(ForgeRoom room)
     {
         FreeMovement=false;
         if(!tail)Build();

@@ -9,7 +9,7 @@ using UnityEngine;
 // contract's result. Its body moves; its own transform is the frame the tribute layout and the cameras use.
 public sealed class ForgeDragonTribute : MonoBehaviour
 {
-    public GPT6ForgeRoom room;
+    public ForgeRoom room;
     public Transform body,eye,eyeSurface;
     public ForgeDragonEye LivingEye;
     public AudioClip growlClip;
@@ -37,7 +37,7 @@ public sealed class ForgeDragonTribute : MonoBehaviour
         yield return MoveBody(Home,1.6f);
     }
 
-    public IEnumerator Collect(List<GPT6Sword> offered)
+    public IEnumerator Collect(List<ForgeSword> offered)
     {
         yield return View(TributeShot,room.tributeMouth.position,57,.45f);
         var swords=offered.FindAll(s=>s);

@@ -3,7 +3,7 @@ using UnityEngine;
 [ExecuteAlways,DisallowMultipleComponent]
 public sealed class ForgeDragonWarningMarks:MonoBehaviour
 {
-    public GPT6ForgeRoom room;
+    public ForgeRoom room;
     public Renderer[] faces=new Renderer[3];
     static readonly int Cross=Shader.PropertyToID("_Cross");
     MaterialPropertyBlock properties;readonly float[] progress=new float[3];int shown=-1;bool moving;

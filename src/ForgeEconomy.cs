@@ -50,7 +50,7 @@ public static class ForgeEconomy
     /// at the end makes repeat calls no-ops. It doubles the stored brace up to 6 and seeds the
     /// previous outcome from the last non-break strike.
     /// </summary>
-    public static void MigrateSword(GPT6Sword sword)
+    public static void MigrateSword(ForgeSword sword)
     {
         var e = sword.effects;
         if (e.relicRevision >= 3) return;
@@ -122,7 +122,7 @@ public static class ForgeEconomy
     /// A sword with full charge (10) is dealt the fever deck even when the caller passes fever =
     /// false.
     /// </summary>
-    public static ForgeChances Chances(GPT6Sword s, ForgeCampaign r, bool fever = false) =>
+    public static ForgeChances Chances(ForgeSword s, ForgeCampaign r, bool fever = false) =>
         Chances(s == null ? 0 : s.grade, r, s == null ? 1 : SwordRisk(s.effects, r),
             fever || (s != null && s.effects.charge >= 10), s != null ? s.effects : null);
 
@@ -168,7 +168,7 @@ public static class ForgeEconomy
     /// This produces the same raw deck as Chances, but without the Danger and risk rescaling of
     /// slot 0.
     /// </summary>
-    public static void FillTicketDeck(GPT6Sword s, ForgeCampaign r, bool fever, double[] tickets)
+    public static void FillTicketDeck(ForgeSword s, ForgeCampaign r, bool fever, double[] tickets)
     {
         if (s == null) { FillSwordDeck(0, r, null, fever, tickets); ApplyDeckOverride(null, fever, tickets); return; }
         fever = fever || s.effects.charge >= 10;
@@ -220,12 +220,12 @@ public static class ForgeEconomy
     /// The base is doubled for those sword flags and then grows geometrically with grade. For
     /// example, a base of 100 with multiplier 1.5 at grade 2 gives 225.
     /// </summary>
-    static double Basis(GPT6Sword s, ForgeEnhancementBalance b, int grade) =>
+    static double Basis(ForgeSword s, ForgeEnhancementBalance b, int grade) =>
         (b.baseValue * (s.worldTree || s.seafood || s.funerary ? 2 : 1) + s.effects.baseBonus
             + s.effects.seedBase + s.effects.growthBase)
         * Math.Pow(b.gradeMultiplier, grade);
 
-    public static double Value(GPT6Sword s, ForgeEnhancementBalance b)
+    public static double Value(ForgeSword s, ForgeEnhancementBalance b)
     {
         var e = s.effects;
         // The value is clamped to the range 0 to 1e100 before rounding.
@@ -238,7 +238,7 @@ public static class ForgeEconomy
     /// cleared. Peak only rises. Broken swords are skipped, so the shard value set at break is
     /// kept.
     /// </summary>
-    public static void RefreshValue(GPT6Sword s, ForgeCampaign r, ForgeEnhancementBalance b)
+    public static void RefreshValue(ForgeSword s, ForgeCampaign r, ForgeEnhancementBalance b)
     {
         if (s == null || s.broken) return;
         MigrateSword(s);
@@ -263,7 +263,7 @@ public static class ForgeEconomy
         e.peak = Math.Max(e.peak, s.value);
     }
 
-    public static ForgeProc PrimeSword(GPT6Sword s, ForgeCampaign r, ForgeEnhancementBalance b)
+    public static ForgeProc PrimeSword(ForgeSword s, ForgeCampaign r, ForgeEnhancementBalance b)
     {
         // Grade and charge are captured before migration so any inheritance gain is measured
         // against the state on entry.
@@ -298,7 +298,7 @@ public static class ForgeEconomy
     /// Fever needs full charge, an unbroken sword and no fever already running. For example,
     /// everwick 1 and redglass 2 give 4 + 2 + 2 = 8 seconds.
     /// </summary>
-    public static bool StartFever(GPT6Sword s, ForgeCampaign r, float now)
+    public static bool StartFever(ForgeSword s, ForgeCampaign r, float now)
     {
         var e = s.effects;
         if (s.broken || e.charge < 10 || ForgeReworkRules.Fever(e, now)) return false;
@@ -309,7 +309,7 @@ public static class ForgeEconomy
         e.feverActivations++; r.feverEvents++; return true;
     }
 
-    public static bool FinishFever(GPT6Sword s, ForgeCampaign r,
+    public static bool FinishFever(ForgeSword s, ForgeCampaign r,
         ForgeEnhancementBalance b, float now)
     {
         var e = s.effects;
@@ -328,16 +328,16 @@ public static class ForgeEconomy
         return true;
     }
 
-    static void Proc(GPT6Sword s, string id, string text, double before, ForgeEnhancementBalance b) =>
+    static void Proc(ForgeSword s, string id, string text, double before, ForgeEnhancementBalance b) =>
         s.effects.procs.Add(new ForgeProc(id, text, before, Value(s, b)));
 
-    static void StateProc(GPT6Sword s, string id, string text, ForgeEnhancementBalance b)
+    static void StateProc(ForgeSword s, string id, string text, ForgeEnhancementBalance b)
     {
         double value = Value(s, b);
         s.effects.procs.Add(new ForgeProc(id, text, value, value));
     }
 
-    static void AddGrade(GPT6Sword s, ForgeEnhancementBalance b, string id, int count)
+    static void AddGrade(ForgeSword s, ForgeEnhancementBalance b, string id, int count)
     {
         double before = Value(s, b);
         int old = s.grade;
@@ -347,7 +347,7 @@ public static class ForgeEconomy
         if (s.grade > old) Proc(s, id, "+" + (s.grade - old), before, b);
     }
 
-    static void Flat(GPT6Sword s, ForgeEnhancementBalance b, string id, double amount)
+    static void Flat(ForgeSword s, ForgeEnhancementBalance b, string id, double amount)
     {
         double before = Value(s, b);
         var e = s.effects;
@@ -358,14 +358,14 @@ public static class ForgeEconomy
         Proc(s, id, "+" + ForgeEnhancementBalance.Money(amount) + " G", before, b);
     }
 
-    static void Multiply(GPT6Sword s, ForgeEnhancementBalance b, string id, double scale)
+    static void Multiply(ForgeSword s, ForgeEnhancementBalance b, string id, double scale)
     {
         double before = Value(s, b);
         s.effects.multiplier *= scale;
         Proc(s, id, "×" + scale.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture), before, b);
     }
 
-    static void BaseGrowth(GPT6Sword s, ForgeEnhancementBalance b, string id, double amount)
+    static void BaseGrowth(ForgeSword s, ForgeEnhancementBalance b, string id, double amount)
     {
         double before = Value(s, b); s.effects.growthBase += amount;
         Proc(s, id, "+" + ForgeEnhancementBalance.Money(amount) + " G", before, b);
@@ -379,7 +379,7 @@ public static class ForgeEconomy
         !string.IsNullOrEmpty(p.item) && p.after > p.before && !p.text.StartsWith("+")
         || (!string.IsNullOrEmpty(p.item) && p.after > p.before && p.text.EndsWith(" G"));
 
-    static void RollDuplicate(GPT6Sword s, ForgeCampaign r,
+    static void RollDuplicate(ForgeSword s, ForgeCampaign r,
         ForgeEnhancementBalance b, Func<double> random)
     {
         // The chance is 2% per call whenever twinseal is owned.
@@ -390,7 +390,7 @@ public static class ForgeEconomy
         }
     }
 
-    public static string Apply(GPT6Sword s, ForgeOutcome raw, ForgeCampaign r,
+    public static string Apply(ForgeSword s, ForgeOutcome raw, ForgeCampaign r,
         ForgeEnhancementBalance b, Func<double> random, bool inFever = false)
     {
         if (s.broken) return "";

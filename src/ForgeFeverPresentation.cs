@@ -4,14 +4,14 @@ using UnityEngine;
 // fever envelope of the sword on the anvil while the fever is visible.
 public sealed class ForgeFeverPresentation : MonoBehaviour
 {
-    GPT6ForgeRoom room;
-    GPT6Sword sword;
+    ForgeRoom room;
+    ForgeSword sword;
     Color lampColor;
     float envelope;
     string banner = "";
     GUIStyle style;
 
-    public void Initialize(GPT6ForgeRoom owner) { room = owner; }
+    public void Initialize(ForgeRoom owner) { room = owner; }
 
     public void Begin()
     {

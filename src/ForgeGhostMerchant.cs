@@ -6,7 +6,7 @@ using UnityEngine;
 public sealed class ForgeGhostMerchant : MonoBehaviour
 {
     const float FadeSeconds=1.2f;
-    public GPT6ForgeRoom room;
+    public ForgeRoom room;
     public Transform figure;
     public ForgeMerchantItem[] items;
     public ForgeMerchantItem[] Items=>items;

@@ -3,10 +3,10 @@ using UnityEngine;
 // Hit feedback at the anvil: a burst of the strike sparks and a flare of the furnace light, sized by the outcome.
 public sealed class ForgeImpactFeedback : MonoBehaviour
 {
-    GPT6ForgeRoom room;
+    ForgeRoom room;
     float flare, baseIntensity, written = float.NaN;
 
-    public void Initialize(GPT6ForgeRoom owner)
+    public void Initialize(ForgeRoom owner)
     {
         room = owner;
         // Builds the scrap materials and mesh now, so the first break does not stall the blow.

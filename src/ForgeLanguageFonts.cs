@@ -3,9 +3,9 @@ using UnityEngine;
 // Keeps the room's interface font and the scene's text meshes on the current language's font.
 public sealed class ForgeLanguageFonts : MonoBehaviour
 {
-    GPT6ForgeRoom room;
+    ForgeRoom room;
 
-    public void Initialize(GPT6ForgeRoom owner)
+    public void Initialize(ForgeRoom owner)
     {
         room = owner;
         ForgeLocalization.Changed += Apply;

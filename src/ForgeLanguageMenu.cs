@@ -23,7 +23,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
     public static bool ConsumedEscape => escapeFrame == Time.frameCount;
     static int escapeFrame = -1;
     public Page CurrentPage { get; private set; }
-    GPT6ForgeRoom room; float previousTimeScale; bool previousAudioPause;
+    ForgeRoom room; float previousTimeScale; bool previousAudioPause;
     int settingsTab = -1, filter, pageIndex, selectedId = -1;
     bool onlyFound, transitioning; Vector2 languageScroll;
     string confirmation = ""; bool glossary; int displayMode, resolutionIndex;
@@ -32,7 +32,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
     GUIStyle label, small, title, buttonText;
     static readonly Color Ink = new Color(.86f, .81f, .68f), Muted = new Color(.51f, .49f, .43f), Gold = new Color(.66f, .49f, .26f);
     string T(string key) { return ForgeLocalization.T("menu2." + key); }
-    public void Initialize(GPT6ForgeRoom owner) { room = owner; IsOpen = false; }
+    public void Initialize(ForgeRoom owner) { room = owner; IsOpen = false; }
 
     void Update()
     {
@@ -58,7 +58,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
         escapeFrame = Time.frameCount; previousTimeScale = Time.timeScale; previousAudioPause = AudioListener.pause;
         IsOpen = true; Time.timeScale = 0; AudioListener.pause = true; room.player.ReleaseCursor(); CurrentPage = Page.Home; confirmation = "";
         PrepareResolutions();
-        if (room.sound) room.sound.PlayCue(GPT6ForgeAudio.Cue.MenuOpen, room.view.transform.position);
+        if (room.sound) room.sound.PlayCue(ForgeAudio.Cue.MenuOpen, room.view.transform.position);
     }
     /// <summary>
     /// The Language page reuses DrawSettings with tab 3, which is why settingsTab is set here.
@@ -68,7 +68,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
     /// A settings sub-tab goes back to the settings list, any other page goes to Home, and Home
     /// closes the menu.
     /// </summary>
-    public void GoBack() { if (CurrentPage != Page.Home && room && room.sound) room.sound.PlayCue(GPT6ForgeAudio.Cue.MenuClose, room.view.transform.position); if (CurrentPage == Page.Settings && settingsTab >= 0) { settingsTab = -1; return; } if (CurrentPage != Page.Home) ShowPage(Page.Home); else Close(); }
+    public void GoBack() { if (CurrentPage != Page.Home && room && room.sound) room.sound.PlayCue(ForgeAudio.Cue.MenuClose, room.view.transform.position); if (CurrentPage == Page.Settings && settingsTab >= 0) { settingsTab = -1; return; } if (CurrentPage != Page.Home) ShowPage(Page.Home); else Close(); }
     public void SelectCodex(int id) { selectedId = id; ForgeCodex.Seen(id); }
     /// <summary>
     /// Tab 3 is the language list, so it switches the page to Language rather than Settings.
@@ -86,7 +86,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
         IsOpen = false;
         Time.timeScale = previousTimeScale;
         AudioListener.pause = previousAudioPause;
-        if (room && room.sound) room.sound.PlayCue(GPT6ForgeAudio.Cue.MenuClose, room.view.transform.position);
+        if (room && room.sound) room.sound.PlayCue(ForgeAudio.Cue.MenuClose, room.view.transform.position);
         // The cursor is recaptured only while a run is still playable. The tutorial choice step
         // keeps the cursor free.
         if (room && room.player && (!room.runComplete || (room.dragon && room.dragon.TailDeath && room.dragon.TailDeath.FreeMovement)))
@@ -198,7 +198,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
         if (selected && text.Length == 0) Box(new Rect(r.center.x - 15, r.yMax - 2, 30, 2), Ink);
         // An invisible button over the drawn text takes the click, so the look is fully custom.
         bool pressed = GUI.Button(r, GUIContent.none, GUIStyle.none);
-        if (pressed && room.sound) room.sound.PlayCue(GPT6ForgeAudio.Cue.MenuClick, room.view.transform.position);
+        if (pressed && room.sound) room.sound.PlayCue(ForgeAudio.Cue.MenuClick, room.view.transform.position);
         return pressed;
     }
     void Heading(string text) { Text(new Rect(280,92,720,64), text, new GUIStyle(title) { alignment = TextAnchor.MiddleCenter, fontSize = 32 }); }

@@ -23,7 +23,7 @@ public sealed class ForgeMerchantOffer
             int stage = Math.Clamp(grade / 2, 0, 10);
             int look = id == "worldtree" ? 100 + stage : id == "seafood" ? 200 + stage : id == "funerary" ? 3000 + stage
                 : ForgeSwordEvolution.ResolveId(grade, 0, 0);
-            return GPT6Sword.NameOf(look) + (grade > 0 ? "  +" + grade : "");
+            return ForgeSword.NameOf(look) + (grade > 0 ? "  +" + grade : "");
         }
     }
 

@@ -24,7 +24,7 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
     int choice = -1, selected = -1;
     float black = 1f;
     string korean = "", english = "";
-    GPT6ForgeRoom room;
+    ForgeRoom room;
     ForgeDragonMurmur voice;
     Coroutine sequence;
     readonly Dictionary<Light, float> lamps = new Dictionary<Light, float>();
@@ -41,7 +41,7 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
     Vector3 stablePosition; Quaternion stableRotation; float stableFov; Color quotaColor;
     Vector3 eyePosition, eyeScale, eyeSurfaceScale;
     TextMesh quotaDisplay;
-    public void Begin(GPT6ForgeRoom owner, int resume = 0)
+    public void Begin(ForgeRoom owner, int resume = 0)
     {
         if (Active) return;
         if (voice) Destroy(voice.gameObject);
@@ -191,7 +191,7 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
         Vector3 rackCenter = Vector3.zero; Transform rackTransform = null; int rackCount = 0;
         // Null slots are skipped. The last valid slot supplies the facing for Frontal, and with no
         // valid slot the rack shot is omitted.
-        foreach (GPT6WeaponRackSlot rackSlot in room.rackSlots) if (rackSlot) { rackCenter += rackSlot.transform.position; rackTransform = rackSlot.transform; rackCount++; }
+        foreach (ForgeWeaponRackSlot rackSlot in room.rackSlots) if (rackSlot) { rackCenter += rackSlot.transform.position; rackTransform = rackSlot.transform; rackCount++; }
         if (rackCount > 0)
         {
             rackCenter = rackCenter / rackCount + Vector3.up * 0.35f; ClearLine();
@@ -201,7 +201,7 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
         // Aim between the intake and the shop slots so the close-up frames the whole machine.
         Vector3 vendingTarget = room.vending.intake.position + Vector3.up * 0.35f;
         Vector3 shopTargetCenter = Vector3.zero; int shopTargetCount = 0;
-        foreach (GPT6ItemSlot shopSlot in room.shopSlots) if (shopSlot) { shopTargetCenter += shopSlot.transform.position; shopTargetCount++; }
+        foreach (ForgeItemSlot shopSlot in room.shopSlots) if (shopSlot) { shopTargetCenter += shopSlot.transform.position; shopTargetCount++; }
         // 0.58 of the way from the intake to the shop slots' average, so both are in frame. Null
         // slots are left out of the average.
         if (shopTargetCount > 0) vendingTarget = Vector3.Lerp(room.vending.intake.position, shopTargetCenter / shopTargetCount, 0.58f);
@@ -259,7 +259,7 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
         // from presenting the relics twice.
         if (room.Campaign.starterRelicState == 2) yield break;
         ClearLine(); SetFurnace(1f); black = 0f; eyeOpen = 1f;
-        Vector3 vendingCenter = Vector3.zero; int vendingCount = 0; foreach (GPT6ItemSlot slot in room.shopSlots) if (slot) { vendingCenter += slot.transform.position; vendingCount++; }
+        Vector3 vendingCenter = Vector3.zero; int vendingCount = 0; foreach (ForgeItemSlot slot in room.shopSlots) if (slot) { vendingCenter += slot.transform.position; vendingCount++; }
         vendingCenter /= Mathf.Max(1, vendingCount);
         Vector3 seatedPosition = Frontal(room.vending.transform, vendingCenter, 1.65f);
         // The camera stays at the home eye height. That way the pose the player adopts below

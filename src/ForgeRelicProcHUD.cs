@@ -6,12 +6,12 @@ public sealed class ForgeRelicProcHUD : MonoBehaviour
 {
     const int Shown = 6;
     const float Life = 3f;
-    GPT6ForgeRoom room;
+    ForgeRoom room;
     readonly List<string> lines = new List<string>();
     readonly List<float> times = new List<float>();
     GUIStyle style;
 
-    public void Initialize(GPT6ForgeRoom owner) { room = owner; }
+    public void Initialize(ForgeRoom owner) { room = owner; }
 
     public void Enqueue(ForgeProc proc)
     {

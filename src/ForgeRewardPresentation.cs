@@ -3,12 +3,12 @@ using UnityEngine;
 
 // State-driven reward presentation. Visual/UI only; execution remains in ForgeEconomy.
 public sealed class ForgeRewardPresentation : MonoBehaviour {
-    GPT6ForgeRoom room; Coroutine tally; ForgeRelicProcHUD hud; float flash;
+    ForgeRoom room; Coroutine tally; ForgeRelicProcHUD hud; float flash;
     float shake;
     float feverAnnouncement;
     Color flashColor = new Color(1f,.72f,.29f);
     public int PresentedProcs {get;private set;}
-    public void Initialize(GPT6ForgeRoom source){
+    public void Initialize(ForgeRoom source){
         room=source;room.StrikeResolved+=Strike;
         hud=gameObject.AddComponent<ForgeRelicProcHUD>();hud.Initialize(room);
     }

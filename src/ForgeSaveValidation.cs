@@ -56,8 +56,8 @@ public static class ForgeSaveValidation
             // value of -1 means unset and may repeat.
             if (!Sword(s) || !unique.Add(s) || s.rack < -1 || s.rack > 1024 || s.tribute < -1 || s.tribute >= 4096) return false;
             if ((s.rack >= 0 && !racks.Add(s.rack)) || (s.tribute >= 0 && !tributes.Add(s.tribute))) return false;
-            if (s.place == GPT6Sword.Place.Held && ++held > 1) return false;
-            if (s.place == GPT6Sword.Place.Anvil && ++anvil > 1) return false;
+            if (s.place == ForgeSword.Place.Held && ++held > 1) return false;
+            if (s.place == ForgeSword.Place.Anvil && ++anvil > 1) return false;
         }
         // A record where everything is zero counts as no memory. Any other memory must index an
         // existing sword and hold a valid sword.
@@ -80,7 +80,7 @@ public static class ForgeSaveValidation
     private static bool Sword(ForgeSavedSword s)
     {
         return s != null && s.effects != null && s.serial >= 0 && s.grade >= 0 && s.grade <= 1000
-            && s.strikes >= 0 && s.value >= 0.0 && s.feverRemaining >= 0f && Enum.IsDefined(typeof(GPT6Sword.Place), s.place)
+            && s.strikes >= 0 && s.value >= 0.0 && s.feverRemaining >= 0f && Enum.IsDefined(typeof(ForgeSword.Place), s.place)
             && Enum.IsDefined(typeof(ForgeOutcome), s.lastOutcome) && Enum.IsDefined(typeof(ForgeElement), s.element) && Pose(s.position, s.rotation) && Effects(s.effects);
     }
 

@@ -4,9 +4,9 @@ using UnityEngine;
 public sealed class ForgeSceneLocalization : MonoBehaviour
 {
     private readonly List<Label> labels = new List<Label>();
-    private GPT6ForgeRoom room;
+    private ForgeRoom room;
 
-    public void Initialize(GPT6ForgeRoom owner)
+    public void Initialize(ForgeRoom owner)
     {
         room = owner;
         gameObject.AddComponent<ForgeLanguageFonts>().Initialize(owner);
@@ -68,7 +68,7 @@ public sealed class ForgeSceneLocalization : MonoBehaviour
         }
         room.RefreshDisplays();
         if (room.rackSlots != null)
-            foreach (GPT6WeaponRackSlot slot in room.rackSlots)
+            foreach (ForgeWeaponRackSlot slot in room.rackSlots)
                 if (slot) slot.Refresh();
     }
 

@@ -27,10 +27,10 @@ public sealed class ForgeScrapVisual : MonoBehaviour
         // pickup colliders.
         trigger.center = fragment.bounds.center; trigger.size = fragment.bounds.size; trigger.isTrigger = true;
         pieces.SetActive(false);
-        GetComponent<GPT6Sword>()?.RefreshPickupColliders();
+        GetComponent<ForgeSword>()?.RefreshPickupColliders();
     }
 
-    public void Build(GPT6Sword sword)
+    public void Build(ForgeSword sword)
     {
         ForgeSwordVisual original = sword.GetComponent<ForgeSwordVisual>();
         if (original) original.enabled = false;

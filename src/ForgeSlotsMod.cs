@@ -42,26 +42,26 @@ public static class ForgeSlotsMod
 
     // Fits the campaign and gives the shelf one desk slot per relic slot: extra slots continue the shelf's rows
     // of four, and slots past the count are removed. Nothing happens once both already match.
-    public static void Prepare(GPT6ForgeRoom room)
+    public static void Prepare(ForgeRoom room)
     {
         Normalize(room.Campaign);
         var slots = room.deskSlots;
         int count = room.Campaign.relics.Length;
         if (slots == null || slots.Length == 0 || slots.Length == count) return;
-        var resized = new GPT6ItemSlot[count];
+        var resized = new ForgeItemSlot[count];
         Array.Copy(slots, resized, Math.Min(count, slots.Length));
         for (int i = count; i < slots.Length; i++) if (slots[i]) UnityEngine.Object.Destroy(slots[i].gameObject);
         for (int i = slots.Length; i < count; i++) resized[i] = AddDeskSlot(resized, i);
         room.deskSlots = resized;
     }
 
-    static GPT6ItemSlot AddDeskSlot(GPT6ItemSlot[] slots, int index)
+    static ForgeItemSlot AddDeskSlot(ForgeItemSlot[] slots, int index)
     {
         var previous = slots[index - 1].transform;
         Vector3 position = index >= 8
             ? 2 * slots[index - 4].transform.localPosition - slots[index - 8].transform.localPosition
             : previous.localPosition + Vector3.right * .5f;
-        var slot = UnityEngine.Object.Instantiate(previous.gameObject, previous.parent).GetComponent<GPT6ItemSlot>();
+        var slot = UnityEngine.Object.Instantiate(previous.gameObject, previous.parent).GetComponent<ForgeItemSlot>();
         slot.gameObject.name = "Shelf slot " + (index + 1);
         slot.transform.localPosition = position;
         slot.index = index;
@@ -74,7 +74,7 @@ public static class ForgeSlotsMod
     public static void DrawSettings(ForgeLanguageMenu menu)
     {
         if (menu.CurrentPage != ForgeLanguageMenu.Page.Settings) return;
-        var room = menu.GetComponent<GPT6ForgeRoom>();
+        var room = menu.GetComponent<ForgeRoom>();
         var style = new GUIStyle(GUI.skin.label) { font = room.interfaceFont, fontSize = 20, alignment = TextAnchor.MiddleCenter };
         style.normal.textColor = GUI.enabled ? Ink : Muted;
         int slots = RelicSlots, supply = DailySupply(), speed = Array.IndexOf(Speeds, SpeedPercent);

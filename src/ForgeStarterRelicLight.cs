@@ -8,7 +8,7 @@ public sealed class ForgeStarterRelicLight : MonoBehaviour
     private Light lamp;
     private float target;
 
-    public void Begin(GPT6ForgeRoom room)
+    public void Begin(ForgeRoom room)
     {
         if(!lamp)
         {

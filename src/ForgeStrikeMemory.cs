@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>The rewind snapshot: the sword and the campaign values a blow can change, taken before it.</summary>
 public sealed class ForgeStrikeMemory
 {
-	public readonly GPT6Sword sword;
+	public readonly ForgeSword sword;
 	private readonly ForgeSavedSword before;
 	/// <summary>The round of the blow; -1 for a memory loaded with its saved run, which is that run's round.</summary>
 	private readonly int round;
@@ -11,10 +11,10 @@ public sealed class ForgeStrikeMemory
 	public bool Insured { get; }
 	public int Grudge { get; }
 
-	public ForgeStrikeMemory(GPT6Sword sword, ForgeCampaign campaign)
+	public ForgeStrikeMemory(ForgeSword sword, ForgeCampaign campaign)
 		: this(sword, ForgeSavedSword.Capture(sword), campaign.insured, campaign.grudgeTickets, campaign.round) { }
 
-	private ForgeStrikeMemory(GPT6Sword sword, ForgeSavedSword before, bool insured, int grudge, int round)
+	private ForgeStrikeMemory(ForgeSword sword, ForgeSavedSword before, bool insured, int grudge, int round)
 	{
 		this.sword = sword;
 		this.before = before;
@@ -23,7 +23,7 @@ public sealed class ForgeStrikeMemory
 		Grudge = grudge;
 	}
 
-	public static ForgeStrikeMemory Import(GPT6Sword sword, ForgeSavedMemory memory) =>
+	public static ForgeStrikeMemory Import(ForgeSword sword, ForgeSavedMemory memory) =>
 		new ForgeStrikeMemory(sword, memory.before, memory.insured, memory.grudge, -1);
 
 	public ForgeSavedSword ExportBefore() => before;

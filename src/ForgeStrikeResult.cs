@@ -9,7 +9,7 @@ public sealed class ForgeStrikeResult
     // A copy of the sword's procs: the next strike clears the sword's own list.
     public readonly List<ForgeProc> procs;
 
-    public ForgeStrikeResult(GPT6Sword sword, ForgeOutcome outcome, int gradeBefore, double valueBefore,
+    public ForgeStrikeResult(ForgeSword sword, ForgeOutcome outcome, int gradeBefore, double valueBefore,
         ForgeChances chances, string enhancement)
     {
         this.outcome = outcome;

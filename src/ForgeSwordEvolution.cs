@@ -13,7 +13,7 @@ public sealed class ForgeSwordEvolution : MonoBehaviour
 	private static readonly int[] parentForms = { 2, 4, 6 };
 	private static readonly int[] lineForms = { 8, 13, 18, 23, 28, 33 };
 
-	private GPT6Sword sword;
+	private ForgeSword sword;
 	private ForgeSwordMetamorphosis metamorphosis;
 	private ForgeSwordVisual visual;
 	private ForgeSwordEvolutionSet set;
@@ -47,7 +47,7 @@ public sealed class ForgeSwordEvolution : MonoBehaviour
 
 	private void Awake()
 	{
-		sword = GetComponent<GPT6Sword>();
+		sword = GetComponent<ForgeSword>();
 		metamorphosis = GetComponent<ForgeSwordMetamorphosis>();
 		visual = GetComponent<ForgeSwordVisual>();
 		set = Resources.Load<ForgeSwordEvolutionSet>("Forge/SwordEvolution");

@@ -12,7 +12,7 @@ public sealed class ForgeSwordMetamorphosis : MonoBehaviour
 	/// </summary>
 	public const float Duration = 0.62f;
 
-	private GPT6Sword sword;
+	private ForgeSword sword;
 	private float began;
 	private Shader shader;
 	private readonly List<Shell> oldShapes = new List<Shell>();
@@ -27,7 +27,7 @@ public sealed class ForgeSwordMetamorphosis : MonoBehaviour
 		// Destroys any clones left from an unfinished dissolve and re-enables the renderers it
 		// hid, before capturing again.
 		Clear();
-		sword = GetComponent<GPT6Sword>();
+		sword = GetComponent<ForgeSword>();
 		shader = Resources.Load<Shader>("Forge/SwordMetamorphosis");
 		// If the shader is missing nothing is captured, so the next Reveal returns early and the
 		// new model appears without a dissolve.

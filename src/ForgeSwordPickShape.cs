@@ -4,13 +4,13 @@ using UnityEngine;
 /// It never changes the sword's collider, root transform or gameplay state.</summary>
 public sealed class ForgeSwordPickShape : MonoBehaviour
 {
-	private GPT6Sword sword;
+	private ForgeSword sword;
 	private GameObject model;
 	private MeshRenderer[] parts;
 
 	private void Awake()
 	{
-		sword = GetComponent<GPT6Sword>();
+		sword = GetComponent<ForgeSword>();
 	}
 
 	public bool Raycast(Ray ray, float limit, out float distance)

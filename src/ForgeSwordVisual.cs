@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>Visible proof that a sword has been worked. Decorative only; no state perturbation.</summary>
 public sealed class ForgeSwordVisual : MonoBehaviour
 {
-	private GPT6Sword sword;
+	private ForgeSword sword;
 	private Transform ornaments;
 	private Material glow, dark, normalSteel, rainbowSteel;
 	private readonly List<Renderer> runes = new List<Renderer>();
@@ -18,7 +18,7 @@ public sealed class ForgeSwordVisual : MonoBehaviour
 
 	private void Start()
 	{
-		sword = GetComponent<GPT6Sword>();
+		sword = GetComponent<ForgeSword>();
 		// Evolved swords get no ornaments. Update and LateUpdate return early for them too.
 		if (sword.Evolution && sword.Evolution.Active) return;
 		// Captured before any material swap so LateUpdate and OnDisable can restore it.

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>Board-only ticket presentation: never a culture or persistence authority.</summary>
 public sealed class ForgeTicketPaper : MonoBehaviour
 {
-	public GPT6ForgeRoom room;
+	public ForgeRoom room;
 	public TextMesh[] totals;
 	public TextMesh summary, weight;
 	public GameObject[] tickets, crosses, additions;
@@ -89,11 +89,11 @@ public sealed class ForgeTicketPaper : MonoBehaviour
 	{
 		PrepareInk();
 		ForgeEconomy.FillDeck(run, common);
-		GPT6Sword sword = room ? room.OnAnvil : null;
+		ForgeSword sword = room ? room.OnAnvil : null;
 		if (sword)
 		{
 			// A broken or off-anvil sword counts as no sword, so only the common deck is compared.
-			if (sword.broken || sword.place != GPT6Sword.Place.Anvil) sword = null;
+			if (sword.broken || sword.place != ForgeSword.Place.Anvil) sword = null;
 		}
 		ForgeEconomy.FillTicketDeck(sword, run, sword && ForgeReworkRules.Fever(sword.effects, Time.time), current);
 		bool hasSword = sword;

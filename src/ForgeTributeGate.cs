@@ -36,7 +36,7 @@ public sealed class ForgeTributeGate : MonoBehaviour
 
     // The sword's bounds in `space`, as if its root stood at space's origin with this world rotation.
     // Only active, enabled renderers count: every caller passes activeOnly true.
-    public static Bounds BoundsAt(GPT6Sword sword,Transform space,Quaternion worldRotation,bool activeOnly)
+    public static Bounds BoundsAt(ForgeSword sword,Transform space,Quaternion worldRotation,bool activeOnly)
     {
         Transform root=sword.transform;
         Matrix4x4 pose=Matrix4x4.TRS(space.position,worldRotation,root.lossyScale);
@@ -44,12 +44,12 @@ public sealed class ForgeTributeGate : MonoBehaviour
     }
 
     // The sword's present bounds in `space`.
-    public static Bounds InWindow(GPT6Sword sword,Transform space,bool activeOnly)
+    public static Bounds InWindow(ForgeSword sword,Transform space,bool activeOnly)
     {
         return Measure(sword,space.InverseTransformPoint);
     }
 
-    static Bounds Measure(GPT6Sword sword,System.Func<Vector3,Vector3> toSpace)
+    static Bounds Measure(ForgeSword sword,System.Func<Vector3,Vector3> toSpace)
     {
         bool any=false;var result=new Bounds();
         foreach(Renderer r in sword.GetComponentsInChildren<Renderer>())

@@ -5,7 +5,7 @@ using UnityEngine;
 // fills toward the quota.
 public sealed class ForgeTributeMeter : MonoBehaviour
 {
-    public GPT6ForgeRoom room;
+    public ForgeRoom room;
     public TextMesh requiredText,offeredText;
     public Transform fill;
     double shownQuota=-1,shownDelivered=-1;int shownLanguage=-1;

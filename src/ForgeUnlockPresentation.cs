@@ -9,11 +9,11 @@ public sealed class ForgeUnlockPresentation : MonoBehaviour
     sealed class Notice { public string text; public float until=-1; }
     const float Seconds=3.5f;
     const int Visible=3;
-    GPT6ForgeRoom room;
+    ForgeRoom room;
     readonly List<Notice> notices=new List<Notice>();
     GUIStyle style;Font styledFont;
 
-    public void Initialize(GPT6ForgeRoom owner)
+    public void Initialize(ForgeRoom owner)
     {
         room=owner;
         ForgeCodex.Discovered+=Discovered;

@@ -5,10 +5,10 @@ public sealed class ForgeVisualAtmosphere : MonoBehaviour
 {
     static readonly Color Warm = new Color(1f, .62f, .36f), Cold = new Color(.45f, .6f, 1f);
     const float Intensity = 1.4f;
-    GPT6ForgeRoom room;
+    ForgeRoom room;
     Light fill;
 
-    public void Initialize(GPT6ForgeRoom owner)
+    public void Initialize(ForgeRoom owner)
     {
         room = owner;
         var lamp = new GameObject("Forge ambience light");

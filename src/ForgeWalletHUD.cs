@@ -8,14 +8,14 @@ using UnityEngine;
 public sealed class ForgeWalletHUD : MonoBehaviour
 {
     const float CountSeconds=.8f,GainSeconds=2.5f;
-    GPT6ForgeRoom room;
+    ForgeRoom room;
     double shown,paid;
     int creditGain;
     bool paying;
     float gainUntil;
     GUIStyle walletStyle,creditStyle,gainStyle;Font styledFont;
 
-    public void Initialize(GPT6ForgeRoom owner){room=owner;ResetDisplay();}
+    public void Initialize(ForgeRoom owner){room=owner;ResetDisplay();}
 
     public void ResetDisplay()
     {

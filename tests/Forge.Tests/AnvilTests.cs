@@ -11,7 +11,7 @@ public class AnvilTests
     public void TheBoardShowsTheDeckAsPercentagesAndEmptiesWithoutASword()
     {
         PlayerLoop.Reset();
-        GPT6ForgeRoom room = null;
+        ForgeRoom room = null;
         SceneManager.RegisterScene(() => room = ForgeScene.Build());
         PlayerLoop.Step();
         var board = room.anvilDisplay;

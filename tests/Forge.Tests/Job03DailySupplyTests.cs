@@ -35,6 +35,6 @@ public class Job03DailySupplyTests
         Assert.Equal((0, 0), (campaign.supplyGrade, campaign.supplyAllGrade));
     }
 
-    static float Distance(GPT6ForgeRoom room, GPT6Sword sword) =>
+    static float Distance(ForgeRoom room, ForgeSword sword) =>
         Vector3.ProjectOnPlane(sword.transform.position - room.issuePoint.position, Vector3.up).magnitude;
 }

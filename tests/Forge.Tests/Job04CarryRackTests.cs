@@ -7,11 +7,11 @@ using Xunit;
 // A saved run resumed from the start screen (its first Success), optionally with cold swords lying on the floor.
 static class StationRun
 {
-    public static GPT6ForgeRoom Resume(ForgeCampaign campaign, params Vector3[] floorSwords)
+    public static ForgeRoom Resume(ForgeCampaign campaign, params Vector3[] floorSwords)
     {
         var run = new ForgeSavedRun { campaign = campaign, ordersLeft = 3 };
         for (int i = 0; i < floorSwords.Length; i++)
-            run.swords.Add(new ForgeSavedSword { serial = i + 1, active = true, place = GPT6Sword.Place.Floor, position = floorSwords[i],
+            run.swords.Add(new ForgeSavedSword { serial = i + 1, active = true, place = ForgeSword.Place.Floor, position = floorSwords[i],
                 rotation = Quaternion.Euler(90, 90, 0), value = 320, effects = new ForgeSwordEffects() });
         return JobKit.Resume(1, run);
     }
@@ -33,13 +33,13 @@ public class Job04CarryRackTests
 
         JobKit.Do("look 0 250", "rclick", "wait 1.5");
         Assert.Null(room.Held);
-        Assert.Equal(GPT6Sword.Place.Floor, sword.place);
+        Assert.Equal(ForgeSword.Place.Floor, sword.place);
         Assert.InRange(sword.transform.position.y, 0, .2f);
         Assert.Equal(Vector3.zero, sword.body.linearVelocity);
 
         JobKit.Do("walk Restored sword 1", "key e", "wait 1", "walk Rack slot 4", "key e", "wait 1");
         Assert.Same(sword, room.rackSlots[3].sword);
-        Assert.Equal(GPT6Sword.Place.Rack, sword.place);
+        Assert.Equal(ForgeSword.Place.Rack, sword.place);
         Assert.Contains("Rack slot 4 label: " + sword.DisplayLabel, JobKit.Do("world"));
         JobKit.Do("key e", "wait 1");
         Assert.Same(sword, room.Held);

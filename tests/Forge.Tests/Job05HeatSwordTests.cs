@@ -5,7 +5,7 @@ using Xunit;
 // A day-1 run saved with one cold sword on the floor; the start screen's first Success resumes it.
 static class SavedSwordRun
 {
-    public static GPT6ForgeRoom Resume(int seed, Action<ForgeCampaign> setup = null)
+    public static ForgeRoom Resume(int seed, Action<ForgeCampaign> setup = null)
     {
         var campaign = new ForgeCampaign { starterRelicState = 2 };
         campaign.BeginRound();
@@ -27,7 +27,7 @@ public class Job05HeatSwordTests
         Assert.False(sword.heated);
         JobKit.Do("walk Furnace", "key e", "wait 2");
         Assert.Null(room.Held);                                   // still in the furnace
-        Assert.Equal(GPT6Sword.Place.Heating, sword.place);
+        Assert.Equal(ForgeSword.Place.Heating, sword.place);
         JobKit.Do("wait 0.3");
         Assert.Same(sword, room.Held);
         Assert.True(sword.heated);

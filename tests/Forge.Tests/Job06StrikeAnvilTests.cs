@@ -30,7 +30,7 @@ public class Job06StrikeAnvilTests
             Assert.Contains($"Anvil value: +{sword.grade}   {ForgeEnhancementBalance.Money(sword.value)} G", board);
             Assert.Contains("Anvil result: " + ForgeEnhancementBalance.Label(sword.lastOutcome), board);
         }
-        Assert.True(frenzy && sword.broken && sword.place == GPT6Sword.Place.Tribute);
+        Assert.True(frenzy && sword.broken && sword.place == ForgeSword.Place.Tribute);
         Assert.Equal(ForgeEconomy.Round(sword.effects.peak * .3), sword.value);
         Assert.Equal(sword.value, room.delivered);
         Assert.Contains("Shard  +" + ForgeEnhancementBalance.Money(sword.value) + " G", JobKit.Do("screen"));

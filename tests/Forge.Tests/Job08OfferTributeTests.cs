@@ -10,7 +10,7 @@ public class Job08OfferTributeTests
         var first = room.Swords[0];
         var second = room.Swords[1];
         JobKit.Do("walk " + first.name, "key e", "wait 1", "walk Tribute window", "key e", "wait 1");
-        Assert.Equal(GPT6Sword.Place.Tribute, first.place);
+        Assert.Equal(ForgeSword.Place.Tribute, first.place);
         Assert.Equal(first.value, room.delivered);
         Assert.Equal(2, room.ordersLeft);
         Assert.Contains("Swords offered: 1 · 320 G", JobKit.Do("screen"));
@@ -33,7 +33,7 @@ public class Job08OfferTributeTests
 // A returning player (the opening already watched) skips it with P and takes the first free relic: day 1 begins.
 static class JobDay
 {
-    public static GPT6ForgeRoom Begin(int seed)
+    public static ForgeRoom Begin(int seed)
     {
         JobKit.Start(seed);
         ForgeTutorialProgress.Complete();

@@ -31,7 +31,7 @@ public class Job12ContractEndTests
     }
 
     // A run saved on the given day with a grade-20 sword on the floor, resumed from the start screen.
-    static GPT6ForgeRoom Resume(int round, int missed)
+    static ForgeRoom Resume(int round, int missed)
     {
         var campaign = new ForgeCampaign { round = round, starterRelicState = 2, missedTributes = missed };
         campaign.BeginRound();

@@ -6,7 +6,7 @@ using Xunit;
 public class Job13SaveResumeTests
 {
     // Strikes in from the start screen and plays the opening through (yes, first free relic).
-    internal static GPT6ForgeRoom StrikeIn()
+    internal static ForgeRoom StrikeIn()
     {
         var room = JobKit.Room;
         for (int frame = 0; (room.StartScreenActive || room.TutorialActive || room.Busy) && frame < 60 * 240; frame++)
@@ -35,7 +35,7 @@ public class Job13SaveResumeTests
         Assert.Equal(saved.random, Random.state);
         Assert.Equal(saved.campaign.relics[0].id, room.Campaign.relics[0].id);
         Assert.Equal(3, room.Swords.Count);
-        Assert.Equal(GPT6Sword.Place.Held, room.Held.place);
+        Assert.Equal(ForgeSword.Place.Held, room.Held.place);
         Assert.Contains("Rack slot 1 label: ", JobKit.Do("world"));
         JobKit.Do("quit");
         File.WriteAllText(Path.Combine(data, "Save", "run.json"), "{");

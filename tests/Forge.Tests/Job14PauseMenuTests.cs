@@ -32,7 +32,7 @@ public class Job14PauseMenuTests
         JobKit.Do("walk Round sword 1", "key e", "wait 1", "key escape");
         Press("Return to title", "Confirm");
         Assert.True(JobKit.WaitFor(() => JobKit.Room && JobKit.Room.StartScreenActive, 1));
-        Assert.Contains(ForgeSaveStore.Read<ForgeSavedRun>("run").swords, sword => sword.place == GPT6Sword.Place.Held);
+        Assert.Contains(ForgeSaveStore.Read<ForgeSavedRun>("run").swords, sword => sword.place == ForgeSword.Place.Held);
 
         var room = Job13SaveResumeTests.StrikeIn();
         Assert.NotNull(room.Held);

@@ -5,7 +5,7 @@ using System.Linq;
 // Starts the host's scene as a player would, on a fresh data folder, and runs typed commands.
 static class JobKit
 {
-    public static GPT6ForgeRoom Room => ForgeHost.Room;
+    public static ForgeRoom Room => ForgeHost.Room;
 
     // A new player: empty saves and settings. Keep the folder to simulate a restart with Restart().
     public static string Start(int seed = 1, string data = null)
@@ -24,7 +24,7 @@ static class JobKit
 
     // A returning player whose run (active, on the floor by the spawn unless placed) is saved in slot 1: the
     // privacy question is answered No and the start screen is struck until the run is back.
-    public static GPT6ForgeRoom Resume(int seed, ForgeSavedRun run)
+    public static ForgeRoom Resume(int seed, ForgeSavedRun run)
     {
         UnityEngine.PlayerLoop.Reset();
         ForgeSaveStore.FlushDeferred();

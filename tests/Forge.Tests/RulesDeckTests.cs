@@ -17,7 +17,7 @@ public class RulesDeckTests
         // Grade 5 breaks 8% of the time; the rest follows the 2:5:12:2 deck, largest remainders first.
         Assert.Equal(new[] { 80, 88, 219, 526, 87 }, RulesKit.Shares(ForgeEconomy.Chances(5, RulesKit.Campaign())));
         // The start-screen deck: half Hold, half Success, and the empty slots are never drawn.
-        var start = GPT6ForgeRoom.StartScreenChances;
+        var start = ForgeRoom.StartScreenChances;
         Assert.Equal(ForgeOutcome.Hold, start.Roll(0));
         Assert.Equal(ForgeOutcome.Hold, start.Roll(499));
         Assert.Equal(ForgeOutcome.Success, start.Roll(500));

@@ -15,9 +15,9 @@ static class RulesKit
 
     public static ForgeEnhancementBalance Balance() => ScriptableObject.CreateInstance<ForgeEnhancementBalance>();
 
-    public static GPT6Sword Sword(ForgeEnhancementBalance b, int grade = 0)
+    public static ForgeSword Sword(ForgeEnhancementBalance b, int grade = 0)
     {
-        var s = new GameObject("Rule sword").AddComponent<GPT6Sword>();
+        var s = new GameObject("Rule sword").AddComponent<ForgeSword>();
         s.Initialize(1, null, b);
         s.grade = grade;
         return s;

@@ -11,7 +11,7 @@ public class SaveStoreTests
     static ForgeSavedRun Run(int round)
     {
         var run = new ForgeSavedRun { active = true, campaign = new ForgeCampaign { round = round }, fov = 60, playerRotation = Quaternion.identity };
-        run.swords.Add(new ForgeSavedSword { serial = 1, grade = 3, place = GPT6Sword.Place.Held, rotation = Quaternion.identity, effects = new ForgeSwordEffects { duplicateRequested = true } });
+        run.swords.Add(new ForgeSavedSword { serial = 1, grade = 3, place = ForgeSword.Place.Held, rotation = Quaternion.identity, effects = new ForgeSwordEffects { duplicateRequested = true } });
         return run;
     }
 
@@ -24,7 +24,7 @@ public class SaveStoreTests
         Assert.Contains("\"checksum\"", file);
         var back = ForgeSaveStore.Read<ForgeSavedRun>("run");
         Assert.Equal(4, back.campaign.round);
-        Assert.Equal(GPT6Sword.Place.Held, back.swords[0].place);
+        Assert.Equal(ForgeSword.Place.Held, back.swords[0].place);
     }
 
     [Fact]
@@ -55,7 +55,7 @@ public class SaveStoreTests
     {
         Assert.True(ForgeSaveValidation.ValidRun(Run(1)));
         var twoHeld = Run(1);
-        twoHeld.swords.Add(new ForgeSavedSword { serial = 2, place = GPT6Sword.Place.Held, rotation = Quaternion.identity, effects = new ForgeSwordEffects() });
+        twoHeld.swords.Add(new ForgeSavedSword { serial = 2, place = ForgeSword.Place.Held, rotation = Quaternion.identity, effects = new ForgeSwordEffects() });
         Assert.False(ForgeSaveValidation.ValidRun(twoHeld));
         var checkpointWithSwords = Run(1);
         checkpointWithSwords.openingCheckpoint = 1;

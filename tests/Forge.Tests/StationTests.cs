@@ -14,7 +14,7 @@ public class StationTests
         body.AddComponent<CharacterController>();
         var view = new GameObject("Player view").AddComponent<Camera>();
         view.transform.SetParent(body.transform, false);
-        var player = body.AddComponent<GPT6FirstPerson>();
+        var player = body.AddComponent<ForgeFirstPerson>();
         view.transform.localPosition = new Vector3(0, player.eyeHeight, 0);
         var stand = new GameObject("Work stand").transform;
         stand.SetPositionAndRotation(new Vector3(.4f, 0, -.85f), Quaternion.Euler(0, 20, 0));
@@ -38,12 +38,12 @@ public class StationTests
     public void TheRoomTargetsTheStationInFrontOfTheViewWithinReach()
     {
         PlayerLoop.Reset();
-        GPT6ForgeRoom room = null;
+        ForgeRoom room = null;
         SceneManager.RegisterScene(() => room = ForgeScene.Build());
-        var kinds = new[] { GPT6ForgeInteractable.Kind.Furnace, GPT6ForgeInteractable.Kind.Anvil,
-            GPT6ForgeInteractable.Kind.Reroll, GPT6ForgeInteractable.Kind.SwordDeposit };
+        var kinds = new[] { ForgeInteractable.Kind.Furnace, ForgeInteractable.Kind.Anvil,
+            ForgeInteractable.Kind.Reroll, ForgeInteractable.Kind.SwordDeposit };
         int visited = 0;
-        foreach (var station in Object.FindObjectsByType<GPT6ForgeInteractable>(FindObjectsSortMode.None))
+        foreach (var station in Object.FindObjectsByType<ForgeInteractable>(FindObjectsSortMode.None))
         {
             if (System.Array.IndexOf(kinds, station.kind) < 0) continue;
             Aim(room, station.transform, 1.5f);
@@ -56,7 +56,7 @@ public class StationTests
     }
 
     // Stands the player in front of the target (its area's front, toward the room) and looks at it.
-    static void Aim(GPT6ForgeRoom room, Transform target, float distance)
+    static void Aim(ForgeRoom room, Transform target, float distance)
     {
         var front = Vector3.ProjectOnPlane(-target.parent.forward, Vector3.up).normalized;
         var eye = target.position + front * distance;

@@ -5,7 +5,7 @@ using Xunit;
 
 public class SwordTests
 {
-    static GPT6Sword NewSword(int serial)
+    static ForgeSword NewSword(int serial)
     {
         var balance = ScriptableObject.CreateInstance<ForgeEnhancementBalance>();
         balance.baseValue = 100;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 // A relic slot: one of the vending machine's offers (shop) or a place on the relic shelf (desk).
 // The room fills it; the slot shows the relic's name and animates its reveal and proc pulse.
-public sealed class GPT6ItemSlot : MonoBehaviour
+public sealed class ForgeItemSlot : MonoBehaviour
 {
     public int index;
     public bool shop;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 // The forge's sound: the furnace ambience loop, the furnace's heat roar, the strike at the anvil and positional
 // one-shot cues. Every source carries a ForgeAudioGain, so the furnace and effects volume settings reach it.
-public sealed class GPT6ForgeAudio : MonoBehaviour
+public sealed class ForgeAudio : MonoBehaviour
 {
     public enum Cue { ActionDenied, AngrySwordThrow, ChalkUse, DispatchSwoosh, MenuClick, MenuClose, MenuOpen, OblivionSmash, PowderUse, RelicAcquire, RelicDiscard, ShopReroll, SwordFeed, SwordLift, SwordSet, ToolUse, WardArm }
 

@@ -3,11 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
-public sealed class GPT6ForgeRoom : MonoBehaviour
+public sealed class ForgeRoom : MonoBehaviour
 {
     private bool startRecoveryRequired;
     private ForgeStarterRelicLight starterLight;
-    private GPT6Sword tutorialDepositSword;
+    private ForgeSword tutorialDepositSword;
     private Transform tutorialDepositDock;
     private Vector3 starterReturnEye;
     private Quaternion starterReturnRotation;
@@ -23,16 +23,16 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
     private double memoryDelivered;
     private int memoryOrders;
     public Camera view;
-    public GPT6FirstPerson player;
-    public GPT6ForgeAudio sound;
+    public ForgeFirstPerson player;
+    public ForgeAudio sound;
     public Light furnaceLight;
     public Renderer blade;
     public Transform hammer,strikeContact,workStand,shutter;
     public TextMesh valueText,qualityText,riskText,ledgerText,windowText,walletText,deskText;
     public GameObject visitor,deliveredWeapon;
     public ParticleSystem strikeSparks;
-    public GPT6ItemSlot[] shopSlots;
-    public GPT6ItemSlot[] deskSlots;
+    public ForgeItemSlot[] shopSlots;
+    public ForgeItemSlot[] deskSlots;
     public double delivered;
     public int strikes;
     public ForgeEnhancementBalance enhancementBalance;
@@ -50,14 +50,14 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
     public const float Reach=2.05f;
     public const float SwordPickupReach=3f;
     public const float SwordPickupRadius=0.45f;
-    public GPT6Sword swordPrefab;
+    public ForgeSword swordPrefab;
     public Transform carrySocket,anvilSocket,furnaceMouth,furnaceInside,issuePoint,tributeMouth,tributeEnd,hammerReady,hammerPark,bellButton;
     public Font interfaceFont;
-    public GPT6WeaponRackSlot[] rackSlots;
-    private GPT6ForgeInteractable target;
-    private GPT6Sword targetSword;
-    private GPT6WeaponRackSlot targetRack;
-    private GPT6ItemSlot targetItem;
+    public ForgeWeaponRackSlot[] rackSlots;
+    private ForgeInteractable target;
+    private ForgeSword targetSword;
+    private ForgeWeaponRackSlot targetRack;
+    private ForgeItemSlot targetItem;
     private bool busy,tributeShopTransition,issuingSwords;
     private float messageUntil,nextStrike,flash;
     private ForgeInteractionOutline selection;
@@ -76,12 +76,12 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
     public double quota=2500d;
     public double value=320d;
     public int ordersLeft=3;
-    private readonly List<GPT6Sword> offered=new List<GPT6Sword>();
+    private readonly List<ForgeSword> offered=new List<ForgeSword>();
     private readonly List<Transform> extraTributeRests=new List<Transform>();
     [HideInInspector] public int[] inventory=new int[8];
     [HideInInspector] public int[] stock=new int[6];
     private readonly RaycastHit[] pickupHits=new RaycastHit[64];
-    private readonly List<GPT6Sword> swords=new List<GPT6Sword>();
+    private readonly List<ForgeSword> swords=new List<ForgeSword>();
     private readonly System.Random appearanceRandom=new System.Random();
     private string message="";
     private static readonly Key[] useKeys={Key.Digit1,Key.Digit2,Key.Digit3,Key.Digit4,Key.Digit5,Key.Digit6,Key.Digit7,Key.Digit8,Key.Digit9,Key.Digit0,Key.Minus,Key.Equals};
@@ -360,11 +360,11 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         if(error!=null)
         {
             Notify(error,3.2f);
-            if(sound)sound.PlayCue(GPT6ForgeAudio.Cue.ActionDenied,view.transform.position);
+            if(sound)sound.PlayCue(ForgeAudio.Cue.ActionDenied,view.transform.position);
             return false;
         }
-        if(sound)sound.PlayCue(selectedUse=="chalk"?GPT6ForgeAudio.Cue.ChalkUse:selectedUse=="powder"
-            ?GPT6ForgeAudio.Cue.PowderUse:GPT6ForgeAudio.Cue.ToolUse,anvilSocket.position);
+        if(sound)sound.PlayCue(selectedUse=="chalk"?ForgeAudio.Cue.ChalkUse:selectedUse=="powder"
+            ?ForgeAudio.Cue.PowderUse:ForgeAudio.Cue.ToolUse,anvilSocket.position);
         GetComponent<ForgeBalanceTelemetry>()?.Used();
         // Forgetting the strike memory means a rewind can never restore a state from before this
         // consumable was spent.
@@ -484,7 +484,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             UnityEngine.SceneManagement.SceneManager.GetActiveScene().path);
     }
 
-    private void ResolveSwordDuplicate(GPT6Sword source)
+    private void ResolveSwordDuplicate(ForgeSword source)
     {
         // The request is cleared first, so each request yields at most one copy.
         if(!source.effects.duplicateRequested||source.broken||StartScreenActive)return;
@@ -524,15 +524,15 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
                 Physics.IgnoreCollision(copyCollider,playerCollider);
     }
 
-    private void PlaceDuplicateOnFloor(GPT6Sword copy)
+    private void PlaceDuplicateOnFloor(ForgeSword copy)
     {
-        copy.SetPlace(GPT6Sword.Place.Floor,null);
+        copy.SetPlace(ForgeSword.Place.Floor,null);
         // If the spawn pose overlaps geometry, the same search used for dropping a sword relocates
         // it.
         if(spatialSafetyReady&&!ClearSwordPose(copy))TrySafeSwordRelease(copy,false);
     }
 
-    private void UndoSwordDuplicate(GPT6Sword source)
+    private void UndoSwordDuplicate(ForgeSword source)
     {
         string parent=source.effects.lastCloneStrike;if(string.IsNullOrEmpty(parent))return;
         // The list is walked backwards so RemoveAt does not skip entries.
@@ -572,7 +572,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         foreach(var slot in shopSlots)if(slot!=null)slot.Reveal(0.12f*slot.index);
     }
 
-    public ForgeChances ChancesFor(GPT6Sword sword)
+    public ForgeChances ChancesFor(ForgeSword sword)
     {
         // The balance asset's fixed table is used when it is present and not in relic-deck mode;
         // otherwise chances come from the economy, with relics and fever. A null sword counts as
@@ -594,7 +594,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         if(error!=null)
         {
             Notify(error,3.2f);
-            if(sound)sound.PlayCue(GPT6ForgeAudio.Cue.ActionDenied,view.transform.position);
+            if(sound)sound.PlayCue(ForgeAudio.Cue.ActionDenied,view.transform.position);
             return false;
         }
         // The starter checkpoint is written synchronously, before the regular deferred checkpoint
@@ -602,7 +602,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         if(StarterChoiceActive)CheckpointStarterPurchase();
         ForgeCodex.DiscoverRelic(Campaign.offers[i].id);ForgetStrike();
         pendingPurchase=-1;RefreshDisplays();GetComponent<ForgeBalanceTelemetry>()?.Purchase(false);
-        if(sound!=null)sound.PlayCue(GPT6ForgeAudio.Cue.RelicAcquire,shopSlots[i].transform.position);
+        if(sound!=null)sound.PlayCue(ForgeAudio.Cue.RelicAcquire,shopSlots[i].transform.position);
         RequestCheckpoint();return true;
     }
 
@@ -615,13 +615,13 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
     {
         if(busy||issuingSwords||runComplete||StartScreenActive||TutorialActive||player.working)return false;
         if(!Campaign.RemoveRelic(index))return false;
-        if(sound)sound.PlayCue(GPT6ForgeAudio.Cue.RelicDiscard,
+        if(sound)sound.PlayCue(ForgeAudio.Cue.RelicDiscard,
             index>=0&&index<deskSlots.Length&&deskSlots[index]?deskSlots[index].transform.position:player.transform.position);
         ForgetStrike();pendingPurchase=-1;ClearLocalizedNotice();RefreshDisplays();
         RequestCheckpoint();return true;
     }
 
-    private string ItemPrompt(GPT6ItemSlot slot)
+    private string ItemPrompt(ForgeItemSlot slot)
     {
         return "";
     }
@@ -764,12 +764,12 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         if(error!=null)
         {
             Notify(error,2);
-            if(sound)sound.PlayCue(GPT6ForgeAudio.Cue.ActionDenied,view.transform.position);
+            if(sound)sound.PlayCue(ForgeAudio.Cue.ActionDenied,view.transform.position);
             return false;
         }
         pendingPurchase=-1;RefreshDisplays();
         if(vending!=null)vending.PressReroll();
-        sound.PlayCue(GPT6ForgeAudio.Cue.ShopReroll,vending!=null&&vending.redButton!=null?vending.redButton.position:shopSlots[0].transform.position);
+        sound.PlayCue(ForgeAudio.Cue.ShopReroll,vending!=null&&vending.redButton!=null?vending.redButton.position:shopSlots[0].transform.position);
         // The reroll reveal is staggered by 0.08 s per slot, faster than the initial 0.12 s.
         foreach(var slot in shopSlots)slot.Reveal(.08f*slot.index);return true;
     }
@@ -778,10 +778,10 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
     {
         if(busy||runComplete||StartScreenActive||TutorialActive||!player.working||OnAnvil==null)return false;
         string error=Campaign.UseConsumable("ward",OnAnvil,enhancementBalance,InFever);
-        if(error!=null){Notify(error,3.2f);if(sound)sound.PlayCue(GPT6ForgeAudio.Cue.ActionDenied,view.transform.position);return false;}
+        if(error!=null){Notify(error,3.2f);if(sound)sound.PlayCue(ForgeAudio.Cue.ActionDenied,view.transform.position);return false;}
         GetComponent<ForgeBalanceTelemetry>()?.Used();
         ForgetStrike();
-        if(sound!=null)sound.PlayCue(GPT6ForgeAudio.Cue.WardArm,OnAnvil.transform.position);
+        if(sound!=null)sound.PlayCue(ForgeAudio.Cue.WardArm,OnAnvil.transform.position);
         RefreshDisplays();RequestCheckpoint();return true;
     }
 
@@ -803,12 +803,12 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         if(!target)return 0;
         switch(target.kind)
         {
-            case GPT6ForgeInteractable.Kind.Furnace:return 1<<5;
-            case GPT6ForgeInteractable.Kind.Anvil:return 1<<6;
-            case GPT6ForgeInteractable.Kind.Window:return 1<<7;
-            case GPT6ForgeInteractable.Kind.Bell:return 1<<8;
-            case GPT6ForgeInteractable.Kind.Reroll:return 1<<9;
-            case GPT6ForgeInteractable.Kind.SwordDeposit:return 1<<10;
+            case ForgeInteractable.Kind.Furnace:return 1<<5;
+            case ForgeInteractable.Kind.Anvil:return 1<<6;
+            case ForgeInteractable.Kind.Window:return 1<<7;
+            case ForgeInteractable.Kind.Bell:return 1<<8;
+            case ForgeInteractable.Kind.Reroll:return 1<<9;
+            case ForgeInteractable.Kind.SwordDeposit:return 1<<10;
             default:return 0;
         }
     }
@@ -836,14 +836,14 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         {
             switch(target.kind)
             {
-                case GPT6ForgeInteractable.Kind.Anvil:accepted=EnterAnvil();break;
-                case GPT6ForgeInteractable.Kind.Furnace:accepted=HeatHeld();break;
+                case ForgeInteractable.Kind.Anvil:accepted=EnterAnvil();break;
+                case ForgeInteractable.Kind.Furnace:accepted=HeatHeld();break;
                 // Deliver returns nothing. busy being set means TributeMotion started, since
                 // StartCoroutine runs it up to its first yield and Lock(true) comes before that.
-                case GPT6ForgeInteractable.Kind.Window:Deliver();accepted=busy;break;
-                case GPT6ForgeInteractable.Kind.Bell:accepted=EndRound();break;
-                case GPT6ForgeInteractable.Kind.Reroll:accepted=RerollShop();break;
-                case GPT6ForgeInteractable.Kind.SwordDeposit:accepted=DepositHeldSword();break;
+                case ForgeInteractable.Kind.Window:Deliver();accepted=busy;break;
+                case ForgeInteractable.Kind.Bell:accepted=EndRound();break;
+                case ForgeInteractable.Kind.Reroll:accepted=RerollShop();break;
+                case ForgeInteractable.Kind.SwordDeposit:accepted=DepositHeldSword();break;
             }
         }
         // The mask only records accepted actions, so a refused attempt keeps the hint.
@@ -877,8 +877,8 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         // This check commits nothing. The sword is built between this check and the purchase, so a
         // failed purchase can be rolled back by destroying it.
         string error=Campaign.MerchantPurchaseError(index,Held==null);
-        if(error!=null){Notify(error,3.2f);if(sound)sound.PlayCue(GPT6ForgeAudio.Cue.ActionDenied,view.transform.position);return false;}
-        var offer=Campaign.merchantOffers[index];GPT6Sword purchased=null;
+        if(error!=null){Notify(error,3.2f);if(sound)sound.PlayCue(ForgeAudio.Cue.ActionDenied,view.transform.position);return false;}
+        var offer=Campaign.merchantOffers[index];ForgeSword purchased=null;
         if(offer.IsSword)
         {
             var catalog=Resources.Load<ForgeSwordEvolutionSet>("Forge/SwordEvolution");
@@ -898,7 +898,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             purchased.Initialize(NextSwordSerial(),sound,enhancementBalance,appearanceRandom.Next(3),appearanceRandom.Next(2),
                 offer.id=="worldtree",offer.id=="seafood",offer.id=="funerary");
             purchased.grade=offer.grade;ForgeEconomy.RefreshValue(purchased,Campaign,enhancementBalance);
-            purchased.Evolution.SyncAppearance();purchased.SetPlace(GPT6Sword.Place.Floor,null);
+            purchased.Evolution.SyncAppearance();purchased.SetPlace(ForgeSword.Place.Floor,null);
         }
         error=Campaign.PurchaseMerchant(index,Held==null);
         if(error!=null)
@@ -916,8 +916,8 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             // The bought sword goes straight to the hand through the normal pickup motion.
             swords.Add(purchased);ForgeCodex.Discover(purchased);Pickup(purchased);
         }
-        else if(sound)sound.PlayCue(offer.id=="oblivion"?GPT6ForgeAudio.Cue.OblivionSmash
-            :offer.id=="delivery"?GPT6ForgeAudio.Cue.DispatchSwoosh:GPT6ForgeAudio.Cue.RelicAcquire,
+        else if(sound)sound.PlayCue(offer.id=="oblivion"?ForgeAudio.Cue.OblivionSmash
+            :offer.id=="delivery"?ForgeAudio.Cue.DispatchSwoosh:ForgeAudio.Cue.RelicAcquire,
             merchant.Items[index].transform.position);
         RefreshDisplays();RequestCheckpoint();return true;
     }
@@ -1089,8 +1089,8 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             saved.Apply(sword);swords.Add(sword);
             if(!sword.broken)sword.Evolution.SyncAppearance();
             Transform socket=null;
-            if(saved.place==GPT6Sword.Place.Held){Held=sword;socket=carrySocket;}
-            if(saved.place==GPT6Sword.Place.Anvil){OnAnvil=sword;socket=anvilSocket;}
+            if(saved.place==ForgeSword.Place.Held){Held=sword;socket=carrySocket;}
+            if(saved.place==ForgeSword.Place.Anvil){OnAnvil=sword;socket=anvilSocket;}
             if(saved.rack>=0&&saved.rack<rackSlots.Length){rackSlots[saved.rack].sword=sword;socket=rackSlots[saved.rack].socket;}
             if(saved.tribute>=0){
                 // Tribute rests are requested in index order up to the saved one, so extra rests are
@@ -1103,7 +1103,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             sword.transform.SetPositionAndRotation(saved.position,saved.rotation);
             // Held and anvil swords sit exactly on their sockets; every other place keeps the
             // saved world pose.
-            if(socket&&(saved.place==GPT6Sword.Place.Held||saved.place==GPT6Sword.Place.Anvil))
+            if(socket&&(saved.place==ForgeSword.Place.Held||saved.place==ForgeSword.Place.Anvil))
             {sword.transform.localPosition=Vector3.zero;sword.transform.localRotation=Quaternion.identity;}
             if(saved.broken&&saved.tribute>=0)sword.GetComponent<ForgeScrapVisual>().Build(sword);
             sword.gameObject.SetActive(saved.active);
@@ -1168,7 +1168,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         &&strikeMemory!=null&&strikeMemory.sword!=null&&strikeMemory.CanRestore(Campaign)
         &&(OnAnvil==strikeMemory.sword||(OnAnvil==null&&strikeMemory.sword.broken));
 
-    private void RememberStrike(GPT6Sword sword)
+    private void RememberStrike(ForgeSword sword)
     {
         // With no charges, nothing is remembered. delivered and ordersLeft are snapshotted because
         // breaking the sword changes both.
@@ -1182,7 +1182,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
     {
         if(!CanRewind)
         {
-            if(!busy&&sound)sound.PlayCue(GPT6ForgeAudio.Cue.ActionDenied,view.transform.position);
+            if(!busy&&sound)sound.PlayCue(ForgeAudio.Cue.ActionDenied,view.transform.position);
             return false;
         }
         // The charge is spent and the memory cleared before the motion starts, so a second press
@@ -1210,7 +1210,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             clock=Instantiate(clockPrefab,anvilSocket.position+Vector3.up*.3f,view.transform.rotation);
             clock.transform.localScale=Vector3.one*.6f;
         }
-        sound.PlayCue(GPT6ForgeAudio.Cue.WardArm,anvilSocket.position);
+        sound.PlayCue(ForgeAudio.Cue.WardArm,anvilSocket.position);
         var returning=new GameObject[9];var starts=new Vector3[9];
         // When the sword did not break, the fragment array stays empty and the loop below only
         // spins the clock.
@@ -1244,7 +1244,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         foreach(var piece in returning)if(piece)Destroy(piece);
         if(clock)Destroy(clock);
         memory.Restore(Campaign,Time.time);OnAnvil=sword;
-        sword.SetPlace(GPT6Sword.Place.Anvil,anvilSocket);
+        sword.SetPlace(ForgeSword.Place.Anvil,anvilSocket);
         sword.transform.SetPositionAndRotation(anvilSocket.position,anvilSocket.rotation);
         sword.gameObject.SetActive(true);
         if(sword.Evolution){sword.Evolution.enabled=true;sword.Evolution.RebuildAfterUndo();}
@@ -1254,14 +1254,14 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         if(InFever)rewards.FeverStarted();
     }
     public double wallet{get{return Campaign.wallet;}set{Campaign.wallet=value;}}
-    public System.Collections.Generic.IReadOnlyList<GPT6Sword> Offered=>offered;
+    public System.Collections.Generic.IReadOnlyList<ForgeSword> Offered=>offered;
     public ForgeChances CurrentChances=>ChancesFor(OnAnvil!=null?OnAnvil:Held);
-    public GPT6Sword FocusedSword=>targetSword;
-    public GPT6ForgeInteractable FocusedStation=>target;
-    public GPT6Sword Held{get;private set;}
-    public GPT6Sword OnAnvil{get;private set;}
+    public ForgeSword FocusedSword=>targetSword;
+    public ForgeInteractable FocusedStation=>target;
+    public ForgeSword Held{get;private set;}
+    public ForgeSword OnAnvil{get;private set;}
     public event System.Action<ForgeStrikeResult> StrikeResolved;
-    public IReadOnlyList<GPT6Sword> Swords=>swords;
+    public IReadOnlyList<ForgeSword> Swords=>swords;
     public bool Busy=>busy;
     public bool StrikeReady=>!busy&&Time.time>=nextStrike;
     public float LastHammerContactError{get;private set;}
@@ -1416,14 +1416,14 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         if(targetRack!=null)return Held!=null||targetRack.sword!=null?targetRack.transform:null;
         if(target==null)return null;
         // Ledger, vent and relic stations are never outlined.
-        if(target.kind==GPT6ForgeInteractable.Kind.Ledger
-            ||target.kind==GPT6ForgeInteractable.Kind.Vent
-            ||target.kind==GPT6ForgeInteractable.Kind.Relic)return null;
-        if(target.kind==GPT6ForgeInteractable.Kind.Furnace
+        if(target.kind==ForgeInteractable.Kind.Ledger
+            ||target.kind==ForgeInteractable.Kind.Vent
+            ||target.kind==ForgeInteractable.Kind.Relic)return null;
+        if(target.kind==ForgeInteractable.Kind.Furnace
             &&(Held==null||Held.heated||Campaign.NoHeatingRequired))return null;
-        if(target.kind==GPT6ForgeInteractable.Kind.Window&&Held==null)return null;
-        if(target.kind==GPT6ForgeInteractable.Kind.SwordDeposit&&Held==null)return null;
-        if(target.kind==GPT6ForgeInteractable.Kind.Anvil&&OnAnvil==null
+        if(target.kind==ForgeInteractable.Kind.Window&&Held==null)return null;
+        if(target.kind==ForgeInteractable.Kind.SwordDeposit&&Held==null)return null;
+        if(target.kind==ForgeInteractable.Kind.Anvil&&OnAnvil==null
             &&(Held==null||(!Held.heated&&!Campaign.NoHeatingRequired)))return null;
         return target.transform;
     }
@@ -1441,7 +1441,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         {
             var hit=hits[index];
             // Swords are skipped here; they are only found through their pick shapes below.
-            if(hit.collider.GetComponentInParent<GPT6Sword>()) continue;
+            if(hit.collider.GetComponentInParent<ForgeSword>()) continue;
             // Non-alloc results come unsorted, so the nearest hit is tracked by distance. That
             // distance also caps the sword search even when it lies beyond Reach, so a sword
             // behind a cabinet is not picked.
@@ -1453,9 +1453,9 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         // m).
         if(nearest!=null&&distance<=Reach)
         {
-            targetRack=nearest.GetComponentInParent<GPT6WeaponRackSlot>();
-            targetItem=nearest.GetComponentInParent<GPT6ItemSlot>();
-            target=nearest.GetComponentInParent<GPT6ForgeInteractable>();
+            targetRack=nearest.GetComponentInParent<ForgeWeaponRackSlot>();
+            targetItem=nearest.GetComponentInParent<ForgeItemSlot>();
+            target=nearest.GetComponentInParent<ForgeInteractable>();
             targetMerchant=nearest.GetComponentInParent<ForgeMerchantItem>();
         }
         bool blockingTarget=targetRack||targetItem||target||targetMerchant;
@@ -1472,18 +1472,18 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         }
     }
 
-    private bool CanPickSword(GPT6Sword sword)
+    private bool CanPickSword(ForgeSword sword)
     {
         // Only floor swords, or swords lying in the current tribute, can be picked up; broken
         // swords never can.
         return sword && sword.isActiveAndEnabled && !sword.broken
-            && (sword.place==GPT6Sword.Place.Floor||(sword.place==GPT6Sword.Place.Tribute&&offered.Contains(sword)));
+            && (sword.place==ForgeSword.Place.Floor||(sword.place==ForgeSword.Place.Tribute&&offered.Contains(sword)));
     }
 
-    private GPT6Sword FindDirectSword(Ray ray,float maxDepth)
+    private ForgeSword FindDirectSword(Ray ray,float maxDepth)
     {
         if(Held!=null||runComplete)return null;
-        GPT6Sword nearest=null;float depth=Mathf.Min(SwordPickupReach,maxDepth);
+        ForgeSword nearest=null;float depth=Mathf.Min(SwordPickupReach,maxDepth);
         foreach(var sword in swords)
         {
             if(!CanPickSword(sword))continue;
@@ -1495,20 +1495,20 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         return nearest;
     }
 
-    public GPT6Sword FindPickupSword(Ray ray)
+    public ForgeSword FindPickupSword(Ray ray)
     {
         RefreshInteractionTarget(ray);
         return targetSword;
     }
 
-    private GPT6Sword FindPickupSword(Ray ray,float maxDepth,GPT6Sword previous)
+    private ForgeSword FindPickupSword(Ray ray,float maxDepth,ForgeSword previous)
     {
         if(Held!=null||runComplete||ray.direction.sqrMagnitude<.001f)return null;
-        ray.direction=ray.direction.normalized;GPT6Sword result=null;float best=float.PositiveInfinity;
+        ray.direction=ray.direction.normalized;ForgeSword result=null;float best=float.PositiveInfinity;
         foreach(var sword in swords)
         {
             // The bounds fallback only covers floor swords; a tribute sword needs a direct hit.
-            if(!CanPickSword(sword)||sword.place!=GPT6Sword.Place.Floor)continue;
+            if(!CanPickSword(sword)||sword.place!=ForgeSword.Place.Floor)continue;
             foreach(var collider in sword.PickupColliders)
             {
                 if(!collider||!collider.enabled||!collider.gameObject.activeInHierarchy)continue;
@@ -1541,7 +1541,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         return result;
     }
 
-    private bool PickupPointVisible(Vector3 origin,Vector3 point,GPT6Sword sword)
+    private bool PickupPointVisible(Vector3 origin,Vector3 point,ForgeSword sword)
     {
         // This shares pickupHits with RefreshInteractionTarget, whose results are already consumed
         // by the time this runs.
@@ -1557,7 +1557,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             var hit=hits[index];
             // Hits on the sword itself and on the player are ignored. The 5 mm tolerance keeps the
             // target's own surface from blocking it.
-            if(hit.collider.GetComponentInParent<GPT6Sword>()==sword)continue;
+            if(hit.collider.GetComponentInParent<ForgeSword>()==sword)continue;
             if(player!=null&&hit.collider.transform.IsChildOf(player.transform))continue;
             if(hit.distance<distance-.005f)return false;
         }
@@ -1566,26 +1566,26 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
 
     private void ClearTarget(){target=null;targetSword=null;targetRack=null;targetItem=null;targetMerchant=null;}
 
-    public void Interact(GPT6ForgeInteractable item)
+    public void Interact(ForgeInteractable item)
     {
         if(busy||item==null)return;
-        if(item.kind==GPT6ForgeInteractable.Kind.Ledger)return;
+        if(item.kind==ForgeInteractable.Kind.Ledger)return;
         if(runComplete)return;
         switch(item.kind)
         {
-            case GPT6ForgeInteractable.Kind.Anvil:EnterAnvil();break;
-            case GPT6ForgeInteractable.Kind.Furnace:HeatHeld();break;
-            case GPT6ForgeInteractable.Kind.Window:Deliver();break;
-            case GPT6ForgeInteractable.Kind.Bell:EndRound();break;
-            case GPT6ForgeInteractable.Kind.Reroll:RerollShop();break;
-            case GPT6ForgeInteractable.Kind.SwordDeposit:DepositHeldSword();break;
+            case ForgeInteractable.Kind.Anvil:EnterAnvil();break;
+            case ForgeInteractable.Kind.Furnace:HeatHeld();break;
+            case ForgeInteractable.Kind.Window:Deliver();break;
+            case ForgeInteractable.Kind.Bell:EndRound();break;
+            case ForgeInteractable.Kind.Reroll:RerollShop();break;
+            case ForgeInteractable.Kind.SwordDeposit:DepositHeldSword();break;
         }
     }
 
-    public bool Pickup(GPT6Sword sword)
+    public bool Pickup(ForgeSword sword)
     {
         if(busy||runComplete||sword==null||sword.broken
-            ||(sword.place!=GPT6Sword.Place.Floor&&(sword.place!=GPT6Sword.Place.Tribute||!offered.Contains(sword))))return false;
+            ||(sword.place!=ForgeSword.Place.Floor&&(sword.place!=ForgeSword.Place.Tribute||!offered.Contains(sword))))return false;
         if(Held!=null){Notify(ForgeLocalization.T("ui.7e3acae0ed"),3.2f);return false;}
         // Taking back an offered sword reverses the offering: its value leaves delivered (never
         // below 0), the order returns, and the round's best grade is recomputed from the unbroken
@@ -1598,22 +1598,22 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         }
         // Held is set before the motion so a second pickup is refused; the sword is attached to
         // the socket when the motion ends.
-        Held=sword;sword.SetPlace(GPT6Sword.Place.Held,null);
+        Held=sword;sword.SetPlace(ForgeSword.Place.Held,null);
         StartCoroutine(PickupMotion(sword));
         return true;
     }
 
-    private IEnumerator PickupMotion(GPT6Sword sword)
+    private IEnumerator PickupMotion(ForgeSword sword)
     {
         Lock(true);
-        sound.PlayCue(GPT6ForgeAudio.Cue.SwordLift,sword.transform.position);
+        sound.PlayCue(ForgeAudio.Cue.SwordLift,sword.transform.position);
         yield return Move(sword.transform,carrySocket,.32f,.12f);
         AttachHeld(sword);Lock(false);RefreshDisplays();
     }
 
-    private void AttachHeld(GPT6Sword sword)
+    private void AttachHeld(ForgeSword sword)
     {
-        Held=sword;sword.SetPlace(GPT6Sword.Place.Held,carrySocket);
+        Held=sword;sword.SetPlace(ForgeSword.Place.Held,carrySocket);
         sword.transform.localPosition=Vector3.zero;sword.transform.localRotation=Quaternion.identity;
     }
 
@@ -1630,9 +1630,9 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
     /// Every stage is scaled by HeatingTimeScale: (0.42+0.5+1.6+0.45+0.42)×0.65 ≈ 2.2 s, of which
     /// 1.04 s is the glow soak.
     /// </summary>
-    private IEnumerator HeatMotion(GPT6Sword sword)
+    private IEnumerator HeatMotion(ForgeSword sword)
     {
-        Lock(true);Held=null;sword.SetPlace(GPT6Sword.Place.Heating,null);
+        Lock(true);Held=null;sword.SetPlace(ForgeSword.Place.Heating,null);
         yield return Move(sword.transform,furnaceMouth,.42f*HeatingTimeScale,.1f);
         sound.Heat(HeatingTimeScale);
         yield return Move(sword.transform,furnaceInside,.5f*HeatingTimeScale,0);
@@ -1666,7 +1666,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         if(Held!=null)
         {
             OnAnvil=Held;Held=null;
-            OnAnvil.SetPlace(GPT6Sword.Place.Anvil,null);
+            OnAnvil.SetPlace(ForgeSword.Place.Anvil,null);
             if(!StartScreenActive)
             {
                 // Relics apply as the sword is set down, but their notice waits until input is
@@ -1676,7 +1676,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             }
             yield return Move(OnAnvil.transform,anvilSocket,.38f,.14f);
             OnAnvil.transform.SetParent(anvilSocket,true);
-            sound.PlayCue(GPT6ForgeAudio.Cue.SwordSet,anvilSocket.position);
+            sound.PlayCue(ForgeAudio.Cue.SwordSet,anvilSocket.position);
         }
         yield return Move(hammer,hammerReady,.3f,.15f);
         Lock(false);RefreshDisplays();
@@ -1704,15 +1704,15 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         if(takeSword&&OnAnvil!=null)
         {
             var sword=OnAnvil;OnAnvil=null;
-            sword.SetPlace(GPT6Sword.Place.Held,null);
-            sound.PlayCue(GPT6ForgeAudio.Cue.SwordLift,sword.transform.position);
+            sword.SetPlace(ForgeSword.Place.Held,null);
+            sound.PlayCue(ForgeAudio.Cue.SwordLift,sword.transform.position);
             yield return Move(sword.transform,carrySocket,.35f,.14f);
             AttachHeld(sword);
         }
         player.EndWork();Lock(false);RefreshDisplays();
     }
 
-    public bool Rack(GPT6WeaponRackSlot slot)
+    public bool Rack(ForgeWeaponRackSlot slot)
     {
         if(busy||runComplete||player.working||slot==null)return false;
         // Swapping is not supported: a full slot needs empty hands, and an empty slot needs a
@@ -1722,21 +1722,21 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         StartCoroutine(RackMotion(slot));return true;
     }
 
-    private IEnumerator RackMotion(GPT6WeaponRackSlot slot)
+    private IEnumerator RackMotion(ForgeWeaponRackSlot slot)
     {
         Lock(true);
         if(Held!=null)
         {
             var sword=Held;Held=null;slot.sword=sword;
-            sword.SetPlace(GPT6Sword.Place.Rack,null);
+            sword.SetPlace(ForgeSword.Place.Rack,null);
             yield return Move(sword.transform,slot.socket,.38f,.12f);
             sword.transform.SetParent(slot.socket,true);
-            sound.PlayCue(GPT6ForgeAudio.Cue.SwordSet,sword.transform.position);
+            sound.PlayCue(ForgeAudio.Cue.SwordSet,sword.transform.position);
         }
         else
         {
-            var sword=slot.sword;slot.sword=null;sword.SetPlace(GPT6Sword.Place.Held,null);
-            sound.PlayCue(GPT6ForgeAudio.Cue.SwordLift,sword.transform.position);
+            var sword=slot.sword;slot.sword=null;sword.SetPlace(ForgeSword.Place.Held,null);
+            sound.PlayCue(ForgeAudio.Cue.SwordLift,sword.transform.position);
             yield return Move(sword.transform,carrySocket,.38f,.12f);
             AttachHeld(sword);
         }
@@ -1805,7 +1805,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         yield return HammerPose(rest+new Vector3(-.12f,.33f,-.04f),Quaternion.Euler(0,0,-35),.16f/speed);
         yield return HammerPose(contact,contactQ,.095f/speed,true);
         LastHammerContactError=Vector3.Distance(hammer.TransformPoint(bladeContact),strikeContact.position);
-        GPT6Sword sword=OnAnvil;
+        ForgeSword sword=OnAnvil;
         // Range with ints excludes 1000, so rolls run from 0 to 999.
         ForgeOutcome outcome=chances.Roll(UnityEngine.Random.Range(0,1000));
         int before=sword.grade;
@@ -1822,7 +1822,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         {
             // A broken sword counts as tribute for its remaining value and uses up an order.
             delivered += sword.value;ordersLeft=Mathf.Max(0,ordersLeft-1);
-            sword.SetPlace(GPT6Sword.Place.Destroyed, null);OnAnvil=null;
+            sword.SetPlace(ForgeSword.Place.Destroyed, null);OnAnvil=null;
         }
         // On the start screen a plain success plays great-success feedback, while StrikeResolved
         // still receives the real outcome.
@@ -1846,7 +1846,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
                 var restSlot = FreeTributeRest();
                 sword.GetComponent<ForgeScrapVisual>().Build(sword);
                 FitTributeRest(sword,restSlot);
-                sword.SetPlace(GPT6Sword.Place.Tribute, restSlot);
+                sword.SetPlace(ForgeSword.Place.Tribute, restSlot);
                 sword.transform.SetPositionAndRotation(restSlot.position,restSlot.rotation);
                 offered.Add(sword);
             }
@@ -1868,9 +1868,9 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         StartCoroutine(TributeMotion(Held));
     }
 
-    private IEnumerator TributeMotion(GPT6Sword sword)
+    private IEnumerator TributeMotion(ForgeSword sword)
     {
-        Lock(true);Held=null;sword.SetPlace(GPT6Sword.Place.Tribute,null);
+        Lock(true);Held=null;sword.SetPlace(ForgeSword.Place.Tribute,null);
         // The rest is fitted before the motion so the sword flies straight to its final spot.
         var rest=FreeTributeRest();FitTributeRest(sword,rest);
         yield return Move(sword.transform,rest,.42f,.1f);
@@ -1879,13 +1879,13 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         delivered+=sword.value;ordersLeft=Mathf.Max(0,ordersLeft-1);
         Campaign.highestOfferedGrade=Mathf.Max(Campaign.highestOfferedGrade,sword.grade);
         Campaign.roundOfferedGrade=Mathf.Max(Campaign.roundOfferedGrade,sword.grade);
-        sound.PlayCue(GPT6ForgeAudio.Cue.SwordSet,rest.position);
+        sound.PlayCue(ForgeAudio.Cue.SwordSet,rest.position);
         Lock(false);RefreshDisplays();
         Notify(ForgeLocalization.F("template.tribute_offer",offered.Count,ForgeEnhancementBalance.Money(delivered)),3);
     }
 
     // Places the rest so the sword does not overlap the swords already offered.
-    private void FitTributeRest(GPT6Sword sword,Transform rest)
+    private void FitTributeRest(ForgeSword sword,Transform rest)
     {
         if(!dragon)return;
         float authoredYaw=dragon.transform.rotation.eulerAngles.y;
@@ -2025,15 +2025,15 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         offered.Clear();
         if(dragon!=null&&!keepTributeView)dragon.ResetPresentation();
         if(anvilDisplay!=null)anvilDisplay.ResetForRound();
-        var carriedAfterReset=new System.Collections.Generic.List<GPT6Sword>();
-        GPT6Sword storedHeld=preserveStored&&Held!=null&&!Held.broken?Held:null;
-        GPT6Sword storedAnvil=preserveStored&&OnAnvil!=null&&!OnAnvil.broken?OnAnvil:null;
+        var carriedAfterReset=new System.Collections.Generic.List<ForgeSword>();
+        ForgeSword storedHeld=preserveStored&&Held!=null&&!Held.broken?Held:null;
+        ForgeSword storedAnvil=preserveStored&&OnAnvil!=null&&!OnAnvil.broken?OnAnvil:null;
         if(storedHeld!=null)carriedAfterReset.Add(storedHeld);
         if(storedAnvil!=null)carriedAfterReset.Add(storedAnvil);
         foreach(var slot in rackSlots)if(preserveStored&&slot.sword!=null&&!slot.sword.broken)carriedAfterReset.Add(slot.sword);
         if(preserveStored)
             foreach(var sword in swords)
-                if(sword&&!sword.broken&&sword.place==GPT6Sword.Place.Floor&&!carriedAfterReset.Contains(sword))
+                if(sword&&!sword.broken&&sword.place==ForgeSword.Place.Floor&&!carriedAfterReset.Contains(sword))
                     carriedAfterReset.Add(sword);
         foreach(var sword in swords)
         {
@@ -2105,7 +2105,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             // claim to a forged sword. Reveal the same page only after the
             // tutorial has actually ended and this semantic supply exists.
             if(!TutorialActive)ForgeCodex.Discover(sword);
-            sword.SetPlace(GPT6Sword.Place.Tribute,null);
+            sword.SetPlace(ForgeSword.Place.Tribute,null);
             var from=sword.transform.position;
             // After a failed tribute, swords are fed out in 0.085 s with an ease-in and thrown
             // hard. Otherwise they slide out in 0.23 s.
@@ -2122,7 +2122,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             sword.body.position=sword.transform.position;
             sword.body.rotation=sword.transform.rotation;
             Physics.SyncTransforms();
-            sword.SetPlace(GPT6Sword.Place.Floor,null);
+            sword.SetPlace(ForgeSword.Place.Floor,null);
             foreach(var collider in sword.GetComponentsInChildren<Collider>())
                 Physics.IgnoreCollision(collider,player.GetComponent<CharacterController>());
             sword.body.collisionDetectionMode=CollisionDetectionMode.ContinuousDynamic;
@@ -2136,7 +2136,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
             {
                 sword.body.maxAngularVelocity=20;
                 sword.ArmAngryDeliveryImpact();
-                sound.PlayCue(GPT6ForgeAudio.Cue.AngrySwordThrow,sword.transform.position);
+                sound.PlayCue(ForgeAudio.Cue.AngrySwordThrow,sword.transform.position);
             }
             sword.body.angularVelocity=issuePoint.right*((angry?15.5f:5.2f)+index*.8f)
                 +Vector3.up*(lane-1)*(angry?5.5f:2.8f);
@@ -2332,13 +2332,13 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         {
             // Floor swords more than 0.25 m beyond the walls or 1 m below the floor top are
             // recovered.
-            if(!sword||sword.place!=GPT6Sword.Place.Floor||!OutsideRoom(sword.transform.position,.25f,1f))continue;
+            if(!sword||sword.place!=ForgeSword.Place.Floor||!OutsideRoom(sword.transform.position,.25f,1f))continue;
             sword.gameObject.SetActive(true);
             if(!TrySafeSwordRelease(sword,false))
             {
                 // If no clear pose exists, the sword is dropped at rest from 1.2 m above the last
                 // safe spot.
-                sword.SetPlace(GPT6Sword.Place.Floor,null);
+                sword.SetPlace(ForgeSword.Place.Floor,null);
                 sword.body.position=safePlayerPosition+Vector3.up*1.2f;
                 sword.transform.position=sword.body.position;
                 sword.body.linearVelocity=Vector3.zero;sword.body.angularVelocity=Vector3.zero;
@@ -2347,7 +2347,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         }
     }
 
-    private bool ClearSwordPose(GPT6Sword sword)
+    private bool ClearSwordPose(ForgeSword sword)
     {
         // SyncTransforms makes bounds and overlap queries reflect the pose that was just set.
         Physics.SyncTransforms();bool any=false;
@@ -2376,10 +2376,10 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         return any;
     }
 
-    private bool TrySafeSwordRelease(GPT6Sword sword,bool carried)
+    private bool TrySafeSwordRelease(ForgeSword sword,bool carried)
     {
         var originalPosition=sword.transform.position;var originalRotation=sword.transform.rotation;
-        sword.SetPlace(GPT6Sword.Place.Floor,null);
+        sword.SetPlace(ForgeSword.Place.Floor,null);
         // Without a known floor, the sword simply drops where it is.
         if(!spatialSafetyReady)return true;
         float bodyYaw=player.transform.eulerAngles.y;
@@ -2411,7 +2411,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         // On failure the original pose is restored and a carried sword returns to the hand.
         sword.transform.SetPositionAndRotation(originalPosition,originalRotation);
         sword.body.position=originalPosition;sword.body.rotation=originalRotation;
-        if(carried)sword.SetPlace(GPT6Sword.Place.Held,carrySocket);
+        if(carried)sword.SetPlace(ForgeSword.Place.Held,carrySocket);
         return false;
     }
     public ForgeOpeningTutorial OpeningTutorial{get;private set;}
@@ -2445,7 +2445,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         var sword=Instantiate(swordPrefab,anvilSocket.position,anvilSocket.rotation);
         sword.name="Start screen — heated basic sword";
         sword.Initialize(0,sound,enhancementBalance);
-        sword.heated=true;sword.SetPlace(GPT6Sword.Place.Anvil,anvilSocket);
+        sword.heated=true;sword.SetPlace(ForgeSword.Place.Anvil,anvilSocket);
         swords.Add(sword);OnAnvil=sword;
         // The CharacterController is disabled while teleporting so it does not override the new
         // position.
@@ -2612,9 +2612,9 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         StartCoroutine(DepositSwordMotion(Held));return true;
     }
 
-    private IEnumerator DepositSwordMotion(GPT6Sword sword,bool tutorial=false)
+    private IEnumerator DepositSwordMotion(ForgeSword sword,bool tutorial=false)
     {
-        Lock(true);Held=null;sword.SetPlace(GPT6Sword.Place.Heating,null);
+        Lock(true);Held=null;sword.SetPlace(ForgeSword.Place.Heating,null);
         if(sword.Evolution!=null)sword.Evolution.enabled=false;
         var visual=sword.GetComponent<ForgeSwordVisual>();if(visual!=null)visual.enabled=false;
         var originalScale=sword.transform.localScale;
@@ -2643,7 +2643,7 @@ public sealed class GPT6ForgeRoom : MonoBehaviour
         // The finally removes the dock and releases the lock even if the motion is cut short.
         try{
         yield return Move(sword.transform,dock,.34f,.06f);
-        sound.PlayCue(GPT6ForgeAudio.Cue.SwordFeed,vending.intake.position);
+        sound.PlayCue(ForgeAudio.Cue.SwordFeed,vending.intake.position);
         var from=sword.transform.position;
         for(float t=0,feedDuration=sound.SwordFeedDuration;t<feedDuration;t+=Time.deltaTime)
         {

@@ -6,7 +6,7 @@ using UnityEngine.InputSystem;
 // It runs after the pause menu (which claims Escape first) and before the room, so the room aims and
 // reads capturedThisFrame with this frame's view.
 [DefaultExecutionOrder(-100)]
-public sealed class GPT6FirstPerson : MonoBehaviour
+public sealed class ForgeFirstPerson : MonoBehaviour
 {
     public float eyeHeight=1.6f;
     public Vector3 workEyeOffset=new Vector3(0,-.1f,.15f);

@@ -1,9 +1,9 @@
 using UnityEngine;
 
 // One hook of a weapon rack: holds at most one sword at its socket and labels it.
-public sealed class GPT6WeaponRackSlot : MonoBehaviour
+public sealed class ForgeWeaponRackSlot : MonoBehaviour
 {
-    public GPT6Sword sword;
+    public ForgeSword sword;
     public Transform socket;
     public TextMesh label;
 

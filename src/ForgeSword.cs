@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>A forged sword: the state the saves keep, where it lies, its glow and its pickup colliders.</summary>
-public sealed class GPT6Sword : MonoBehaviour
+public sealed class ForgeSword : MonoBehaviour
 {
 	/// <summary>Saved as an int: the order is save data.</summary>
 	public enum Place { Floor, Tribute, Held, Heating, Anvil, Rack, Destroyed }
@@ -16,7 +16,7 @@ public sealed class GPT6Sword : MonoBehaviour
 	public Rigidbody body;
 	public Renderer steel;
 
-	private GPT6ForgeAudio audio;
+	private ForgeAudio audio;
 	private ForgeSwordEvolution evolution;
 	private Collider[] pickup = new Collider[0];
 	private MaterialPropertyBlock glowBlock;
@@ -45,7 +45,7 @@ public sealed class GPT6Sword : MonoBehaviour
 		if (scrap) scrap.Prepare();
 	}
 
-	public void Initialize(int serial, GPT6ForgeAudio audio, ForgeEnhancementBalance balance, int visualParent = 0,
+	public void Initialize(int serial, ForgeAudio audio, ForgeEnhancementBalance balance, int visualParent = 0,
 		int visualBranch = 0, bool worldTree = false, bool seafood = false, bool funerary = false)
 	{
 		this.serial = serial;
@@ -100,7 +100,7 @@ public sealed class GPT6Sword : MonoBehaviour
 		if (lastSpeed - speed > 2f)
 		{
 			angryImpact = false;
-			audio.PlayCue(GPT6ForgeAudio.Cue.SwordSet, transform.position);
+			audio.PlayCue(ForgeAudio.Cue.SwordSet, transform.position);
 		}
 		lastSpeed = speed;
 	}
