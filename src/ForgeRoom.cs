@@ -254,8 +254,7 @@ public sealed class ForgeRoom : MonoBehaviour
     public bool DropHeldSword()
     {
         if(!CanDropHeldSword)return false;
-        var sword=Held;
-        if(!TrySafeSwordRelease(sword,true))return false;
+        if(!TrySafeSwordRelease(Held,true))return false;
         Held=null;ClearTarget();RefreshDisplays();RequestCheckpoint();return true;
     }
 
@@ -354,9 +353,9 @@ public sealed class ForgeRoom : MonoBehaviour
         // Rewind and ward have their own entry points with their own checks.
         if(selectedUse=="rewind")return RewindStrike();
         if(selectedUse=="ward")return ArmWard();
-        var target=OnAnvil;
+        var anvilSword=OnAnvil;
         // Fever only applies when there is a sword on the anvil.
-        string error=Campaign.UseConsumable(selectedUse,target,enhancementBalance,target!=null&&InFever);
+        string error=Campaign.UseConsumable(selectedUse,anvilSword,enhancementBalance,anvilSword!=null&&InFever);
         if(error!=null)
         {
             Notify(error,3.2f);
@@ -368,7 +367,7 @@ public sealed class ForgeRoom : MonoBehaviour
         GetComponent<ForgeBalanceTelemetry>()?.Used();
         // Forgetting the strike memory means a rewind can never restore a state from before this
         // consumable was spent.
-        ForgetStrike();if(target)target.Evolution.SyncAppearance();RefreshDisplays();RequestCheckpoint();return true;
+        ForgetStrike();if(anvilSword)anvilSword.Evolution.SyncAppearance();RefreshDisplays();RequestCheckpoint();return true;
     }
 
     private string ConsumableState()
@@ -408,7 +407,6 @@ public sealed class ForgeRoom : MonoBehaviour
             useStatus=new GUIStyle(useLabel){fontSize=18,alignment=TextAnchor.MiddleCenter};
             useStatus.normal.textColor=new Color(.55f,.86f,.8f);
         }
-        var readable=useLabel;
         if(owned.Count>0)
         {
             if(!owned.Contains(selectedUse))selectedUse=owned[0];
@@ -438,10 +436,9 @@ public sealed class ForgeRoom : MonoBehaviour
                     usePictures[id]=picture;
                 }
                 if(picture)GUI.DrawTexture(new Rect(rect.x+43,rect.y+3,58,52),picture,ScaleMode.ScaleToFit,true);
-                GUI.Label(new Rect(rect.x+8,rect.y+6,25,26),useLabels[row],readable);
-                GUI.Label(new Rect(rect.x+115,rect.y+15,50,28),"×"+Campaign.Uses(id),readable);
-                var itemName=useName;
-                GUI.Label(new Rect(rect.x+5,rect.y+54,158,35),ForgeEconomy.Item(id).LocalizedName,itemName);
+                GUI.Label(new Rect(rect.x+8,rect.y+6,25,26),useLabels[row],useLabel);
+                GUI.Label(new Rect(rect.x+115,rect.y+15,50,28),"×"+Campaign.Uses(id),useLabel);
+                GUI.Label(new Rect(rect.x+5,rect.y+54,158,35),ForgeEconomy.Item(id).LocalizedName,useName);
             }
         }
         if(state.Length>0)
@@ -529,7 +526,7 @@ public sealed class ForgeRoom : MonoBehaviour
         copy.SetPlace(ForgeSword.Place.Floor,null);
         // If the spawn pose overlaps geometry, the same search used for dropping a sword relocates
         // it.
-        if(spatialSafetyReady&&!ClearSwordPose(copy))TrySafeSwordRelease(copy,false);
+        if(spatialSafetyReady&&!IsSwordPoseClear(copy))TrySafeSwordRelease(copy,false);
     }
 
     private void UndoSwordDuplicate(ForgeSword source)
@@ -687,7 +684,7 @@ public sealed class ForgeRoom : MonoBehaviour
             var summary=new Rect(Screen.width*.2f,Screen.height*.25f,Screen.width*.6f,150);
             GUI.color=new Color(.04f,.03f,.02f,.95f);GUI.DrawTexture(summary,Texture2D.whiteTexture);
             GUI.color=Color.white;
-            GUI.Label(summary,ForgeLocalization.F("template.victory",(object)Campaign.highestOfferedGrade),
+            GUI.Label(summary,ForgeLocalization.F("template.victory",Campaign.highestOfferedGrade),
                 new GUIStyle(promptStyle){fontSize=22});
         }
         if(busy||!player.enabled||player.actionLocked||runComplete)
@@ -928,7 +925,7 @@ public sealed class ForgeRoom : MonoBehaviour
     {
         // Only slots 1 to 3 exist, and the slot can only change on the start screen before the
         // first strike lands.
-        if(!StartScreenActive||busy||startScreenSucceeded||slot<1||slot>3)return false;
+        if(!StartScreenActive||busy||startScreenSucceeded||slot<1||slot>ForgeSaveSlots.Count)return false;
         ForgeSaveStore.Read<ForgeSavedRun>(ForgeSaveSlots.Document(slot));
         // A protected slot cannot be selected.
         if(ForgeSaveStore.IsProtected(ForgeSaveSlots.Document(slot)))return false;
@@ -983,8 +980,7 @@ public sealed class ForgeRoom : MonoBehaviour
         // When saving is not allowed, nothing needs saving and that counts as success; only a
         // failed write returns false.
         if(!CanSaveRun)return true;
-        var run=CaptureRun();
-        if(ForgeSaveStore.Write(RunDocument,run))
+        if(ForgeSaveStore.Write(RunDocument,CaptureRun()))
         {
             checkpointRequested=false;nextCheckpoint=Time.unscaledTime+2;
             return true;
@@ -1273,9 +1269,9 @@ public sealed class ForgeRoom : MonoBehaviour
     {
         var used=new HashSet<int>();
         foreach(var item in swords)if(item)used.Add(item.serial);
-        int value=1;
-        while(used.Contains(value))value++;
-        return value;
+        int serial=1;
+        while(used.Contains(serial))serial++;
+        return serial;
     }
     public bool IssuingSwords=>issuingSwords;
     public ForgeWalletHUD WalletHUD{get;private set;}
@@ -1523,15 +1519,15 @@ public sealed class ForgeRoom : MonoBehaviour
                         ?collider.ClosestPoint(ray.GetPoint(Mathf.Max(0,Vector3.Dot(bounds.center-ray.origin,ray.direction))))
                         :collider.ClosestPoint(bounds.center+Vector3.Scale(bounds.extents*.85f,
                             new Vector3((sample-2 & 1)==0?-1:1,(sample-2 & 2)==0?-1:1,(sample-2 & 4)==0?-1:1))));
-                    Vector3 toward=point-ray.origin;float forward=toward.magnitude;
-                    float along=Vector3.Dot(toward,ray.direction);if(along<=0||along>maxDepth||forward>SwordPickupReach)continue;
+                    Vector3 toward=point-ray.origin;float distance=toward.magnitude;
+                    float along=Vector3.Dot(toward,ray.direction);if(along<=0||along>maxDepth||distance>SwordPickupReach)continue;
                     // The tolerance widens with distance: 0.055 m up to 1 m, 0.11 m at 2 m, and
                     // capped at 0.14 m from about 2.55 m.
                     float radius=Mathf.Clamp(along*.055f,.055f,.14f);
                     float lateral=(toward-ray.direction*along).magnitude;if(lateral>radius)continue;
                     // The rank favours points closest to the ray, with a light penalty of 0.04 per
                     // metre of distance.
-                    float rank=lateral/radius+forward*.04f;
+                    float rank=lateral/radius+distance*.04f;
                     // The occlusion ray is only cast for a point that would beat the current best.
                     if(rank>=best||!PickupPointVisible(ray.origin,point,sword))continue;
                     best=rank;result=sword;
@@ -1775,15 +1771,15 @@ public sealed class ForgeRoom : MonoBehaviour
 
     private IEnumerator HammerPose(Vector3 p,Quaternion q,float seconds,bool accelerate=false)
     {
-        Vector3 ap=hammer.localPosition;Quaternion aq=hammer.localRotation;
+        Vector3 startPosition=hammer.localPosition;Quaternion startRotation=hammer.localRotation;
         for(float t=0;t<seconds;t+=Time.deltaTime)
         {
             float k=Mathf.Clamp01(t/seconds);
             // An accelerated pose eases in only (k²), so the hammer is still speeding up when it
             // lands; other poses use smoothstep.
             k=accelerate?k*k:k*k*(3-2*k);
-            hammer.localPosition=Vector3.Lerp(ap,p,k);
-            hammer.localRotation=Quaternion.Slerp(aq,q,k);
+            hammer.localPosition=Vector3.Lerp(startPosition,p,k);
+            hammer.localRotation=Quaternion.Slerp(startRotation,q,k);
             yield return null;
         }
         hammer.localPosition=p;hammer.localRotation=q;
@@ -1808,8 +1804,8 @@ public sealed class ForgeRoom : MonoBehaviour
         ForgeSword sword=OnAnvil;
         // Range with ints excludes 1000, so rolls run from 0 to 999.
         ForgeOutcome outcome=chances.Roll(UnityEngine.Random.Range(0,1000));
-        int before=sword.grade;
-        double oldValue=sword.value;
+        int gradeBefore=sword.grade;
+        double valueBefore=sword.value;
         string enhancement=ForgeEconomy.Apply(sword,outcome,Campaign,enhancementBalance,()=>UnityEngine.Random.value,fever);
         // The twin is resolved right after Apply, so it copies the sword as it stands after the
         // strike.
@@ -1817,7 +1813,7 @@ public sealed class ForgeRoom : MonoBehaviour
         if(!StartScreenActive){Campaign.Record.Observe(sword);ForgeCodex.Discover(sword);}
         if(StartScreenActive)sword.effects.charge=0;
         bool breakAway=sword.broken;
-        var result=new ForgeStrikeResult(sword,outcome,before,oldValue,chances,enhancement);
+        var result=new ForgeStrikeResult(sword,outcome,gradeBefore,valueBefore,chances,enhancement);
         if (breakAway)
         {
             // A broken sword counts as tribute for its remaining value and uses up an order.
@@ -1827,7 +1823,7 @@ public sealed class ForgeRoom : MonoBehaviour
         // On the start screen a plain success plays great-success feedback, while StrikeResolved
         // still receives the real outcome.
         ForgeStrikeResult feedbackResult=StartScreenActive&&outcome==ForgeOutcome.Success
-            ?new ForgeStrikeResult(sword,ForgeOutcome.GreatSuccess,before,oldValue,chances,enhancement)
+            ?new ForgeStrikeResult(sword,ForgeOutcome.GreatSuccess,gradeBefore,valueBefore,chances,enhancement)
             :result;
         if(impactFeedback!=null)impactFeedback.Burst(feedbackResult);
         sound.PlayStrike(feedbackResult);
@@ -1891,15 +1887,15 @@ public sealed class ForgeRoom : MonoBehaviour
         float authoredYaw=dragon.transform.rotation.eulerAngles.y;
         // The rest lies flat (90° pitch) across the dragon's authored yaw.
         rest.rotation=Quaternion.Euler(90,authoredYaw-90,0);
-        var blade=ForgeTributeGate.BoundsAt(sword,dragon.transform,rest.rotation,true);
+        var swordBounds=ForgeTributeGate.BoundsAt(sword,dragon.transform,rest.rotation,true);
         var occupied=new List<Bounds>();
         foreach(var other in offered)
             if(other&&other!=sword)
                 occupied.Add(ForgeTributeGate.InWindow(other,dragon.transform,true));
-        var target=ForgeTributeLayout.Place(blade.size,occupied);
+        var centre=ForgeTributeLayout.Place(swordBounds.size,occupied);
         // The layout works in dragon space; subtracting the blade's bounds centre turns the chosen
         // centre into the rest's origin.
-        rest.position=dragon.transform.TransformPoint(target-blade.center);
+        rest.position=dragon.transform.TransformPoint(centre-swordBounds.center);
     }
 
     private Transform TributeRest(int index)
@@ -1910,10 +1906,10 @@ public sealed class ForgeRoom : MonoBehaviour
         if(index<tributeRestSlots.Length)return tributeRestSlots[index];
         int extra=index-tributeRestSlots.Length;
         if(extra<extraTributeRests.Count)return extraTributeRests[extra];
-        var first=tributeRestSlots[index%tributeRestSlots.Length];
+        var baseSlot=tributeRestSlots[index%tributeRestSlots.Length];
         var created=new GameObject("Stacked tribute rest").transform;
-        created.SetParent(first.parent,false);
-        created.SetPositionAndRotation(first.position+Vector3.up*.045f*(index/tributeRestSlots.Length),first.rotation);
+        created.SetParent(baseSlot.parent,false);
+        created.SetPositionAndRotation(baseSlot.position+Vector3.up*.045f*(index/tributeRestSlots.Length),baseSlot.rotation);
         extraTributeRests.Add(created);
         return created;
     }
@@ -2148,14 +2144,14 @@ public sealed class ForgeRoom : MonoBehaviour
         RefreshDisplays();
     }
 
-    private void Lock(bool value)
+    private void Lock(bool locked)
     {
         // The checkpoint is queued while busy is still false, so CanSaveRun allows it and the save
         // captures the state from before the motion starts.
-        if(value)QueueRunSave();
-        busy=value;player.actionLocked=value;
+        if(locked)QueueRunSave();
+        busy=locked;player.actionLocked=locked;
         // Releasing the lock requests a checkpoint for the state after the motion.
-        if(!value)RequestCheckpoint();
+        if(!locked)RequestCheckpoint();
     }
 
     private IEnumerator Move(Transform moving,Transform destination,float duration,float arc=0)
@@ -2315,8 +2311,7 @@ public sealed class ForgeRoom : MonoBehaviour
             var p=player.transform.position;
             if(OutsideRoom(p,.05f,.45f))
             {
-                var look=view.transform.rotation;
-                player.AdoptViewPose(safePlayerPosition+Vector3.up*player.eyeHeight,look);
+                player.AdoptViewPose(safePlayerPosition+Vector3.up*player.eyeHeight,view.transform.rotation);
                 Debug.Log("ForgeTax spatial recovery: player");RequestCheckpoint();
             }
             else if(Time.unscaledTime>=nextGroundCheck)
@@ -2347,7 +2342,7 @@ public sealed class ForgeRoom : MonoBehaviour
         }
     }
 
-    private bool ClearSwordPose(ForgeSword sword)
+    private bool IsSwordPoseClear(ForgeSword sword)
     {
         // SyncTransforms makes bounds and overlap queries reflect the pose that was just set.
         Physics.SyncTransforms();bool any=false;
@@ -2400,7 +2395,7 @@ public sealed class ForgeRoom : MonoBehaviour
                 :Quaternion.Euler(90,bodyYaw+(tilt==2?90:0),0);
             sword.transform.SetPositionAndRotation(position,rotation);
             sword.body.position=position;sword.body.rotation=rotation;
-            if(ClearSwordPose(sword))
+            if(IsSwordPoseClear(sword))
             {
                 sword.body.linearVelocity=Vector3.zero;sword.body.angularVelocity=Vector3.zero;
                 sword.body.collisionDetectionMode=CollisionDetectionMode.ContinuousDynamic;
