@@ -300,9 +300,9 @@ public sealed class ForgeCampaign {
                 // An exhausted pool pads the slot with a basic sword.
                 if(pool.Count==0){merchantOffers[i]=Offer("sword",.4,700,1);merchantOffers[i].grade=0;continue;}
                 // Each rarity-2 consumable survives this filter with a 22% chance.
-                var rarer=pool.Where(x=>x.rarity<2||random()<.22).ToList();if(rarer.Count==0)rarer=pool;
-                if(i==2){var strong=rarer.Where(x=>x.id=="ward"||x.id=="rewind").ToList();if(strong.Count>0)rarer=strong;}
-                def=rarer[Math.Min(rarer.Count-1,(int)(random()*rarer.Count))];
+                var candidates=pool.Where(x=>x.rarity<2||random()<.22).ToList();if(candidates.Count==0)candidates=pool;
+                if(i==2){var strong=candidates.Where(x=>x.id=="ward"||x.id=="rewind").ToList();if(strong.Count>0)candidates=strong;}
+                def=candidates[Math.Min(candidates.Count-1,(int)(random()*candidates.Count))];
             }
             var strongConsumable=StrongConsumable(def.id);
             merchantOffers[i]=Offer(def.id,def.goldFraction,def.goldMinimum,strongConsumable?1.8:1.4);

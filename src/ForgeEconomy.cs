@@ -26,7 +26,7 @@ public static class ForgeEconomy
     /// For example, Increment(-3, 2) is 2 and Increment(int.MaxValue) stays int.MaxValue.
     /// </summary>
     public static int Increment(int value, int amount = 1) =>
-        (int)Math.Min(int.MaxValue, Math.Max(0L, (long)value) + Math.Max(0, amount));
+        (int)Math.Min(int.MaxValue, Math.Max(0L, value) + Math.Max(0, amount));
 
     public static double OfferWeight(string id, int round)
     {
@@ -137,15 +137,15 @@ public static class ForgeEconomy
             if (e.threadReady && r.Rank("thread") > 0) risk *= .80;
         }
         w[0] *= Danger(grade);
-        double danger = w.Skip(1).Sum();
+        double others = w.Skip(1).Sum();
         // This is slot 0's share of the whole deck, reduced by sword risk and relics. The seal and
         // tongs factors are at most 1, so the share can only shrink.
-        double ratio = w[0] / (w[0] + danger) * Math.Clamp(risk, 0, 1)
+        double ratio = w[0] / (w[0] + others) * Math.Clamp(risk, 0, 1)
             * (r.Rank("seal") > 0 ? .90 : 1) * (grade >= 6 && r.Rank("tongs") > 0 ? .75 : 1);
         // This solves for the slot 0 weight that gives exactly `ratio` against the other slots.
         // For example, with others = 15 and ratio 0.2, w0 = 15 × 0.2 / 0.8 = 3.75, and 3.75 /
         // 18.75 = 0.2. The 1e-12 floor keeps a ratio of 1 from dividing by zero.
-        w[0] = ratio <= 0 ? 0 : danger * ratio / Math.Max(1e-12, 1 - ratio);
+        w[0] = ratio <= 0 ? 0 : others * ratio / Math.Max(1e-12, 1 - ratio);
         // Overrides run after the rescaling, so fever, candle and powder replace the risk-adjusted
         // weights rather than being scaled by them.
         ApplyDeckOverride(e, fever, w);
@@ -153,15 +153,15 @@ public static class ForgeEconomy
         // This is a largest-remainder split into per-mille chances that always sums to exactly
         // 1000. Ties go to the lower index. For example, 333.4 / 333.4 / 333.2 floor to 999, and
         // the spare point goes to index 0.
-        var basis = new int[5]; var remainder = new double[5];
+        var perMille = new int[5]; var remainder = new double[5];
         for (int i = 0; i < 5; i++)
         {
             double scaled = w[i] / total * 1000;
-            basis[i] = (int)Math.Floor(scaled); remainder[i] = scaled - basis[i];
+            perMille[i] = (int)Math.Floor(scaled); remainder[i] = scaled - perMille[i];
         }
         foreach (int index in Enumerable.Range(0, 5)
-            .OrderByDescending(i => remainder[i]).ThenBy(i => i).Take(1000 - basis.Sum())) basis[index]++;
-        return new ForgeChances(basis);
+            .OrderByDescending(i => remainder[i]).ThenBy(i => i).Take(1000 - perMille.Sum())) perMille[index]++;
+        return new ForgeChances(perMille);
     }
 
     /// <summary>
@@ -303,7 +303,7 @@ public static class ForgeEconomy
         var e = s.effects;
         if (s.broken || e.charge < 10 || ForgeReworkRules.Fever(e, now)) return false;
         e.charge = 0; e.feverStarted = now; e.feverExtension = 0;
-        e.feverDuration = 4 + 2 * r.Rank("everwick") + 1f * r.Rank("redglass");
+        e.feverDuration = ForgeReworkRules.FeverDuration + 2 * r.Rank("everwick") + 1f * r.Rank("redglass");
         e.feverUntil = now + e.feverDuration; e.feverGlassUsed = false;
         e.feverStartGrade = s.grade; e.feverEndBonus = 0; e.bellowsHits = 0;
         e.feverActivations++; r.feverEvents++; return true;
@@ -409,7 +409,7 @@ public static class ForgeEconomy
         if (e.oilHits > 0) e.oilHits--;
         s.strikes++;
         var outcome = raw;
-        bool suppressIddle = false;
+        bool spineConverted = false;
         if (raw == ForgeOutcome.Break)
         {
             // Streaks are reset even when ward or phoenix saves the sword.
@@ -434,7 +434,7 @@ public static class ForgeEconomy
             else if (r.Rank("spine") > 0 && e.spineShield)
             {
                 // Damage converted by spine does not count toward the next spine shield.
-                e.spineShield = false; outcome = ForgeOutcome.Damage; suppressIddle = true;
+                e.spineShield = false; outcome = ForgeOutcome.Damage; spineConverted = true;
                 Proc(s, "spine", ForgeLocalization.T("ui.5978e75e06", null), before, b);
             }
             else
@@ -507,7 +507,7 @@ public static class ForgeEconomy
         {
             e.pearlUses++; delta = 0; Proc(s, "deeppearl", ForgeLocalization.T("ui.damage_guarded", "손상 방어"), before, b);
         }
-        double beforeMultiplier = Basis(s, b, s.grade) + e.flat;
+        double baseBefore = Basis(s, b, s.grade) + e.flat;
         s.grade = Math.Clamp(s.grade + delta, 0, GradeCap(b));
         if (outcome == ForgeOutcome.GreatSuccess)
         {
@@ -515,7 +515,7 @@ public static class ForgeEconomy
             // exactly config.greatMultiplier times the pre-strike base, whatever the grade jump
             // added. For example, with a base of 100 rising to 225 and a config multiplier of 3,
             // the factor is 3 × 100 / 225 ≈ 1.333, so 225 × 1.333 = 300.
-            e.greatMultiplier *= Data.config.greatMultiplier * beforeMultiplier / (Basis(s, b, s.grade) + e.flat);
+            e.greatMultiplier *= Data.config.greatMultiplier * baseBefore / (Basis(s, b, s.grade) + e.flat);
             r.greatEvents++; r.grudgeTickets = 0; e.damageGreatTickets = 0;
         }
         // The label shows the raw roll even when a break was converted to damage.
@@ -546,7 +546,7 @@ public static class ForgeEconomy
                 e.flat += Basis(s, b, grade) * .05;
                 Proc(s, "ironcomb", ForgeLocalization.T("ui.scar", null), p, b);
             }
-            if (r.Rank("spine") > 0 && !suppressIddle)
+            if (r.Rank("spine") > 0 && !spineConverted)
             { e.spineLosses++; if (e.spineLosses >= 2) { e.spineLosses %= 2; e.spineShield = true; } }
             if (r.Rank("royalseal") > 0)
             { e.royalLevels = Increment(e.royalLevels); e.procs.Add(new ForgeProc("royalseal", ForgeLocalization.F("foundation.stored_levels", e.royalLevels), before, before)); }

@@ -21,7 +21,7 @@ public static class ForgeSaveValidation
     /// </summary>
     public static bool ValidRun(ForgeSavedRun d)
     {
-        if (d == null || d.schema < 1 || d.schema > 2) return false;
+        if (d == null || d.schema < 1 || d.schema > ForgeSavedRun.CurrentSchema) return false;
         if (!d.active) return true;
         ForgeCampaign c = d.campaign;
         if (c == null || c.round < 1 || c.round > 10000 || d.swords == null || d.swords.Count > 4096

@@ -13,7 +13,7 @@ public sealed class ForgeSwordEffects
     /// <summary>
     /// Fever lasts 4 seconds by default.
     /// </summary>
-    public float feverDuration=4,feverStarted,feverUntil,feverExtension;
+    public float feverDuration=ForgeReworkRules.FeverDuration,feverStarted,feverUntil,feverExtension;
     public double valueScale=1;
     /// <summary>
     /// Multipliers start at 1 so they have no effect until an effect changes them.
