@@ -207,7 +207,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
     {
         if (!IsOpen || !room) return;
         Style();
-        Matrix4x4 old = GUI.matrix; Color oldColor = GUI.color; int depth = GUI.depth; bool enabled = GUI.enabled;
+        Matrix4x4 old = GUI.matrix; Color oldColor = GUI.color; int depth = GUI.depth; bool oldEnabled = GUI.enabled;
         GUI.depth = -1000;
         Box(new Rect(0,0,Screen.width,Screen.height), new Color(0,0,0,.9f));
         // Pages are laid out on a 1280×800 canvas that is scaled uniformly and centred. For
@@ -232,7 +232,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
         GUI.enabled = true;
         if (confirmation.Length > 0 || displayDeadline > 0) DrawConfirm();
         // Restores the GUI state so other OnGUI code is not left scaled or tinted.
-        GUI.matrix = old; GUI.color = oldColor; GUI.depth = depth; GUI.enabled = enabled;
+        GUI.matrix = old; GUI.color = oldColor; GUI.depth = depth; GUI.enabled = oldEnabled;
     }
 
     void DrawHome()
@@ -294,14 +294,14 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
             // 10 languages give 40 px rows. Max(1, …) avoids dividing by zero.
             float row = Mathf.Min(60f, 400f / Mathf.Max(1, ForgeLocalization.Languages.Count));
             languageScroll = GUI.BeginScrollView(new Rect(334,220,830,410), languageScroll, new Rect(0,0,805,ForgeLocalization.Languages.Count*row));
-            Font oldNativeFont = buttonText.font;
+            Font oldFont = buttonText.font;
             // The universal font is used so that each native name renders in its own script. The
             // previous font is restored after the loop.
             buttonText.font = ForgeLocalization.UniversalFont;
             int visible = 0;
             foreach (var language in ForgeLocalization.Languages)
                 if (Button(new Rect(0,visible++*row,805,Mathf.Min(48,row-4)),language.nativeName,ForgeLocalization.LanguageCode == language.code)) ForgeLocalization.SetLanguage(language.code, true);
-            buttonText.font = oldNativeFont;
+            buttonText.font = oldFont;
             GUI.EndScrollView();
         }
         if (changed) { ForgeUserSettings.Apply(); ForgeUserSettings.Save(); }
@@ -314,9 +314,9 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
         Text(new Rect(270,190,740,270), ForgeLocalization.T("telemetry.body"), new GUIStyle(label){fontSize=23});
         // anonymousLogs is 1 for yes and 2 for no. Any other value means no choice yet, so neither
         // button is highlighted.
-        bool enabled = ForgeUserSettings.Data.anonymousLogs == 1;
-        if (Button(new Rect(280,525,340,64), ForgeLocalization.T("telemetry.no"), !enabled && ForgeUserSettings.Data.anonymousLogs == 2)) SetPrivacy(false);
-        if (Button(new Rect(660,525,340,64), ForgeLocalization.T("telemetry.yes"), enabled)) SetPrivacy(true);
+        bool logsEnabled = ForgeUserSettings.Data.anonymousLogs == 1;
+        if (Button(new Rect(280,525,340,64), ForgeLocalization.T("telemetry.no"), !logsEnabled && ForgeUserSettings.Data.anonymousLogs == 2)) SetPrivacy(false);
+        if (Button(new Rect(660,525,340,64), ForgeLocalization.T("telemetry.yes"), logsEnabled)) SetPrivacy(true);
     }
     /// <summary>
     /// Making a choice saves it and closes the menu.
@@ -396,11 +396,11 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
         if (Button(new Rect(777,657,76,37),"›")) pageIndex=(pageIndex+1)%pages;
         var selected = Array.Find(ForgeCodex.Entries, e => e.id == selectedId);
         if (selected == null) return;
-        var chosen = ForgeCodex.Find(selected.id);
+        var selectedDiscovery = ForgeCodex.Find(selected.id);
         Texture2D art = ForgeCodex.Picture(selected);
-        if (art) { GUI.color = chosen != null ? Color.white : new Color(.065f,.067f,.06f); GUI.DrawTexture(new Rect(901,233,270,288), art, ScaleMode.ScaleToFit); GUI.color = Color.white; }
-        Text(new Rect(898,535,277,67), chosen != null ? ForgeLocalization.T("sword."+selected.id+".name", selected.name) : "???", new GUIStyle(label){alignment=TextAnchor.MiddleCenter,fontSize=22}, chosen != null ? Ink : Muted);
-        Text(new Rect(900,619,274,56), chosen != null ? T("bestGrade")+"  +"+chosen.best : T("undiscovered"), new GUIStyle(small){alignment=TextAnchor.MiddleCenter}, Muted);
+        if (art) { GUI.color = selectedDiscovery != null ? Color.white : new Color(.065f,.067f,.06f); GUI.DrawTexture(new Rect(901,233,270,288), art, ScaleMode.ScaleToFit); GUI.color = Color.white; }
+        Text(new Rect(898,535,277,67), selectedDiscovery != null ? ForgeLocalization.T("sword."+selected.id+".name", selected.name) : "???", new GUIStyle(label){alignment=TextAnchor.MiddleCenter,fontSize=22}, selectedDiscovery != null ? Ink : Muted);
+        Text(new Rect(900,619,274,56), selectedDiscovery != null ? T("bestGrade")+"  +"+selectedDiscovery.best : T("undiscovered"), new GUIStyle(small){alignment=TextAnchor.MiddleCenter}, Muted);
     }
 
     int codexTab;
@@ -501,14 +501,14 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
     /// <summary>
     /// Array index 0..2 holds save slots 1..3.
     /// </summary>
-    readonly ForgeSavedRun[] slotRuns = new ForgeSavedRun[3];
-    readonly bool[] slotErrors = new bool[3];
+    readonly ForgeSavedRun[] slotRuns = new ForgeSavedRun[ForgeSaveSlots.Count];
+    readonly bool[] slotErrors = new bool[ForgeSaveSlots.Count];
     /// <summary>
     /// Slots are read only when the Saves page is shown, not on every frame.
     /// </summary>
     void ReadSaveSlots()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < ForgeSaveSlots.Count; i++)
         {
             string document = ForgeSaveSlots.Document(i + 1);
             slotRuns[i] = ForgeSaveStore.Read<ForgeSavedRun>(document);
@@ -519,7 +519,7 @@ public sealed class ForgeLanguageMenu : MonoBehaviour
     {
         Heading(T("saves"));
         Text(new Rect(260,164,760,54), T("slotsShared"), new GUIStyle(small){alignment=TextAnchor.MiddleCenter}, Muted);
-        for(int index=0; index<3; index++)
+        for(int index=0; index<ForgeSaveSlots.Count; index++)
         {
             float y = 245 + index * 136;
             bool selected = room.SaveSlot == index + 1;

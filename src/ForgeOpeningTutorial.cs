@@ -41,7 +41,7 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
     Vector3 stablePosition; Quaternion stableRotation; float stableFov; Color quotaColor;
     Vector3 eyePosition, eyeScale, eyeSurfaceScale;
     TextMesh quotaDisplay;
-    public void Begin(ForgeRoom owner, int resume = 0)
+    public void Begin(ForgeRoom owner, int checkpoint = 0)
     {
         if (Active) return;
         if (voice) Destroy(voice.gameObject);
@@ -60,7 +60,7 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
         // SetFurnace scales the captured originals, so capture must come first. Dimming before
         // capturing would record zero as the original.
         CaptureFurnace(); SetFurnace(0f);
-        sequence = StartCoroutine(resume > 0 ? ResumeOpening(resume) : Opening());
+        sequence = StartCoroutine(checkpoint > 0 ? ResumeOpening(checkpoint) : Opening());
     }
     void SetStage(string value) { Stage = value; StageChanged?.Invoke(value); }
     void Update()
@@ -154,7 +154,7 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
         yield return Tween(0.7f, SetFurnace);
         yield return Say("furnace", "저건 화로야.", "That's the furnace.", ForgeDragonMurmur.Mood.Low);
         yield return Say("heat", "검을 집었으면 먼저 달궈.", "Pick up a sword, then heat it first.", ForgeDragonMurmur.Mood.Low);
-        ClearLine(); string anvilStage = "Anvil"; Vector3 anvilTarget = room.anvilSocket.position; yield return Focus(anvilStage, anvilTarget, anvilTarget - Vector3.ProjectOnPlane(room.anvilDisplay.transform.forward, Vector3.up).normalized * 1.45f + Vector3.up * 0.7f, 55);
+        ClearLine(); Vector3 anvilTarget = room.anvilSocket.position; yield return Focus("Anvil", anvilTarget, anvilTarget - Vector3.ProjectOnPlane(room.anvilDisplay.transform.forward, Vector3.up).normalized * 1.45f + Vector3.up * 0.7f, 55);
         yield return Say("anvil", "달궜으면 모루에 올려.", "Once it's hot, put it on the anvil.", ForgeDragonMurmur.Mood.Low);
         yield return Say("hit", "그리고 쳐.", "Then strike it.", ForgeDragonMurmur.Mood.Low);
         // This offset is in the anvil display's local space, so the shot follows the anvil however
@@ -175,8 +175,8 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
         yield return Say("offer", "다 만들었으면 여기 둬.", "When you're done, put it here.", ForgeDragonMurmur.Mood.Low);
         yield return Say("count", "몇 자루를 올리든 상관없어.", "I don't care how many swords you offer.", ForgeDragonMurmur.Mood.Low);
         yield return Say("pay", "보수는 충분히 줄 테니", "I'll pay you well.", ForgeDragonMurmur.Mood.Low);
-        Bounds quotaBounds = quotaDisplay.GetComponent<Renderer>().bounds; Vector3 quotaTarget = quotaBounds.center; float quotaDistance = 1.5f; ClearLine();
-        yield return Focus("Quota", quotaTarget, Frontal(quotaDisplay.transform, quotaTarget, quotaDistance), 52);
+        Vector3 quotaTarget = quotaDisplay.GetComponent<Renderer>().bounds.center; ClearLine();
+        yield return Focus("Quota", quotaTarget, Frontal(quotaDisplay.transform, quotaTarget, 1.5f), 52);
         quotaDisplay.color = new Color(1f, 0.91f, 0.64f);
         yield return Say("quota", "내가 원하는 만큼 채워.", "Meet the value I demand.", ForgeDragonMurmur.Mood.Low);
         quotaDisplay.color = quotaColor;
@@ -243,14 +243,14 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
         yield return Silence(0.7f);
         yield return Finish(false);
     }
-    IEnumerator ResumeOpening(int phase)
+    IEnumerator ResumeOpening(int checkpoint)
     {
         SetFurnace(1f); eyeOpen = 1f;
         room.dragon.eye.gameObject.SetActive(true); room.dragon.LivingEye.SetReveal(1f);
         yield return Tween(0.45f, u => black = 1f - u);
         // A resume skips the intro, so furnace, eye and fade are forced to their end state before
         // continuing.
-        if (phase == 1) yield return StarterChoice();
+        if (checkpoint == 1) yield return StarterChoice();
         if (skipAfterChoice) yield return Finish(true); else yield return ContractEnding();
     }
     IEnumerator StarterChoice()
@@ -281,7 +281,7 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
         while (room.Campaign.StarterRelicPending) yield return null;
         SelectingRelic = false;
         room.player.enabled = false; room.player.actionLocked = true; room.player.Capture();
-        // Checkpoint 2 marks the relic as taken. A resume at any phase other than 1 goes straight
+        // Checkpoint 2 marks the relic as taken. A resume at any checkpoint other than 1 goes straight
         // to the contract ending.
         room.EndStarterRelicPresentation(); SetStage("StarterRelics/Chosen");
         while (!room.SaveOpeningCheckpoint(2, homePosition, homeRotation, homeFov)) yield return new WaitForSecondsRealtime(1f);
@@ -355,9 +355,9 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
         // The framing moves down without changing the view angle.
         if (stage == "Tickets" || stage == "Vending")
         {
-            float centerY = stage == "Tickets" ? 0.14f : 0.20f;
-            target -= Vector3.up * centerY;
-            position -= Vector3.up * centerY;
+            float drop = stage == "Tickets" ? 0.14f : 0.20f;
+            target -= Vector3.up * drop;
+            position -= Vector3.up * drop;
         }
         SetStage("Camera/" + stage);
         Vector3 from = room.view.transform.position; Quaternion rot = room.view.transform.rotation; float oldFov = room.view.fieldOfView;
@@ -483,9 +483,9 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
             GUI.color = Color.black;
             // Each eyelid bar covers half the height when closed. At eyeOpen 0.5 each bar covers a
             // quarter.
-            float eye = height * 0.5f * (1f - eyeOpen);
-            GUI.DrawTexture(new Rect(0, 0, width, eye), Texture2D.whiteTexture);
-            GUI.DrawTexture(new Rect(0, height - eye, width, eye), Texture2D.whiteTexture);
+            float lidHeight = height * 0.5f * (1f - eyeOpen);
+            GUI.DrawTexture(new Rect(0, 0, width, lidHeight), Texture2D.whiteTexture);
+            GUI.DrawTexture(new Rect(0, height - lidHeight, width, lidHeight), Texture2D.whiteTexture);
         }
         if (CurrentLine.Length > 0)
         {

@@ -5,7 +5,7 @@ using UnityEngine;
 
 [System.Serializable] public sealed class ForgeProc {
     public string item;public string text;public string secondaryItem;public double before;public double after;
-    public ForgeProc(string id,string message,double a,double b){item=id;text=message;before=a;after=b;}
+    public ForgeProc(string id,string message,double before,double after){item=id;text=message;this.before=before;this.after=after;}
 }
 
 public static class ForgeReworkRules {
@@ -175,7 +175,7 @@ public static class ForgeSaveStore {
     public static T Read<T>(string name) where T:class {
         if(!ForgeSaveValidation.ValidDocumentName(name))return null;
         FlushDeferred();
-        bool candidate=false;
+        bool damaged=false;
         foreach(string suffix in new[]{"",".previous"}){
             var path=Path.Combine(Root,name+".json"+suffix);
             if(!File.Exists(path))continue;
@@ -191,7 +191,7 @@ public static class ForgeSaveStore {
                     if(!ForgeSaveValidation.ValidRun(savedRun))throw new InvalidDataException("Invalid run structure or numeric data");
                 }
                 if(suffix.Length>0)Recovered=true;errors.Remove(name);protectedDocuments.Remove(name);return value;
-            }catch(System.Exception exception){candidate=true;errors[name]=exception.Message;
+            }catch(System.Exception exception){damaged=true;errors[name]=exception.Message;
                 UnityEngine.Debug.LogWarning("ForgeTax save read: "+name+": "+exception.Message);
                 // A damaged primary must not prevent use of an equally validated
                 // immediate predecessor produced by atomic replacement.
@@ -199,7 +199,7 @@ public static class ForgeSaveStore {
         }
         // Keep a valid confirmed predecessor from being overwritten until the
         // player makes an explicit choice in this session.
-        if(candidate)protectedDocuments.Add(name);
+        if(damaged)protectedDocuments.Add(name);
         return null;
     }
     public static bool Write<T>(string name,T value){
