@@ -26,8 +26,7 @@ public sealed class ForgeSceneLocalization : MonoBehaviour
                 string key = ForgeLocalization.KeyForKorean(original);
                 if (key != null)
                 {
-                    var widthRenderer = text.GetComponent<Renderer>();
-                    float width = widthRenderer.localBounds.size.x;
+                    float width = text.GetComponent<Renderer>().localBounds.size.x;
                     bool boardOutcome = room && room.anvilDisplay && System.Array.Exists(room.anvilDisplay.tiles, t => t.label == text);
                     // The width comes from the Korean original, floored at .11 so tiny labels
                     // still get room. The limit is 1.25 times that width. For example, an original
@@ -50,8 +49,7 @@ public sealed class ForgeSceneLocalization : MonoBehaviour
             // Restoring the original size before measuring keeps repeated language switches from
             // shrinking the text cumulatively.
             label.text.characterSize = label.size;
-            var renderer = label.text.GetComponent<Renderer>();
-            float width = renderer.localBounds.size.x;
+            float width = label.text.GetComponent<Renderer>().localBounds.size.x;
             // Outcome tiles on the anvil board use a fixed .205 cap in every language except ko
             // and en.
             float allowed = label.boardOutcome && ForgeLocalization.LanguageCode != "ko" && ForgeLocalization.LanguageCode != "en" ? 0.205f : label.width * 1.25f;

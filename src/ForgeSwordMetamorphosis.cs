@@ -63,17 +63,17 @@ public sealed class ForgeSwordMetamorphosis : MonoBehaviour
 			shape.AddComponent<MeshFilter>().sharedMesh = filter.sharedMesh;
 			MeshRenderer copy = shape.AddComponent<MeshRenderer>();
 			copy.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-			Material[] source_materials = source.sharedMaterials;
-			Material[] transition = new Material[source_materials.Length];
+			Material[] sourceMaterials = source.sharedMaterials;
+			Material[] transition = new Material[sourceMaterials.Length];
 			MaterialPropertyBlock props = new MaterialPropertyBlock();
 			source.GetPropertyBlock(props);
 			// One transition material remains per source material, so metal,
 			// crystal and rune materials keep their own properties.
-			for (int i = 0; i < source_materials.Length; i++)
+			for (int i = 0; i < sourceMaterials.Length; i++)
 			{
 				Material m = new Material(shader);
 				transition[i] = m;
-				Material s = source_materials[i];
+				Material s = sourceMaterials[i];
 				foreach (string color in new[] { "_BaseColor", "_EmissionColor" })
 					if (s.HasProperty(color)) m.SetColor(color, props.HasColor(color) ? props.GetColor(color) : s.GetColor(color));
 				foreach (string value in new[] { "_Metallic", "_Smoothness" })
@@ -94,10 +94,10 @@ public sealed class ForgeSwordMetamorphosis : MonoBehaviour
 	{
 		if (!shell.source) return;
 		shell.shape.SetPositionAndRotation(shell.source.position, shell.source.rotation);
-		Vector3 target = shell.source.lossyScale, root = transform.lossyScale;
+		Vector3 sourceScale = shell.source.lossyScale, rootScale = transform.lossyScale;
 		// Clones are parented to this root, so world scale is divided out per axis. A source at
 		// world scale 0.5 under a root at 2 gets local scale 0.25.
-		shell.shape.localScale = new Vector3(target.x / root.x, target.y / root.y, target.z / root.z);
+		shell.shape.localScale = new Vector3(sourceScale.x / rootScale.x, sourceScale.y / rootScale.y, sourceScale.z / rootScale.z);
 	}
 
 	private void LateUpdate()

@@ -42,11 +42,11 @@ public sealed class ForgeSwordPickShape : MonoBehaviour
 			float scale = vector.magnitude;
 			// Skips parts whose transform collapses the direction vector.
 			if (scale < 0.000001f) continue;
-			if (part.localBounds.IntersectRay(new Ray(origin, vector / scale), out float solverDistance))
+			if (part.localBounds.IntersectRay(new Ray(origin, vector / scale), out float localDistance))
 			{
 				// Local distance over local direction length gives world distance. For a part
 				// scaled 2, the direction shrinks to 0.5, so a local hit at 1 is 2 in world units.
-				float worldDistance = solverDistance / scale;
+				float worldDistance = localDistance / scale;
 				// Keeps only the nearest hit within the limit. If nothing hits, distance stays at
 				// the limit.
 				if (worldDistance < 0f || worldDistance >= distance) continue;

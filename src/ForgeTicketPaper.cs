@@ -27,7 +27,7 @@ public sealed class ForgeTicketPaper : MonoBehaviour
 	private TextMesh legend;
 	private TextMesh currentSword;
 	public TextMesh CurrentSwordLabel => currentSword;
-	// Autumn, Acorns, Beds, Retries, Alchemy; Seal and Grudge are not here.
+	// Break, Damage, Hold, Success, Great success; Seal and Grudge are not here.
 	private static readonly int[] Baseline = { 9, 2, 5, 12, 2 };
 	private int previousLanguage = -1, previousSeal = -1, previousGrudge = -1;
 
@@ -75,8 +75,7 @@ public sealed class ForgeTicketPaper : MonoBehaviour
 		currentSword.GetComponent<Renderer>().sharedMaterial = heading.GetComponent<Renderer>().sharedMaterial;
 		currentSword.text = ForgeLocalization.T("ticket.current_sword");
 		currentSword.characterSize = 0.0064f;
-		Renderer headingRenderer = heading.GetComponent<Renderer>();
-		float x = heading.transform.localPosition.x + headingRenderer.localBounds.max.x * heading.transform.localScale.x + 0.025f;
+		float x = heading.transform.localPosition.x + heading.GetComponent<Renderer>().localBounds.max.x * heading.transform.localScale.x + 0.025f;
 		currentSword.transform.localPosition = new Vector3(x, heading.transform.localPosition.y, heading.transform.localPosition.z);
 		float limit = (legend ? legend.transform.localPosition.x : 0.5f) - x - 0.025f;
 		float width = currentSword.GetComponent<Renderer>().localBounds.size.x;
@@ -123,10 +122,10 @@ public sealed class ForgeTicketPaper : MonoBehaviour
 				// Five rows of 32 slots, so tickets, crosses and additions each need at least 160
 				// entries. Counts above 32 draw as 32.
 				int t = i * 32 + j;
-				tickets[t].SetActive(j < System.Math.Max((double)Baseline[i], System.Math.Max(permanent, v)));
+				tickets[t].SetActive(j < System.Math.Max(Baseline[i], System.Math.Max(permanent, v)));
 				// Slots from the current count up to max(baseline, permanent) are crossed. With
 				// baseline 9, permanent 9 and current 6, slots 6–8 are crossed.
-				crosses[t].SetActive(j >= v && j < System.Math.Max((double)Baseline[i], permanent));
+				crosses[t].SetActive(j >= v && j < System.Math.Max(Baseline[i], permanent));
 				// Slots below the current count beyond the baseline or permanent count are added.
 				// With current 11, slots 9 and 10 are added.
 				additions[t].SetActive(j < v && (j >= Baseline[i] || j >= permanent));
