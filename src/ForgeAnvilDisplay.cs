@@ -17,8 +17,8 @@ public sealed class ForgeAnvilDisplay : MonoBehaviour
     ForgeSword shown;
     bool startScreen;
     float demoStart = -1;
-    int streakState = -1, streakVersion = -1;
-    string streakShown;
+    int counterState = -1, counterVersion = -1;
+    string counterShown;
     ForgeBreakFragments fragments;
 
     void Update()
@@ -76,7 +76,7 @@ public sealed class ForgeAnvilDisplay : MonoBehaviour
     public void ResetForRound()
     {
         resultText.text = streakText.text = "";
-        streakState = -1;
+        counterState = -1;
         Highlight(-1);
     }
 
@@ -88,14 +88,14 @@ public sealed class ForgeAnvilDisplay : MonoBehaviour
         if (active) ShowChances(ForgeRoom.StartScreenChances, true);
     }
 
-    public void BeginTutorialChargeDemo() { demoStart = Time.unscaledTime; streakState = -1; }
+    public void BeginTutorialChargeDemo() { demoStart = Time.unscaledTime; counterState = -1; }
 
     public void EndTutorialChargeDemo()
     {
         if (demoStart < 0) return;
         demoStart = -1;
         streakText.text = "";
-        streakState = -1;
+        counterState = -1;
     }
 
     // Tiles sit in columns across the board; each chance hangs just below its label, whose height follows the
@@ -170,10 +170,10 @@ public sealed class ForgeAnvilDisplay : MonoBehaviour
     void WriteCharge(int charge, bool fever, float left)
     {
         int state = fever ? 1000 + Mathf.CeilToInt(left * 10) : charge;
-        if (state == streakState && streakVersion == ForgeLocalization.Version && streakText.text == streakShown) return;
-        streakState = state; streakVersion = ForgeLocalization.Version;
+        if (state == counterState && counterVersion == ForgeLocalization.Version && streakText.text == counterShown) return;
+        counterState = state; counterVersion = ForgeLocalization.Version;
         streakText.color = fever || charge >= 10 ? Lit : Color.white;
-        streakText.text = streakShown = fever
+        streakText.text = counterShown = fever
             ? string.Format(CultureInfo.InvariantCulture, ForgeLocalization.T("anvil.fever_left", "Frenzy {0:0.0}s"), (state - 1000) / 10f)
             : charge >= 10 ? ForgeLocalization.T("anvil.charge_full", "Frenzy on the next strike!")
             : string.Format(CultureInfo.InvariantCulture, ForgeLocalization.T("anvil.charge", "Frenzy {0}/10"), charge);

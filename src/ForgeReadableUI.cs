@@ -5,7 +5,7 @@ using UnityEngine;
 public static class ForgeReadableUI
 {
     private const float Padding=14,Gap=6;
-    private static GUIStyle caption,title,detail,prompt;
+    private static GUIStyle caption,titleStyle,detailStyle,promptStyle;
     private static Font styledFont;
     private static float styledScale=-1;
     private static readonly Color Card=new Color(.035f,.029f,.02f,.86f);
@@ -22,11 +22,11 @@ public static class ForgeReadableUI
         styledFont=font;styledScale=scale;
         caption=new GUIStyle(GUI.skin.label){font=font,fontSize=Mathf.RoundToInt(24*scale),alignment=TextAnchor.MiddleCenter,wordWrap=true,richText=true,padding=new RectOffset()};
         caption.normal.textColor=Ink;
-        title=new GUIStyle(caption){fontSize=Mathf.RoundToInt(26*scale),alignment=TextAnchor.UpperLeft,fontStyle=FontStyle.Bold};
-        detail=new GUIStyle(caption){fontSize=Mathf.RoundToInt(20*scale),alignment=TextAnchor.UpperLeft};
-        detail.normal.textColor=new Color(.84f,.8f,.7f);
-        prompt=new GUIStyle(caption){fontSize=Mathf.RoundToInt(20*scale),alignment=TextAnchor.UpperLeft};
-        prompt.normal.textColor=new Color(.82f,.66f,.34f);
+        titleStyle=new GUIStyle(caption){fontSize=Mathf.RoundToInt(26*scale),alignment=TextAnchor.UpperLeft,fontStyle=FontStyle.Bold};
+        detailStyle=new GUIStyle(caption){fontSize=Mathf.RoundToInt(20*scale),alignment=TextAnchor.UpperLeft};
+        detailStyle.normal.textColor=new Color(.84f,.8f,.7f);
+        promptStyle=new GUIStyle(caption){fontSize=Mathf.RoundToInt(20*scale),alignment=TextAnchor.UpperLeft};
+        promptStyle.normal.textColor=new Color(.82f,.66f,.34f);
     }
 
     public static void Caption(float centerX,float centerY,float maxWidth,string text)
@@ -58,7 +58,7 @@ public static class ForgeReadableUI
         float pad=Padding*styledScale,inner=rect.width-2*pad,y=rect.y+pad;
         Fill(rect,Card);
         Fill(new Rect(rect.x,rect.y,rect.width,Mathf.Max(1,2*styledScale)),new Color(.82f,.66f,.34f,.9f));
-        ForgeReadableUI.title.normal.textColor=titleColor??Ink;
+        titleStyle.normal.textColor=titleColor??Ink;
         foreach(var (text,style) in Blocks(title,detail,prompt))
         {
             if(string.IsNullOrEmpty(text))continue;
@@ -70,7 +70,7 @@ public static class ForgeReadableUI
 
     private static (string,GUIStyle)[] Blocks(string titleText,string detailText,string promptText)
     {
-        return new[]{(titleText,title),(detailText,detail),(promptText,prompt)};
+        return new[]{(titleText,titleStyle),(detailText,detailStyle),(promptText,promptStyle)};
     }
 
     private static void Fill(Rect rect,Color color)
