@@ -170,10 +170,10 @@ public static class ForgeEconomy
     /// </summary>
     public static void FillTicketDeck(ForgeSword s, ForgeCampaign r, bool fever, double[] tickets)
     {
-        if (s == null) { FillSwordDeck(0, r, null, fever, tickets); ApplyDeckOverride(null, fever, tickets); return; }
-        fever = fever || s.effects.charge >= 10;
-        FillSwordDeck(s.grade, r, s.effects, fever, tickets);
-        ApplyDeckOverride(s.effects, fever, tickets);
+        var e = s != null ? s.effects : null;
+        fever = fever || (s != null && s.effects.charge >= 10);
+        FillSwordDeck(s == null ? 0 : s.grade, r, e, fever, tickets);
+        ApplyDeckOverride(e, fever, tickets);
     }
 
     static void FillSwordDeck(int grade, ForgeCampaign r, ForgeSwordEffects e, bool fever, double[] w)
