@@ -259,8 +259,7 @@ public sealed class ForgeOpeningTutorial : MonoBehaviour
         // from presenting the relics twice.
         if (room.Campaign.starterRelicState == 2) yield break;
         ClearLine(); SetFurnace(1f); black = 0f; eyeOpen = 1f;
-        Vector3 vendingCenter = Vector3.zero; int vendingCount = 0; foreach (ForgeItemSlot slot in room.shopSlots) if (slot) { vendingCenter += slot.transform.position; vendingCount++; }
-        vendingCenter /= Mathf.Max(1, vendingCount);
+        Vector3 vendingCenter = room.ShopSlotsCentre;
         Vector3 seatedPosition = Frontal(room.vending.transform, vendingCenter, 1.65f);
         // The camera stays at the home eye height. That way the pose the player adopts below
         // matches a standing view and does not drop or lift the player.

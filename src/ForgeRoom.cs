@@ -207,6 +207,9 @@ public sealed class ForgeRoom : MonoBehaviour
         starterLight.Begin(this);
     }
 
+    // The average position of the shop slots that are present; zero when there are none.
+    public Vector3 ShopSlotsCentre{get{Vector3 centre=Vector3.zero;int count=0;foreach(var slot in shopSlots)if(slot){centre+=slot.transform.position;count++;}return centre/Mathf.Max(1,count);}}
+
     public void EndStarterRelicPresentation()
     {
         if(starterLight)starterLight.Clear();

@@ -15,12 +15,9 @@ public sealed class ForgeStarterRelicLight : MonoBehaviour
             lamp=new GameObject("Starter relic light").AddComponent<Light>();
             lamp.color=new Color(1,.8f,.52f);lamp.range=3.5f;
         }
-        Vector3 centre=Vector3.zero;int count=0;
-        foreach(var slot in room.shopSlots)if(slot){centre+=slot.transform.position;count++;}
-        centre/=Mathf.Max(1,count);
         // The lamp hangs half a metre above and in front of the slots, on the room's side.
         Vector3 front=room.vending?-room.vending.transform.forward:Vector3.zero;
-        lamp.transform.position=centre+front*.6f+Vector3.up*.5f;
+        lamp.transform.position=room.ShopSlotsCentre+front*.6f+Vector3.up*.5f;
         lamp.intensity=0;lamp.enabled=true;target=Intensity;
     }
 
